@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty type with no members or behaviour here.
+/// </summary>
+public class CareerData
+{
+}
