@@ -46,8 +46,7 @@ public class LoadingHandler : MonoBehaviour {
                 if (CoreGameplayData.CurrentRaceData.id_race_type == 2)
                 {
                     // goal_id is read as seconds. For 83.5 this gives minute 1, second 23 and
-                    // milliseconds 500, shown as "1:23.500". {2:00} pads only to two digits, so 5
-                    // ms shows as "05".
+                    // milliseconds 500, shown as "1:23.500".
                     int goaltime = (int)CoreGameplayData.CurrentRaceData.goal_id;
                     int minute = goaltime / 60;
                     int second = goaltime % 60;
@@ -55,7 +54,7 @@ public class LoadingHandler : MonoBehaviour {
                     float mil = CoreGameplayData.CurrentRaceData.goal_id * 1000f;
                     int milToTime = ((int)mil % 1000);
 
-                    string time = string.Format("{0}:{1:00}.{2:00}", minute, second, milToTime);
+                    string time = string.Format("{0}:{1:00}.{2:000}", minute, second, milToTime);
                     infochamp.text = time;
                     infolbl.loc_Text = "lbl_loading_time";
                 }
