@@ -1,7 +1,6 @@
 using UnityEngine;
 using AssetBundles;
 using System;
-using Extensions;
 using System.Collections;
 
 /// <summary>

@@ -404,7 +404,7 @@ public class EndGameHandlerExtended : MonoBehaviour {
 
     IEnumerator LevelRewardTimeCoroutine() {
         yield return CoroutineOptimization.WaitSeconds4;
-        leaderboard.Get(LeaderboardType.Player, "time_challenge_racetime", count: 10, convertScore: TimeChallengeHandler.FloatToTimeUI);
+        leaderboard.Get(LeaderboardType.Player, "time_challenge_racetime", 10, null, TimeChallengeHandler.FloatToTimeUI);
     }
 
     public void setTimeUI(float RaceTime, UITextLocalized obj) {

@@ -7,7 +7,6 @@ using PlayFab.ClientModels;
 using PlayFab.Json;
 using System.Security.Cryptography;
 using System.Collections.Concurrent;
-using MiniJSON;
 
 public class FansChallengeHandler : MonoBehaviour
 {

@@ -114,7 +114,7 @@ public struct Int2 {
 
     public static float VipPercent() {
         float percent = 0;
-        int vipLevel = BAG.SXMobile.PlayerData.Instance.vipPlayerData.VipLevel;
+        int vipLevel = PlayerData.Instance.vipPlayerData.VipLevel;
 
         return percent;
     }

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
 using AssetBundles;
-using MyExtensions;
 
 using PlayFab;
 using PlayFab.ClientModels;

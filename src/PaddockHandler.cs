@@ -6,8 +6,6 @@ using UnityEngine.SceneManagement;
 using PlayFab;
 using PlayFab.ClientModels;
 using PlayFab.Json;
-using SpreadsheetCMS;
-using ObtaVel;
 using Firebase.Analytics;
 
 /// <summary>
@@ -362,7 +360,7 @@ public class PaddockHandler : MonoBehaviour
     /// <summary>
     /// metodod donde se encarga de activar la notificaion del botton BundlePack.
     /// </summary>
-    public void SetBtnBundlePack(bool checkd)
+    public void SetBtnBundlePack(bool checkd = false)
     {
         // settimeout fixes bug in unity where negative number constantly sets the time
         // Texts are set in update

@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using SpreadsheetCMS;
-using ObtaVel;
 
 /// <summary>
 /// Clase que contiene los metodos para el funcionamiento del panel de pausa de la aplicacion.

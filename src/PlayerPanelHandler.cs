@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using GoogleMobileAds.Api;
-using SpreadsheetCMS;
 
 /// <summary>
 /// Class used to handle Profile settings button events and GUI changes 

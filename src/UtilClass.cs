@@ -667,7 +667,7 @@ public static class UtilClass
     /// rows, so the container must have at least one child. With quantity 0 the template is hidden
     /// and the height is set to 0.
     /// </summary>
-    public static void InstantiateGuiList<T>(GameObject container, int quantity, Action<T, int> callback)
+    public static void InstantiateGuiList<T>(this GameObject container, int quantity, Action<T, int> callback)
     {
         container.transform.DestroyChilds(1);
 

@@ -571,27 +571,18 @@ namespace PlayFab
             string num = Str(A("trackId", 0));
             var byTrack = PlayFabServer.State["replays"][num ?? ""] as JObject;
             var theirs = byTrack == null ? null : byTrack.Properties().LastOrDefault(p => p.Name != (string)me["id"] && PlayFabServer.Account(p.Name) != null);
-            JObject replay;
-            if (theirs != null)
+            if (theirs == null) { Log("no replay of another player for track " + num); return new JsonArray(); }
+            var replay = (JObject)theirs.Value.DeepClone();
+            var acc = PlayFabServer.Account(theirs.Name);
+            if (replay["nm"] == null) replay["nm"] = acc["displayName"];
+            if (replay["im"] == null) replay["im"] = acc["avatarUrl"];
+            var equip = PlayFabServer.GetData(acc, "equip");
+            if (replay["id"] == null && equip != null)
             {
-                replay = (JObject)theirs.Value.DeepClone();
-                var acc = PlayFabServer.Account(theirs.Name);
-                if (replay["nm"] == null) replay["nm"] = acc["displayName"];
-                if (replay["im"] == null) replay["im"] = acc["avatarUrl"];
-                var equip = PlayFabServer.GetData(acc, "equip");
-                if (replay["id"] == null && equip != null)
-                {
-                    JObject eq = null;
-                    try { eq = PlayFabSimpleJson.Parse(equip) as JObject; } catch (JsonException) { }
-                    replay["id"] = eq == null ? equip : eq["bike"];
-                    if (replay["sk"] == null && eq != null) replay["sk"] = Int(eq["skin"], -1);
-                }
-            }
-            else
-            {
-                var seeds = (PlayFabServer.Title["replays"] as JObject)?[num ?? ""] as JArray;
-                if (seeds == null || seeds.Count == 0) { Log("no replay for track " + num); return new JsonArray(); }
-                replay = (JObject)seeds[rng.Next(seeds.Count)].DeepClone();
+                JObject eq = null;
+                try { eq = PlayFabSimpleJson.Parse(equip) as JObject; } catch (JsonException) { }
+                replay["id"] = eq == null ? equip : eq["bike"];
+                if (replay["sk"] == null && eq != null) replay["sk"] = Int(eq["skin"], -1);
             }
             return new JsonArray { new JsonObject { { "response", Dom(replay) } } };
         }

@@ -18,7 +18,7 @@ namespace BAG.SXMobile
         [Header("Bike Data")]
         public BikeBaseStatsScriptableObject baseStats;
         public float bikeVerticalOffset;
-        public enum bikestatus { normal, curveSx, curveMl, curveDx, jumpStart, jumpMl, jumpEnd };
+        public enum bikestatus { normal, curveSx, curveMl, curveDx, jumpStart, jumpMl, jumpEnd, none };
         #endregion
 
         #region BIKE_MODEL

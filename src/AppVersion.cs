@@ -1,0 +1,8 @@
+/// <summary>
+/// The latest published version of the app. When it differs from Application.version the paddock asks
+/// the player to update, once per start.
+/// </summary>
+public static class AppVersion
+{
+    public static string androidVersion = "1.0.0";
+}

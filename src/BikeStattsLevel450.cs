@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// 450-class stat values (percent of the bike's base stats) and C1 price per stat level (key, from 0).
+/// </summary>
+public class BikeStattsLevel450
+{
+    public static Dictionary<int, BikeStattsLevel450> objectList = new Dictionary<int, BikeStattsLevel450>();
+
+    public int level;
+    public float spd;
+    public float acc;
+    public float grp;
+    public int cost;
+}
