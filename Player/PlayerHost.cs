@@ -124,7 +124,8 @@ public static class PlayerHost
         catch (Exception e)
         {
             if (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
-            return "error: " + e.GetType().Name + ": " + e.Message;
+            string at = (e.StackTrace ?? "").Split('\n').Select(x => x.Trim()).FirstOrDefault(x => x.Length > 0) ?? "";
+            return "error: " + e.GetType().Name + ": " + e.Message + (at.Length > 0 ? " (" + at + ")" : "");
         }
     }
 
@@ -198,8 +199,8 @@ public static class PlayerHost
             if (!m.IsStatic && target == null) continue;
             object[] values;
             if (!Convert(m.GetParameters(), args, out values)) continue;
+            string where = m.IsStatic ? className : className + " on " + Path(target.transform);
             object r = m.Invoke(m.IsStatic ? null : target, values);
-            string where = m.IsStatic ? className : className + " on " + Path(((Component)target).transform);
             return "called " + methodName + " of " + where + (m.ReturnType == typeof(void) ? "" : " -> " + Describe(r));
         }
         if (methods.All(m => !m.IsStatic) && target == null) return "error: no live " + className;

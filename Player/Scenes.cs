@@ -271,7 +271,7 @@ public static partial class Scenes
         S(ach, "AchievementHandler", "rowPrefab", Row("AchievementRow", "AchievementPrefab"));
         S(ach, "AchievementHandler", "collectPopup", O("CollectPopup", player, false, "PopUpStoreHandler"));
         S(h, "pnl_Achievements", ach);
-        O("Permission", player, true, "MyPermissionCheck");
+        O("PermissionCheck", player, true, "MyPermissionCheck");
     }
 
     static void MultiplayerPanel(GameObject multi)

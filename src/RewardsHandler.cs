@@ -5,7 +5,8 @@ using PlayFab.Json;
 
 /// <summary>
 /// Daily login reward panel ("rewards"). The server's CheckIn grants the reward of the day; OpenFromServer
-/// opens the panel on that day's reward. Opened from the paddock button it shows the next day.
+/// shows the panel over the paddock on that day's reward. Opened from the paddock button (navigation) it shows
+/// the next day.
 /// </summary>
 public class RewardsHandler : MonoBehaviour
 {
@@ -46,7 +47,8 @@ public class RewardsHandler : MonoBehaviour
         Debug.Log("[REWARDS HANDLER] Daily reward " + dailyBonus.id + ", login streak " + dailyBonus.LoginStreak);
         openFromServer = true;
         currentIndex = int.Parse(dailyBonus.id);
-        MenuNavigationManager.Instance.Goto("rewards", navPosition.rewards);
+        // Over the paddock, which waits for it to close before its own offers (PaddockHandler.checkOfferPopUpShow).
+        gameObject.SetActive(true);
         Refresh();
     }
 
@@ -94,6 +96,14 @@ public class RewardsHandler : MonoBehaviour
             openFromServer = false;
             PlayerData.updateMoney();
         }
-        MenuNavigationManager.Instance.Back();
+
+        if (NavigationController.Instance.getPosition() == navPosition.rewards)
+        {
+            MenuNavigationManager.Instance.Back();
+        }
+        else
+        {
+            gameObject.SetActive(false);
+        }
     }
 }

@@ -6,13 +6,12 @@ namespace BAG.SXMobile
     /// <summary>
     /// Drives the opponent: replays the recorded inputs of a multiplayer/fans replay (MultiplayerManager's sequence,
     /// served by "ReadReplayGG"), or, with none, rides as a plain rider that lets go of the throttle at jumps and curves
-    /// and takes it again after them, one reaction time late.
+    /// and takes it again after them, one reaction time late (no whip, no boost).
     /// </summary>
     public class BikeSequencer : MonoBehaviour
     {
         public float racetimeOpponent;
         public float reactionTime = 0.3f;
-        public float boostFrom = 50f;
 
         private BikeController bike;
         private readonly List<float> times = new List<float>();
@@ -143,13 +142,6 @@ namespace BAG.SXMobile
                 changeAt = -1;
                 buttons.OpponentInput(wantAcc ? "ad" : "au");
             }
-
-            bool whip = section == TrackSectionType.JumpMiddel;
-            if (whip != buttons.IsOpponentWhipDown) buttons.OpponentInput(whip ? "wd" : "wu");
-
-            float boost = bike.Stats.ActualBoost;
-            if (!buttons.IsOpponentBoostDown && boost >= boostFrom) buttons.OpponentInput("bd");
-            else if (buttons.IsOpponentBoostDown && boost <= 0) buttons.OpponentInput("bu");
         }
 
         private float RemainingLength()

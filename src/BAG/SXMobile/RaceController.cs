@@ -115,29 +115,30 @@ namespace BAG.SXMobile
         }
 
         /// <summary>
-        /// Throttle down: towards MaxSpeed (times the jump speed bonus, capped by grip in curves); up: back to MinSpeed.
-        /// Boost raises the top speed while it lasts; in mid-air the speed is kept.
+        /// Throttle down: towards MaxSpeed (times the jump speed bonus); throttle up: back to MinSpeed. On the jump the
+        /// speed is kept; in a curve it goes to what the grip allows (times the curve grip bonus), whatever the throttle.
+        /// Boost raises the top speed while it lasts.
         /// </summary>
         private float NextSpeed(BikeController bike, float speed, bool throttle, bool boost, out float acc)
         {
             BAG.SXMobile.Data.BikeStats stats = bike.Stats;
-            float top = stats.MaxSpeed * bike.SpeedMultiplier;
-            if (bike.CurrentTrackSectionType == TrackSectionType.CurveStart)
+            TrackSectionType section = bike.CurrentTrackSectionType;
+            if (section == TrackSectionType.JumpStart || section == TrackSectionType.JumpMiddel)
             {
-                top = Mathf.Min(top, stats.MaxSpeed * Mathf.Clamp(stats.Grip * bike.GripMultiplier, 0.5f, 1f));
+                acc = 0;
+                return speed;
             }
 
+            float top = stats.MaxSpeed * bike.SpeedMultiplier;
             float target = throttle ? top : stats.MinSpeed;
+            if (section == TrackSectionType.CurveStart)
+            {
+                target = stats.MaxSpeed * Mathf.Clamp(stats.Grip * bike.GripMultiplier, 0.5f, 1f);
+            }
             if (boost && stats.ActualBoost > 0)
             {
                 stats.UseBoost(boostUsePerSecond * Time.deltaTime);
                 target = Mathf.Max(target, top * boostSpeedMultiplier);
-            }
-
-            if (bike.CurrentTrackSectionType == TrackSectionType.JumpMiddel)
-            {
-                acc = 0;
-                return speed;
             }
 
             if (speed < target)

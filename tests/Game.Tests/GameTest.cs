@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Each test starts the game as Player does, on a fresh data folder (a new install), and taps as a player would.
+/// </summary>
+public abstract class GameTest : IDisposable
+{
+    protected readonly string Folder;
+
+    protected GameTest()
+    {
+        Folder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+        PlayFab.PlayFabServer.FacebookFriends.Clear();
+        PlayFab.PlayFabServer.PaidReceipts.Clear();
+        SA.Facebook.SA_FB.TestFriends.Clear();
+        SA.Facebook.SA_FB.CancelNextLogin = false;
+        PlayerHost.Start("StartLoading", Folder);
+    }
+
+    /// <summary>Starts the game again on the same data folder, as a second run of Player.</summary>
+    protected void Restart(string firstScene = "StartLoading")
+    {
+        PlayerHost.Quit();
+        PlayerHost.Start(firstScene, Folder);
+    }
+
+    protected string Tap(string line)
+    {
+        string output = PlayerHost.Run(line);
+        Assert.False(output.StartsWith("error"), line + " -> " + output);
+        return output;
+    }
+
+    protected T Find<T>() where T : Component
+    {
+        return (T)PlayerHost.Find(typeof(T));
+    }
+
+    protected static string Scene { get { return SceneManager.GetActiveScene().name; } }
+
+    protected static bool Logged(string text)
+    {
+        return EngineHost.Log.Any(l => l.Contains(text));
+    }
+
+    protected void LoginAsGuest()
+    {
+        Tap("PlayfabManager.LoginAsGuest");
+        Assert.Equal("MainMenu", Scene);
+    }
+
+    public void Dispose()
+    {
+        PlayerHost.Quit();
+        try { Directory.Delete(Folder, true); } catch (IOException) { }
+    }
+}
