@@ -19,7 +19,7 @@ public static class PlayerHost
 
     static List<Button> listed = new List<Button>();
 
-    /// <summary>Reads settings.json (beside the program) into EngineHost.Settings, unless already set.</summary>
+    /// <summary>Reads settings.json (beside the program; defaults when missing) into EngineHost.Settings.</summary>
     public static void LoadSettings(string path = null)
     {
         path = path ?? System.IO.Path.Combine(AppContext.BaseDirectory, "settings.json");
@@ -40,7 +40,7 @@ public static class PlayerHost
     /// <summary>Resets the engine on dataFolder, registers the scenes, loads firstScene and settles.</summary>
     public static void Start(string firstScene = "StartLoading", string dataFolder = null)
     {
-        if (EngineHost.Settings == null) LoadSettings();
+        if (EngineHost.Settings == null || !EngineHost.Settings.ContainsKey("localUserId")) LoadSettings();
         dataFolder = dataFolder ?? DefaultDataFolder();
         Directory.CreateDirectory(dataFolder);
         EngineHost.Reset(dataFolder);
@@ -335,7 +335,7 @@ public static class PlayerHost
 
     static string NearestText(Transform t)
     {
-        for (int up = 0; t != null && up < 3; up++, t = t.parent)
+        for (int up = 0; t != null && up < 2; up++, t = t.parent)
         {
             foreach (var x in t.GetComponentsInChildren<Text>(false))
                 if (x != null && !string.IsNullOrEmpty(x.text)) return x.text;

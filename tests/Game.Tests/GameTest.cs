@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -16,12 +17,18 @@ public abstract class GameTest : IDisposable
 
     protected GameTest()
     {
+        EngineHost.DataPath = DataFolder();
         Folder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
         PlayFab.PlayFabServer.FacebookFriends.Clear();
         PlayFab.PlayFabServer.PaidReceipts.Clear();
         SA.Facebook.SA_FB.TestFriends.Clear();
         SA.Facebook.SA_FB.CancelNextLogin = false;
         PlayerHost.Start("StartLoading", Folder);
+    }
+
+    static string DataFolder([CallerFilePath] string source = "")
+    {
+        return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source), "..", "..", "data"));
     }
 
     /// <summary>Starts the game again on the same data folder, as a second run of Player.</summary>

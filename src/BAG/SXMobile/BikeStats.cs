@@ -30,7 +30,6 @@ namespace BAG.SXMobile.Data
         public float Acceleration { get { return acceleration; } }
         public float Grip { get { return grip; } }
         public float ActualBoost { get { return actualBoost; } }
-        public BikeCategory Category { get { return category; } }
 
         public void SetAccelleration(float value)
         {

@@ -110,6 +110,7 @@ namespace BAG.SXMobile
             whipAvailable = sectionType == TrackSectionType.JumpStart || sectionType == TrackSectionType.JumpMiddel || sectionType == TrackSectionType.Bumps;
             if (!whipAvailable) WhipUp();
             if (whipButton) whipButton.SetActive(whipAvailable && !hidden);
+            Debug.Log("[BUTTONS CONTROLLER] Section " + sectionType + (whipAvailable ? ": whip available." : "."));
         }
 
         public void HideButtons()

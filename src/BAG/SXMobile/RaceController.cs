@@ -44,14 +44,6 @@ namespace BAG.SXMobile
             }
         }
 
-        /// <summary>
-        /// Seconds since the opponent's start (0 before it).
-        /// </summary>
-        public float OpponentRaceTime
-        {
-            get { return opponentStartTime < 0 ? 0 : Mathf.Max(0, Time.time - opponentStartTime); }
-        }
-
         private RaceControlHub Hub { get { return Singleton<RaceControlHub>.Instance; } }
 
         public void Init()
