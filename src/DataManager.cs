@@ -30,14 +30,8 @@ public class DataManager : MonoBehaviour
 
     private void Awake()
     {
-        // The first instance lives for the whole session; the start scene's copy is dropped when it loads again.
-        if (Instance != null && Instance != this)
-        {
-            Destroy(this);
-            return;
-        }
+        // StartManager keeps this across scenes, and a new start scene's copy takes over.
         Instance = this;
-        DontDestroyOnLoad(gameObject);
     }
 
     #region Title data

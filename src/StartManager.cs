@@ -199,6 +199,11 @@ public class StartManager : MonoBehaviour
     {
         Debug.Log("[START MANAGER] Logged in, loading the game data...");
         LoadingDONE = false;
+        if (Instance == null)
+        {
+            Debug.LogError("[START MANAGER] No StartManager in this scene to load the game data.");
+            return;
+        }
         Instance.StartCoroutine(Instance.LoadingCoroutine());
     }
 
