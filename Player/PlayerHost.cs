@@ -376,6 +376,11 @@ public static class PlayerHost
         foreach (Transform child in c.transform)
             if (seen.Add(child.gameObject) && child.GetComponents<Text>().Length == 0)
                 sb.Append("\n  [").Append(child.gameObject.activeSelf ? "on " : "off").Append("] ").Append(child.name);
+        // Where the object stands and faces (when moved or turned), and what its Animators were told to play.
+        if (c.transform.position != Vector3.zero || c.transform.rotation != Quaternion.identity)
+            sb.Append("\n  position ").Append(c.transform.position).Append(" rotation ").Append(c.transform.eulerAngles);
+        foreach (var a in c.GetComponentsInChildren<Animator>(true))
+            if (EngineHost.AnimatorState(a) != null) sb.Append("\n  ").Append(Path(a.transform)).Append(" plays \"").Append(EngineHost.AnimatorState(a)).Append('"');
         return sb.ToString();
     }
 }

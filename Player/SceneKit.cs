@@ -293,4 +293,12 @@ public static partial class Scenes
         if (label != null) t.text = label;
         return go;
     }
+
+    /// <summary>A child holding the game's UITextLocalized (a Text the code refreshes by key).</summary>
+    static GameObject Loc(string name, GameObject parent)
+    {
+        var go = O(name, parent);
+        go.AddComponent(GameType("UITextLocalized"));
+        return go;
+    }
 }

@@ -10,7 +10,7 @@ using UnityEngine.UI;
 /// </summary>
 public static partial class Scenes
 {
-    public static readonly string[] Names = { "StartLoading", "MainMenu", "Matchmaking", "Loading", "Core", "EndGameNew", "Showroom" };
+    public static readonly string[] Names = { "StartLoading", "MainMenu", "Matchmaking", "Loading", "Core", "EndGameNew", "Showroom", "TrackEditor", "CurvyTests" };
 
     /// <summary>MenuNavigationManager keys (navPosition names + the "loading" overlay) and each panel's handler.</summary>
     static readonly string[,] Panels =
@@ -35,6 +35,8 @@ public static partial class Scenes
         Scene("Core", Core, false);
         Scene("EndGameNew", EndGameNew);
         Scene("Showroom", Showroom);
+        Scene("TrackEditor", TrackEditor, false);
+        Scene("CurvyTests", CurvyTests, false);
         ResourcePrefabs();
         foreach (var c in built) if (c != null) Fill(c);
         built.Clear();
@@ -64,8 +66,12 @@ public static partial class Scenes
         var card = Row("CardUpgrade", "NewCardAnimationHandler");
         E<Animation>(card);
         EngineHost.RegisterResource("Prefab/UI/CardUpgrade", card);
-        EngineHost.RegisterResource("Prefab/Store/Vip/IconVipGrid", Row("IconVipGrid", "TextVipGridPrefab"));
-        EngineHost.RegisterResource("Prefab/Store/Vip/TextVipGrid", Row("TextVipGrid", "TextVipGridPrefab"));
+        foreach (var cell in new[] { "IconVipGrid", "TextVipGrid" })
+        {
+            var p = Row(cell, "TextVipGridPrefab");
+            S(p, "TextVipGridPrefab", "VipCellText", Loc("VipCellText", p));
+            EngineHost.RegisterResource("Prefab/Store/Vip/" + cell, p);
+        }
         RacePrefabs();
     }
 
@@ -155,6 +161,19 @@ public static partial class Scenes
         FansPanel(panels["fans"]);
         TimePanel(panels["time"]);
         CareerPanels(panels["career"], panels["careerrace"]);
+        CratePanel(panels["crateopen"]);
+    }
+
+    /// <summary>The crate opening panel's two buttons, wired to its handler as in the inspector.</summary>
+    static void CratePanel(GameObject crate)
+    {
+        var h = C(crate, "CrateOpenHandler");
+        foreach (var b in new[] { "Open", "Continue" })
+        {
+            var btn = Btn("btn" + b, crate, b);
+            Wire(btn, h, "Btn" + b);
+            S(h, "btn" + b, btn);
+        }
     }
 
     static void MainPanel(GameObject main, GameObject rewards)
@@ -195,6 +214,7 @@ public static partial class Scenes
             {
                 var b = Btn(tab + "Btn" + i, panel);
                 A(b, "BtnStoreHandler");
+                S(b, "BtnStoreHandler", "Text", Loc("Info", b));
                 Kids(b, "BtnStoreHandler");
                 buttons.Add(b);
             }
@@ -204,11 +224,19 @@ public static partial class Scenes
         var nav = new List<GameObject>();
         foreach (var page in new[] { "Crate", "Energy", "Coins", "Bucks", "Vips", "Bundles" }) nav.Add(Btn("Tab" + page, shop, page));
         S(h, "NavigationButtonList", nav);
+        // Each tab's onClick calls CreateListShopItems with its page number, as wired in the inspector.
+        var tabClick = h == null ? null : h.GetType().GetMethod("CreateListShopItems");
+        for (int i = 0; i < nav.Count && tabClick != null; i++)
+        {
+            object[] page = { i };
+            nav[i].GetComponent<Button>().onClick.AddListener(() => tabClick.Invoke(h, page));
+        }
 
         var crates = O("CrateStore", shop, false, "CrateStoreHandler");
         S(crates, "CrateStoreHandler", "holder", O("holder", crates).transform);
         var crateBtn = Row("CrateBtn", "btnCrateHandler");
         if (crateBtn.transform.Find("btnInfo") == null) Btn("btnInfo", crateBtn, "Info");
+        if (crateBtn.transform.Find("Price") == null) S(crateBtn, "btnCrateHandler", "Price", Loc("Price", crateBtn));
         S(crates, "CrateStoreHandler", "prefab", crateBtn);
         S(crates, "CrateStoreHandler", "popUpPerc", O("PopUpPerc", shop, false, "PopUpPerc"));
         S(h, "crateStore", crates);
@@ -333,7 +361,10 @@ public static partial class Scenes
 
     static GameObject Card(string name, GameObject parent)
     {
-        return O(name, parent, true, "FansChallengeCardHandler");
+        // A faction card with its highlight (SetSelection switches it).
+        var card = O(name, parent, true, "FansChallengeCardHandler");
+        S(card, "FansChallengeCardHandler", "selection", new[] { O("selection", card, false) });
+        return card;
     }
 
     static void TimePanel(GameObject time)
@@ -478,8 +509,80 @@ public static partial class Scenes
 
     static void Showroom()
     {
+        // The crate sits on the turning scenery (MenuRotateAmbient), so a drag turns it; Instancer lines up the crates.
         var crate = O("CrateManager", null, true, "CrateManager");
         S(crate, "CrateManager", "bikeBuilder", O("BikeBuilder", crate, true, "BikeBuilder"));
-        O("Ambient", null, true, "MenuRotateAmbient");
+        var ambient = O("Ambient", null, true, "MenuRotateAmbient");
+        S(crate, "CrateManager", "CratePosition", ambient.transform);
+        var row = O("Instancer", null, true, "Instancer");
+        S(row, "Instancer", "prefabs", new[] { Resources.Load<GameObject>("crates/Crate01"), Resources.Load<GameObject>("crates/Crate02") });
+        S(row, "Instancer", "offset", new Vector3(2f, 0f, 0f));
+    }
+
+    // ------------------------------------------------------------------ prototype scenes (no scene of the game loads them)
+
+    /// <summary>
+    /// The tile-track prototype: TrackEditor builds start tile, the tiles of CoreGameplayData.TilesList and the end
+    /// tile, each placed at the previous one's end; the camera follows the bike (BikePoss) along the tiles' waypoints.
+    /// The bike rides a straight spline along the track, as the game's bike rides its spline.
+    /// </summary>
+    static void TrackEditor()
+    {
+        var list = GameType("CoreGameplayData")?.GetProperty("TilesList");
+        if (list != null) list.SetValue(null, new List<int> { 0, 1, 0 });   // nothing in src fills it: the level tried
+        var editor = O("TrackEditor", null, true, "TrackEditor");
+        S(editor, "TrackEditor", "StartTile", Tile("Start", 10, 0f, 5f));
+        S(editor, "TrackEditor", "EndTile", Tile("End", 10, 5f, 10f));
+        S(editor, "TrackEditor", "Tiles", new[] { Tile("Flat", 10, 5f), Tile("Jump", 20, 5f, 15f) });
+        S(editor, "TrackEditor", "Parent", editor.transform);
+        O("Main Camera", null, true, "CameraMoveWaypoint");
+        var bike = O("Bike", null, true, "BikePoss");
+        Ride(bike, 10f, new Vector3(0f, 0f, 0f), new Vector3(60f, 0f, 0f));   // 10 + 10 + 20 + 10 + 10: the track of the list
+    }
+
+    /// <summary>A tile prefab: start at its origin, end at x = length, camera waypoints at the given x (3 up, 10 back).</summary>
+    static GameObject Tile(string name, float length, params float[] waypoints)
+    {
+        bool made = !prefabs.ContainsKey(name) || prefabs[name] == null;
+        var tile = Pf(name, "TileHandler");
+        if (!made) return tile;
+        S(tile, "TileHandler", "StartPos", O("StartPos", tile));
+        var end = O("EndPos", tile);
+        end.transform.localPosition = new Vector3(length, 0f, 0f);
+        S(tile, "TileHandler", "EndPos", end);
+        var points = new List<GameObject>();
+        foreach (float x in waypoints)
+        {
+            var wp = O("Waypoint", tile);
+            wp.transform.localPosition = new Vector3(x, 3f, -10f);
+            points.Add(wp);
+        }
+        S(tile, "TileHandler", "Waypoint", points);
+        return tile;
+    }
+
+    /// <summary>A spline through the points, and a controller on go that plays along it at speed (as Curvy's PlayAutomatically).</summary>
+    static void Ride(GameObject go, float speed, params Vector3[] points)
+    {
+        var spline = O(go.name + "Spline").AddComponent<FluffyUnderware.Curvy.CurvySpline>();
+        spline.Interpolation = FluffyUnderware.Curvy.CurvyInterpolation.Linear;
+        for (int i = 0; i < points.Length; i++)
+        {
+            var cp = O("CP" + i, spline.gameObject);
+            cp.transform.position = points[i];
+            cp.AddComponent<FluffyUnderware.Curvy.CurvySplineSegment>();
+        }
+        var c = go.GetComponent<FluffyUnderware.Curvy.Controllers.SplineController>() ?? go.AddComponent<FluffyUnderware.Curvy.Controllers.SplineController>();
+        c.Spline = spline;
+        c.Speed = speed;
+        c.Play();
+    }
+
+    /// <summary>The Curvy test: _CurvyTestsController rides a spline and logs the segment and nearest point each frame.</summary>
+    static void CurvyTests()
+    {
+        var controller = O("CurvyTests", null, true, "_CurvyTestsController");
+        if (controller.GetComponent<FluffyUnderware.Curvy.Controllers.SplineController>() == null) return;
+        Ride(controller, 5f, new Vector3(0f, 0f, 0f), new Vector3(10f, 0f, 0f), new Vector3(20f, 5f, 0f), new Vector3(30f, 0f, 0f));
     }
 }

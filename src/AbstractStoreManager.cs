@@ -54,7 +54,7 @@ public abstract class AbstractStoreManager : UM_iTransactionObserver
     protected void PurchaseError()
     {
         UnityEngine.Debug.Log("[STORE MANAGER] purchaserError");
-        PopUpHandler.ActivatePopup("lbl_errcrate_title ", "lbl_errcrate_text", null, "lbl_errcrate_btn", null);
+        PopUpHandler.ActivatePopup("lbl_errcrate_title", "lbl_errcrate_text", null, "lbl_errcrate_btn", null);
         MenuNavigationManager.Instance.removeLoading();
         ClearVars();
     }

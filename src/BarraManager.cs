@@ -103,6 +103,9 @@ public class BarraManager : MonoBehaviour {
 
         if (PlayerData.Instance.en < PlayerData.enMax) 
         { 
+            // The server's recharge time counts down; when it is over the wallet is read again for the new unit.
+            PlayerData.enTimer -= Time.deltaTime;
+            if (PlayerData.enTimer <= 0 && PlayerData.InventoryReady) PlayerData.updateInventory();
             lbl_Energy_Next.text = "NEXT: " + UtilClass.GetTimerTo(PlayerData.enTimer, false, UtilClass.TimerFormat.CompactMS);
             EnergyNext.SetActive(true);
         }

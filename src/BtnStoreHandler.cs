@@ -11,7 +11,7 @@ public class BtnStoreHandler : MonoBehaviour
     public Image Icon;
     public Text Price;
     public Text Quantity;
-    public Text Text;
+    public UITextLocalized Text;
     public GameObject Discount;
     public Text DiscountText;
     public Image Currency;

@@ -16,7 +16,7 @@ public class CrateManager : MonoBehaviour
 
     public void InstantiateCrate(string IDCrate)
     {
-        crate = AssetBundles.AssetBundleManager.GetAsset<GameObject>(AssetBundles.AssetBundleManager.BundleCrates, IDCrate);
+        crate = Instantiate(AssetBundles.AssetBundleManager.GetAsset<GameObject>(AssetBundles.AssetBundleManager.BundleCrates, IDCrate));
         crate.transform.parent = CratePosition;
     }
 

@@ -154,7 +154,7 @@ public class FansChallengeHandler : MonoBehaviour
                       "'" + DateTime.UtcNow +
                       "' " + "'" + ch.challengeId +
                       "' status: " + "'" + ch.ChallengeStatus + "'." +
-                      "\nNext challenge is '" + FansChallengeManager.NextChallenge.challengeId + "'.");
+                      "\nNext challenge is '" + (next != null ? next.challengeId.ToString() : "none") + "'.");
         }
         else if (next != null)
         {
@@ -576,8 +576,8 @@ public class FansChallengeHandler : MonoBehaviour
     {
         for (int i = 0; i < factionCards.Length; i++)
         {
-            // Every card gets the same flag, which is true only when faction 1 is chosen.
-            factionCards[i].SetSelection(selection == 1);
+            // Each card is highlighted when its own faction (index + 1) is the chosen one.
+            factionCards[i].SetSelection(selection == i + 1);
         }
     }
 

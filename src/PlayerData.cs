@@ -263,6 +263,12 @@ public class PlayerData
     {
         //modificacion de actualizacion de dinero para ser usado por la nueva UI
         UpdateCurrency(result.VirtualCurrency);
+        // The energy's recharge (max and seconds to the next unit) for the top bar.
+        if (result.VirtualCurrencyRechargeTimes != null && result.VirtualCurrencyRechargeTimes.ContainsKey("EN"))
+        {
+            enMax = result.VirtualCurrencyRechargeTimes["EN"].RechargeMax;
+            enTimer = result.VirtualCurrencyRechargeTimes["EN"].SecondsToRecharge;
+        }
 
         Instance.PlayerUpgrades = new List<UpgradeCards>();
 

@@ -255,7 +255,7 @@ public class PlayerPanelHandler : MonoBehaviour
     /// </summary>
     public void SFXClick()
     {
-        if (PlayerPrefs.GetInt("sfx_volume") > 0)
+        if (PlayerPrefs.GetInt("sfx_volume", 1) > 0)
         {
             PlayerPrefs.SetInt("sfx_volume", 0);
             btn_SFX.sprite = SFXOff;
@@ -274,7 +274,7 @@ public class PlayerPanelHandler : MonoBehaviour
     public void MusicClick()
     {
         //comprabacion al botton, muestra en pantalla si el botton esta activado o desativado
-        if (PlayerPrefs.GetInt("music_volume") > 0)
+        if (PlayerPrefs.GetInt("music_volume", 1) > 0)
         {
             // se cambia la key en el playerpref
             PlayerPrefs.SetInt("music_volume", 0);

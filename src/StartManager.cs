@@ -71,6 +71,14 @@ public class StartManager : MonoBehaviour
         Instance = this;
         LoadingDONE = false;
 
+        // The tutorial race ends by loading this scene again (BikeController.GotoEndGame): after this login the
+        // paddock starts the dummy multiplayer race once.
+        if (TutorialManager.Tutorial)
+        {
+            TutorialManager.Tutorial = false;
+            TutorialManager.hookAfterTutorial = true;
+        }
+
         // Loading this scene again (RestartApplication, the end of the tutorial) brings fresh managers with
         // it: the ones kept from before are destroyed, and the new ones are kept instead.
         foreach (GameObject old in keptManagers)

@@ -255,6 +255,7 @@ public class StoreHandler : MonoBehaviour
                     // button after this method returns.
                     energyCdDoneText = tempData.text;
                     energyBtn = btnEnergyPrefab;
+                    energyCdText = comp.Text;
 
                     // Same check as Update: a ready button gets the listener, and a cooling one
                     // shows the countdown in its text slot with no listener.

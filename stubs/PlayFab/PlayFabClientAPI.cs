@@ -242,9 +242,9 @@ namespace PlayFab
         {
             Call("GetUserInventory", resultCallback, errorCallback, customData, true, () => new GetUserInventoryResult
             {
+                VirtualCurrencyRechargeTimes = PlayFabServer.Recharge(Me),
                 Inventory = Me["inventory"].ToObject<List<ItemInstance>>(),
-                VirtualCurrency = Me["vc"].ToObject<Dictionary<string, int>>(),
-                VirtualCurrencyRechargeTimes = new Dictionary<string, VirtualCurrencyRechargeTime>()
+                VirtualCurrency = Me["vc"].ToObject<Dictionary<string, int>>()
             });
         }
 
@@ -277,8 +277,8 @@ namespace PlayFab
                 var payload = new GetPlayerCombinedInfoResultPayload();
                 if (request.InfoRequestParameters != null && request.InfoRequestParameters.GetUserVirtualCurrency)
                 {
+                    payload.UserVirtualCurrencyRechargeTimes = PlayFabServer.Recharge(acc);
                     payload.UserVirtualCurrency = acc["vc"].ToObject<Dictionary<string, int>>();
-                    payload.UserVirtualCurrencyRechargeTimes = new Dictionary<string, VirtualCurrencyRechargeTime>();
                 }
                 return new GetPlayerCombinedInfoResult { PlayFabId = (string)acc["id"], InfoResultPayload = payload };
             });

@@ -206,11 +206,44 @@ namespace PlayFab
         public static int AddCurrency(JObject acc, string code, int amount)
         {
             if (code == null || !Currencies.Contains(code)) throw new Fail(PlayFabErrorCode.InvalidVirtualCurrency, "Invalid virtual currency: " + code);
+            Recharge(acc);
             int balance = (int)acc["vc"][code] + amount;
             if (balance < 0) throw new Fail(PlayFabErrorCode.InsufficientFunds, "Insufficient funds: " + code + " " + acc["vc"][code] + " < " + (-amount));
             acc["vc"][code] = balance;
             Changed();
+            Recharge(acc);
             return balance;
+        }
+
+        /// <summary>
+        /// Recharging currencies (title.json "rechargeCurrencies": {code: {"RechargeRate": per day, "RechargeMax"}}): below its
+        /// max a currency gains one unit every 86400/RechargeRate s, counted from acc "recharge"[code] (unix seconds). Answers
+        /// each one's recharge time, as GetUserInventory does.
+        /// </summary>
+        public static Dictionary<string, VirtualCurrencyRechargeTime> Recharge(JObject acc)
+        {
+            var times = new Dictionary<string, VirtualCurrencyRechargeTime>();
+            if (!(Title["rechargeCurrencies"] is JObject defs)) return times;
+            if (!(acc["recharge"] is JObject from)) acc["recharge"] = from = new JObject();
+            double now = (DateTime.UtcNow - DateTime.UnixEpoch).TotalSeconds;
+            foreach (var d in defs)
+            {
+                int max = (int)d.Value["RechargeMax"], balance = Balance(acc, d.Key);
+                double period = 86400.0 / (double)d.Value["RechargeRate"];
+                double? old = from[d.Key] == null ? (double?)null : (double)from[d.Key];
+                double start = old ?? now;
+                int gained = Math.Min(Math.Max(0, max - balance), (int)((now - start) / period));
+                double? next = balance + gained >= max ? (double?)null : start + gained * period;
+                if (gained > 0 || next != old)
+                {
+                    acc["vc"][d.Key] = balance + gained;
+                    if (next == null) from.Remove(d.Key); else from[d.Key] = next.Value;
+                    Changed();
+                }
+                double at = (next ?? now) + period;
+                times[d.Key] = new VirtualCurrencyRechargeTime { RechargeMax = max, RechargeTime = DateTime.UnixEpoch.AddSeconds(at), SecondsToRecharge = (int)Math.Ceiling(at - now) };
+            }
+            return times;
         }
 
         public static int Balance(JObject acc, string code) { var v = acc["vc"][code ?? ""]; return v == null ? 0 : (int)v; }
@@ -248,6 +281,13 @@ namespace PlayFab
             var vcs = ci["Bundle"] == null ? null : ci["Bundle"]["BundledVirtualCurrencies"] as JObject;
             if (vcs != null) foreach (var p in vcs) AddCurrency(me, p.Key, (int)p.Value);
             else GrantItem(me, productId, (string)ci["ItemClass"]);
+            // A bought bike also gets its level row (user data "playerBikeXp"), as the cloud scripts give a won bike.
+            if (vcs == null && ((string)ci["ItemClass"]).StartsWith("bike"))
+            {
+                var xp = JArray.Parse(GetData(me, "playerBikeXp") ?? "[]");
+                xp.Add(new JObject { ["ID"] = productId, ["bike_lvl"] = 1, ["spd_lvl"] = 0, ["acc_lvl"] = 0, ["grp_lvl"] = 0, ["upgradeEnd"] = 0 });
+                SetData(me, "playerBikeXp", xp.ToString(Formatting.None));
+            }
         }
 
         // ---- title data and catalog (data/title.json; title data changed by the server is kept in the state) ----

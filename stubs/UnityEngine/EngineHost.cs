@@ -86,5 +86,14 @@ namespace UnityEngine
         // Coroutines and invokes still pending (the Player runs frames until these settle).
         public static int PendingCoroutines { get { return Runtime.coroutines.FindAll(c => !c.m_Done).Count; } }
         public static int PendingInvokes { get { return Runtime.invokes.Count; } }
+        // A finger drag on the screen: one touch Moved by (dx, dy) pixels during the next frame (the Player's "EngineHost.Drag -30").
+        public static void Drag(float dx, float dy = 0f)
+        {
+            if (Input.m_Frame != Runtime.frame || Input.m_Generation != m_Generation) Input.m_Touches = new List<Touch>();
+            Input.m_Frame = Runtime.frame; Input.m_Generation = m_Generation;
+            Input.m_Touches.Add(new Touch { phase = TouchPhase.Moved, deltaPosition = new Vector2(dx, dy) });
+        }
+        // For the Player's show: the state an Animator was last told to play (null when none).
+        public static string AnimatorState(Animator a) { return a == null ? null : a.m_State; }
     }
 }

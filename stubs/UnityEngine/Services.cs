@@ -74,8 +74,16 @@ namespace UnityEngine
 
     public static class Input
     {
-        public static int touchCount { get { return 0; } }
-        public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }
+        // The touches of one frame, queued by the host (EngineHost.Drag) for the next frame it runs.
+        internal static List<Touch> m_Touches = new List<Touch>();
+        internal static int m_Frame, m_Generation;
+        static List<Touch> Current { get { return m_Frame == Runtime.frame && m_Generation == EngineHost.Generation ? m_Touches : new List<Touch>(); } }
+        public static int touchCount { get { return Current.Count; } }
+        public static Touch GetTouch(int index)
+        {
+            if (index < 0 || index >= Current.Count) throw new ArgumentException("Index out of bounds.");
+            return Current[index];
+        }
         public static Vector3 mousePosition { get { return Vector3.zero; } }
     }
 
