@@ -195,7 +195,7 @@ public class StartManager : MonoBehaviour
         Debug.Log("[START MANAGER] Logging in to Facebook.");
         pnlLogins.SetActive(false);
         pnlLoading.SetActive(true);
-        SA_FB.Login(OnFacebookLogin);
+        FacebookManager.Connect();
     }
     #endregion
 
