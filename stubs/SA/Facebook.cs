@@ -24,7 +24,7 @@ namespace SA.Facebook
         // No network: there is no picture address, and the picture is a blank texture.
         public void GetProfileURL(SA_FB_ProfileImageSize size, Action<string> callback)
         {
-            EngineHost.Post(() => callback(string.Empty));
+            EngineHost.Post(() => callback(new Uri(System.IO.Path.Combine(EngineHost.DataPath, "facebook-avatar.png")).AbsoluteUri));
         }
 
         public void GetProfileImage(SA_FB_ProfileImageSize size, Action<Texture2D> callback)

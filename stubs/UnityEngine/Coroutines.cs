@@ -73,8 +73,15 @@ namespace UnityEngine
         public WWW(string url)
         {
             this.url = url;
-            if (string.IsNullOrEmpty(url) || url.StartsWith("file:", StringComparison.OrdinalIgnoreCase)
-                || !Uri.IsWellFormedUriString(url, UriKind.Absolute))
+            if (!string.IsNullOrEmpty(url) && url.StartsWith("file:", StringComparison.OrdinalIgnoreCase))
+            {
+                string path = new Uri(url).LocalPath;
+                if (System.IO.File.Exists(path)) m_Bytes = System.IO.File.ReadAllBytes(path);
+                else m_Error = "Cannot read " + path;
+                m_Finished = true;
+                return;
+            }
+            if (string.IsNullOrEmpty(url) || !Uri.IsWellFormedUriString(url, UriKind.Absolute))
             {
                 m_Error = "Cannot connect to destination host";
                 m_Finished = true;
