@@ -18,6 +18,7 @@ public static class PlayerHost
     public const int QuietFrames = 10;  // frames with no pending server answer
 
     static List<Button> listed = new List<Button>();
+    static bool settle = true;
 
     /// <summary>Reads settings.json (beside the program; defaults when missing) into EngineHost.Settings.</summary>
     public static void LoadSettings(string path = null)
@@ -87,6 +88,9 @@ public static class PlayerHost
         line = (line ?? "").Trim();
         if (line.Length == 0 || line.StartsWith("#")) return "";
         var words = Split(line);
+        // "call X" taps as X does but lets no frame pass, to look at a screen that lives only a frame or two.
+        settle = words[0] != "call" || words.Count == 1;
+        if (!settle) words.RemoveAt(0);
         string cmd = words[0];
         try
         {
@@ -112,12 +116,12 @@ public static class PlayerHost
                 case "show":
                     return words.Count > 1 ? Show(words[1]) : "error: show Class";
                 case "help":
-                    return "Class.Method [args] | buttons | click N | show Class | frames N | settle | scene [Name] | quit";
+                    return "Class.Method [args] | buttons | click N | call (Class.Method or click N, no frames after) | show Class | frames N | settle | scene [Name] | quit";
             }
             int dot = cmd.LastIndexOf('.');
             if (dot <= 0) return "error: unknown command '" + cmd + "' (try help)";
             string result = Call(cmd.Substring(0, dot), cmd.Substring(dot + 1), words.Skip(1).ToList());
-            if (result.StartsWith("error")) return result;
+            if (result.StartsWith("error") || !settle) return result;
             int frames = Settle();
             return result + " (" + frames + " frames)" + SceneNote();
         }
@@ -328,6 +332,7 @@ public static class PlayerHost
         if (b == null || !b.gameObject.activeInHierarchy) return "error: button " + n + " is gone (type buttons)";
         string name = Path(b.transform);
         b.onClick.Invoke();
+        if (!settle) return "clicked " + name;
         int frames = Settle();
         listed.Clear();
         return "clicked " + name + " (" + frames + " frames)" + SceneNote();

@@ -263,6 +263,9 @@ public static partial class Scenes
         E<ScrollRect>(scroll).content = E<RectTransform>(holder);
         S(h, "listScroll", scroll);
         S(h, "BikeListHolder", holder);
+        // SnapTo scrolls the same list.
+        S(h, "scrollRect", scroll);
+        S(h, "contentPanel", holder);
         S(h, "BikeTupla", Row("BikeTupla", "TuplaBikeHandler"));
         var title = Row("BikeTitleTupla", null);
         E<Text>(O("Text", title));
@@ -445,12 +448,27 @@ public static partial class Scenes
         S(opp, "BikeBuilder", "type", "Opponent");
         S(hub, "RaceControlHub", "PlayerCtrl", player);
         S(hub, "RaceControlHub", "OpponentCtrl", opp);
-        O("GateHandler", null, true, "GateHandler");
+        var gate = O("GateHandler", null, true, "GateHandler");
+        S(gate, "GateHandler", "gates", new[] { E<Animator>(O("Gate", gate)) });
         var stage = O("EndGameStage", null, true, "EndGameStage");
         S(stage, "EndGameStage", "bikeBuilder", O("EndStageBike", stage, true, "BikeBuilder"));
         var pause = O("Pausa", null, true, "PausaManager");
-        S(pause, "PausaManager", "PausaPanel", O("PausaPanel", pause, false));
+        var pausePanel = O("PausaPanel", pause, false);
+        S(pause, "PausaManager", "PausaPanel", pausePanel);
+        var pm = C(pause, "PausaManager");
+        Wire(Btn("btnPause", pause, "Pause"), pm, "PauseBtn");
+        Wire(Btn("btnResume", pausePanel, "Resume"), pm, "PauseBtn");
+        Wire(Btn("btnHome", pausePanel, "Home"), pm, "HomeBtn");
         O("FlashFx", null, true, "FlashFx");
+        // The debug labels that read the race: each shows on its own Text.
+        foreach (var l in new[] { "_AccSpeedLabel", "_BoostValueLabel", "_TrackSectionTypeLabel" })
+        {
+            var label = O(l, null, true, l);
+            S(label, l, "label", E<Text>(label));
+        }
+        E<Rigidbody>(player);
+        S(O("BikeSpeedText", null, true, "BikeSpeedText"), "BikeSpeedText", "bike", player.transform);
+        O("FPSDisplay", null, true, "FPSDisplay");
     }
 
     static GameObject Bike(string name, string controllerType, object baseStats)
@@ -488,9 +506,12 @@ public static partial class Scenes
         var handle = O("BONE_HANDLE", root);
         O("IkTargetR", handle);
         O("IkTargetL", handle);
-        O("WheelFront", root, true, "WeelRotationHandler");
+        var front = O("WheelFront", root, true, "WeelRotationHandler");
         var rear = O("WheelRear", root, true, "WeelRotationHandler");
         S(rear, "WeelRotationHandler", "isDirtParticle", true);
+        // The wheels' spin at full speed, degrees per frame.
+        S(front, "WeelRotationHandler", "rotateDegreesPerSecond", new Vector3(30f, 0f, 0f));
+        S(rear, "WeelRotationHandler", "rotateDegreesPerSecond", new Vector3(30f, 0f, 0f));
         EngineHost.RegisterResource("RaceAssets/Bike", bike);
         var rider = Pf("RaceRider", "RiderIkSolver", "RiderMaterials");
         E<Animator>(rider);
@@ -502,8 +523,23 @@ public static partial class Scenes
     static void EndGameNew()
     {
         var end = O("EndGame", null, true, "EndGameHandlerExtended");
-        S(end, "EndGameHandlerExtended", "leaderboard", Board("Leaderboard", end, false));
-        S(end, "EndGameHandlerExtended", "LevelUpPanel", O("LevelUpPanel", end, false, "LevelUpHandler"));
+        var h = C(end, "EndGameHandlerExtended");
+        S(h, "leaderboard", Board("Leaderboard", end, false));
+        var lvlup = O("LevelUpPanel", end, false, "LevelUpHandler");
+        S(h, "LevelUpPanel", lvlup);
+        Wire(Btn("btnClose", lvlup, "Close"), C(lvlup, "LevelUpHandler"), "CloseClick");
+        // The result screen shows first: the step panels, Continue (until the server answers) and the
+        // per-race-type parts start hidden.
+        foreach (var f in new[] { "pnl_XP", "pnl_LVLUP", "pnl_RWD", "pnl_VIDEO", "pnl_AFTER", "pnl_LOOTBOX", "factionPointsPanel",
+                                  "pnl_dailymissions", "timeAttackObj", "TokenPrize", "btn_Preview", "btn_Discard" })
+            S(h, f, O(f, end, false));
+        var next = Btn("btn_Continue", end, "Continue", false);
+        S(h, "btn_Continue", next);
+        Wire(next, h, "ContinuePress");
+        Wire(Btn("btnVideo", (GameObject)Get(end, "EndGameHandlerExtended", "pnl_VIDEO"), "Watch video"), h, "WhatchVideo");
+        var replay = Btn("btnReplay", end);
+        S(h, "replayCost", replay.GetComponentInChildren<Text>());
+        Wire(replay, h, "ReplayPress");
         O("ColorScheme", null, true, "ColorSchemeHandler");
     }
 

@@ -671,7 +671,7 @@ public class EndGameHandlerExtended : MonoBehaviour {
 
                 float t_ms = CoreGameplayData.CurrentRaceData.goal_id * 1000;
                 int x_ms = (int)t_ms % 1000;
-                string t_Time = string.Format("{0}:{1:00}.{2:00}", t_min, t_sec, x_ms);
+                string t_Time = string.Format("{0}:{1:00}.{2:000}", t_min, t_sec, x_ms);
 
                 txt_timeAttack.text = t_Time;
                 left_bikelvl.text = PlayerBikeXpData.objectList[PlayerData.Instance.equippedBike].bike_lvl.ToString();

@@ -65,8 +65,10 @@ public class BikeScreenTests : GameTest
         Tap("BikeMenuHandler.ListSelect 2");
         string show = Show();
         // Six headers (450 and 250 of Stock, Legacy, Championship), each followed by a bike; ListSelect snaps to row 20.
-        Assert.Equal(6, show.Split('\n').Count(l => l.Contains("BikeListHolder/tupla/Text")));
-        Assert.Equal(15, show.Split('\n').Count(l => l.Contains("BikeListHolder/bike/Name")));
+        var rows = show.Split('\n').Where(l => l.Contains("BikeListHolder/tupla/Text") || l.Contains("BikeListHolder/bike/Name")).ToList();
+        Assert.Equal(21, rows.Count);
+        Assert.Equal(6, rows.Count(l => l.Contains("tupla")));
+        Assert.All(rows.Select((l, i) => i).Where(i => rows[i].Contains("tupla")), i => Assert.Contains("bike/Name", rows[i + 1]));
         Assert.Contains("RiderName: \"Marco Rossi\"", show);
         Assert.Contains("spd_lvl: \"<color=#d9f902ff>0</color> / 3\"", show);
         Assert.Contains("upgSpd/oneTxtPrice: \"100\"", show);

@@ -174,6 +174,8 @@ public class PlayerPanelTests : GameTest
         Tap("settle");
         Assert.True(Find<AchievementHandler>().collectPopup.gameObject.activeSelf);
         Assert.Equal(c1 + 100, PlayFabServer.Balance(Me, "C1"));
+        Click("CollectPopup/buttonPopUpPnl");
+        Assert.Equal(c1 + 100, PlayerData.Instance.curr1);
         rows = Find<AchievementHandler>().listHolder.GetComponentsInChildren<AchievementPrefab>();
         Assert.Equal("1/1", rows[1].lbl_progress.text);
         Assert.False(rows[1].btnCollect.gameObject.activeSelf);

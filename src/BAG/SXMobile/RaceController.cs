@@ -61,9 +61,8 @@ namespace BAG.SXMobile
 
         private IEnumerator StartRace()
         {
-            // The bikes' own Start runs first (AnimationHandler hands itself to its BikeController there).
-            yield return null;
-
+            // At once, before any Update: the race's labels read the bikes' stats every frame. (The engine audio
+            // waits for AnimationHandler.Start on its own.)
             Hub.PlayerCtrl.InitBike();
             if (withOpponent)
             {
