@@ -150,10 +150,11 @@ public static class PlayerHost
     {
         Type t = Scenes.GameType(name);
         if (t != null) return t;
+        // Besides the game's classes, only the engine's: a player cannot reach the server's or the billing stand-in's hooks.
         foreach (var a in AppDomain.CurrentDomain.GetAssemblies())
         {
             t = a.GetType(name, false) ?? a.GetType("UnityEngine." + name, false);
-            if (t != null) return t;
+            if (t != null && (t.Assembly == typeof(PlayerData).Assembly || (t.Namespace ?? "").StartsWith("UnityEngine"))) return t;
         }
         return null;
     }

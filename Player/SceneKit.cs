@@ -233,7 +233,7 @@ public static partial class Scenes
         if (target == null) return;
         var m = target.GetType().GetMethod(method, Type.EmptyTypes);
         if (m == null) { Missing(target.GetType().Name + "." + method); return; }
-        E<UnityEngine.UI.Button>(button).onClick.AddListener(() => m.Invoke(target, null));
+        E<UnityEngine.UI.Button>(button).onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), target, m));
     }
 
     /// <summary>A [Serializable] class value (BikeMenuHandler.UpgradeTupla, ...) with its objects as children of holder.</summary>

@@ -285,6 +285,7 @@ public static partial class Scenes
         var skin = O("Skin", skins, true, "SkinPrefabHandler");
         E<RectTransform>(skin);
         Kids(skin, "SkinPrefabHandler");
+        Wire(((Component)Get(skin, "SkinPrefabHandler", "button")).gameObject, C(skin, "SkinPrefabHandler"), "Select");
         S(h, "skinContentHolder", skins.transform);
         foreach (var u in new[] { "upgSpd", "upgAcc", "upgGrp" })
             S(h, u, Ser(GameType("BikeMenuHandler.UpgradeTupla"), O(u, bike)));
@@ -537,8 +538,8 @@ public static partial class Scenes
         S(h, "btn_Continue", next);
         Wire(next, h, "ContinuePress");
         Wire(Btn("btnVideo", (GameObject)Get(end, "EndGameHandlerExtended", "pnl_VIDEO"), "Watch video"), h, "WhatchVideo");
-        var replay = Btn("btnReplay", end);
-        S(h, "replayCost", replay.GetComponentInChildren<Text>());
+        var replay = Btn("btnReplay", end, "Replay");
+        S(h, "replayCost", E<Text>(O("replayCost", replay)));
         Wire(replay, h, "ReplayPress");
         O("ColorScheme", null, true, "ColorSchemeHandler");
     }

@@ -12,10 +12,15 @@ namespace UnityEngine.Events
     {
         internal List<Delegate> m_Calls = new List<Delegate>();
         public void RemoveAllListeners() { m_Calls.Clear(); }
-        internal UnityEventBase CloneEvent()
+        // A listener on an object inside the cloned hierarchy calls the clone's copy, as a wired button does in the engine.
+        internal UnityEventBase CloneEvent(Dictionary<object, object> map)
         {
             var e = (UnityEventBase)Activator.CreateInstance(GetType(), true);
-            e.m_Calls = new List<Delegate>(m_Calls);
+            foreach (var d in m_Calls)
+            {
+                object t;
+                e.m_Calls.Add(d.Target != null && map.TryGetValue(d.Target, out t) ? Delegate.CreateDelegate(d.GetType(), t, d.Method) : d);
+            }
             return e;
         }
     }

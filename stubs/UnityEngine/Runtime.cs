@@ -435,7 +435,7 @@ namespace UnityEngine
         {
             if (v == null) return null;
             if (v is Object) { object m; return map.TryGetValue(v, out m) ? m : v; }
-            if (v is UnityEventBase) return ((UnityEventBase)v).CloneEvent();
+            if (v is UnityEventBase) return ((UnityEventBase)v).CloneEvent(map);
             var a = v as Array;
             if (a != null && a.Rank == 1)
             {
