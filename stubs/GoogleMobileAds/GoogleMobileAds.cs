@@ -24,17 +24,17 @@ namespace GoogleMobileAds.Api
         public double Amount { get; set; }
     }
 
-    public class RewardedAd
+    /// <summary>What both ad kinds do: load on the next frame, show once loaded, close on the next frame.</summary>
+    public abstract class Ad
     {
         readonly string adUnitId;
         bool loaded;
 
         public event EventHandler<EventArgs> OnAdLoaded;
         public event EventHandler<AdErrorEventArgs> OnAdFailedToLoad;
-        public event EventHandler<Reward> OnUserEarnedReward;
         public event EventHandler<EventArgs> OnAdClosed;
 
-        public RewardedAd(string adUnitId) { this.adUnitId = adUnitId; }
+        protected Ad(string adUnitId) { this.adUnitId = adUnitId; }
 
         public void LoadAd(AdRequest request)
         {
@@ -49,47 +49,35 @@ namespace GoogleMobileAds.Api
 
         public void Show()
         {
-            if (!loaded) { Debug.Log("[GoogleMobileAds] Rewarded ad not loaded: " + adUnitId); return; }
+            if (!loaded) { Debug.Log("[GoogleMobileAds] Ad not loaded: " + adUnitId); return; }
             loaded = false;
-            Debug.Log("[GoogleMobileAds] Rewarded ad shown: " + adUnitId);
+            Debug.Log("[GoogleMobileAds] " + GetType().Name + " shown: " + adUnitId);
             EngineHost.Post(() =>
             {
-                if (OnUserEarnedReward != null) OnUserEarnedReward(this, new Reward { Type = "reward", Amount = 1 });
+                Watched();
                 if (OnAdClosed != null) OnAdClosed(this, EventArgs.Empty);
             });
         }
-    }
 
-    public class InterstitialAd
-    {
-        readonly string adUnitId;
-        bool loaded;
-
-        public event EventHandler<EventArgs> OnAdLoaded;
-        public event EventHandler<AdErrorEventArgs> OnAdFailedToLoad;
-        public event EventHandler<EventArgs> OnAdClosed;
-
-        public InterstitialAd(string adUnitId) { this.adUnitId = adUnitId; }
-
-        public void LoadAd(AdRequest request)
-        {
-            EngineHost.Post(() =>
-            {
-                loaded = true;
-                if (OnAdLoaded != null) OnAdLoaded(this, EventArgs.Empty);
-            });
-        }
-
-        public bool IsLoaded() { return loaded; }
-
-        public void Show()
-        {
-            if (!loaded) { Debug.Log("[GoogleMobileAds] Interstitial not loaded: " + adUnitId); return; }
-            loaded = false;
-            Debug.Log("[GoogleMobileAds] Interstitial shown: " + adUnitId);
-            EngineHost.Post(() => { if (OnAdClosed != null) OnAdClosed(this, EventArgs.Empty); });
-        }
+        protected virtual void Watched() { }
 
         public void Destroy() { loaded = false; }
+    }
+
+    public class RewardedAd : Ad
+    {
+        public event EventHandler<Reward> OnUserEarnedReward;
+
+        public RewardedAd(string adUnitId) : base(adUnitId) { }
+
+        protected override void Watched()
+        {
+            if (OnUserEarnedReward != null) OnUserEarnedReward(this, new Reward { Type = "reward", Amount = 1 });
+        }
+    }
+
+    public class InterstitialAd : Ad
+    {
+        public InterstitialAd(string adUnitId) : base(adUnitId) { }
     }
 }

@@ -9,7 +9,6 @@ using Xunit;
 public class BikeScreenTests : GameTest
 {
     BikeMenuHandler Bike { get { return Find<BikeMenuHandler>(); } }
-    static JObject Me { get { return PlayFabServer.Account(PlayFabServer.CurrentPlayFabId); } }
 
     string Show() { return Tap("show BikeMenuHandler"); }
 

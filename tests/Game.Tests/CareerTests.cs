@@ -9,7 +9,6 @@ using Xunit;
 /// <summary>Career (J39-J41) and the loading screen (J64).</summary>
 public class CareerTests : GameTest
 {
-    static JObject Me { get { return PlayFabServer.Account(PlayFabServer.CurrentPlayFabId); } }
 
     int ButtonIndex(string path, string text)
     {

@@ -8,7 +8,6 @@ using Xunit;
 /// <summary>Crates and lootbox slots (J36-J38): the slots on the paddock, unlocking, paying, opening.</summary>
 public class CrateTests : GameTest
 {
-    static JObject Me { get { return PlayFabServer.Account(PlayFabServer.CurrentPlayFabId); } }
 
     static JArray Boxes()
     {

@@ -6,7 +6,6 @@ using Xunit;
 
 public class FansTests : GameTest
 {
-    static JObject Me { get { return PlayFabServer.Account(PlayFabServer.CurrentPlayFabId); } }
 
     void Click(string label)
     {

@@ -52,6 +52,9 @@ public abstract class GameTest : IDisposable
 
     protected static string Scene { get { return SceneManager.GetActiveScene().name; } }
 
+    /// <summary>The logged-in player's account on the server stand-in.</summary>
+    protected static Newtonsoft.Json.Linq.JObject Me { get { return PlayFab.PlayFabServer.Account(PlayFab.PlayFabServer.CurrentPlayFabId); } }
+
     protected static bool Logged(string text)
     {
         return EngineHost.Log.Any(l => l.Contains(text));

@@ -10,7 +10,6 @@ public class PlayerPanelTests : GameTest
 {
     const string FbUser = "100000000000001", FbName = "Local Player"; // the sign-in stand-in's user (Player settings)
 
-    static JObject Me { get { return PlayFabServer.Account(PlayFabServer.CurrentPlayFabId); } }
 
     static bool Loading { get { return MenuNavigationManager.Instance.MenuPanelDictionary["loading"].activeSelf; } }
 

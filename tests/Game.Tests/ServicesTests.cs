@@ -26,9 +26,8 @@ public class ServicesTests : GameTest
         Tap("settle");
 
         Assert.Equal(3, PlayerData.Instance.level);
-        var me = PlayFabServer.Account(PlayFabServer.CurrentPlayFabId);
-        Assert.Equal("3", PlayFabServer.GetData(me, "playerlevel"));
-        Assert.Equal("5", PlayFabServer.GetData(me, "xp"));
+        Assert.Equal("3", PlayFabServer.GetData(Me, "playerlevel"));
+        Assert.Equal("5", PlayFabServer.GetData(Me, "xp"));
     }
 
     [Fact]

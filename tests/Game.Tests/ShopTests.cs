@@ -9,7 +9,6 @@ using Xunit;
 /// <summary>The shop, purchases and VIP (J26-J35).</summary>
 public class ShopTests : GameTest
 {
-    static JObject Me { get { return PlayFabServer.Account(PlayFabServer.CurrentPlayFabId); } }
 
     static int Balance(string code) { return PlayFabServer.Balance(Me, code); }
 
