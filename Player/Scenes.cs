@@ -460,7 +460,8 @@ public static partial class Scenes
         Wire(Btn("btnPause", pause, "Pause"), pm, "PauseBtn");
         Wire(Btn("btnResume", pausePanel, "Resume"), pm, "PauseBtn");
         Wire(Btn("btnHome", pausePanel, "Home"), pm, "HomeBtn");
-        O("FlashFx", null, true, "FlashFx");
+        // The crowd's photo flashes (each keeps itself or not at start).
+        for (int i = 0; i < 4; i++) O("FlashFx" + i, null, true, "FlashFx");
         // The debug labels that read the race: each shows on its own Text.
         foreach (var l in new[] { "_AccSpeedLabel", "_BoostValueLabel", "_TrackSectionTypeLabel" })
         {

@@ -23,7 +23,22 @@ public abstract class GameTest : IDisposable
         PlayFab.PlayFabServer.PaidReceipts.Clear();
         SA.Facebook.SA_FB.TestFriends.Clear();
         SA.Facebook.SA_FB.CancelNextLogin = false;
+        Launch();
         PlayerHost.Start("StartLoading", Folder);
+    }
+
+    /// <summary>
+    /// A new install is a new process on a phone: the game's static state that outlives a scene starts as at launch.
+    /// </summary>
+    static void Launch()
+    {
+        StartManager.justStarted = true;
+        StartManager.bundleShow = false;
+        TimerManager.instance = new TimerManager();
+        DailyQuestRewardChecker.dailyQuests = new DailyQuestList();
+        LootboxHandler.playerLootboxes.Clear();
+        LootboxHandler.maxLootboxes = 2;
+        EndGameHandlerExtended.adCounterSingle = EndGameHandlerExtended.adCounterMulti = 0;
     }
 
     static string DataFolder([CallerFilePath] string source = "")

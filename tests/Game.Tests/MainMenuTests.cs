@@ -7,14 +7,6 @@ using Xunit;
 
 public class MainMenuTests : GameTest
 {
-    public MainMenuTests()
-    {
-        // A new app process: the fixture keeps the game's static state between tests.
-        StartManager.justStarted = true;
-        StartManager.bundleShow = false;
-        TimerManager.instance = new TimerManager();
-    }
-
     static Newtonsoft.Json.Linq.JObject Account { get { return PlayFabServer.Account(PlayerData.Instance.playerId); } }
 
     static GameObject Panel(string key) { return EngineHost.AllObjects.First(g => g != null && g.name == "Panel_" + key); }

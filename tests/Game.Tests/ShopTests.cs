@@ -86,6 +86,7 @@ public class ShopTests : GameTest
         Assert.Equal(c1 + 1000, PlayerData.Instance.curr1);
 
         // A second start in the same process: the store manager and billing client it keeps still answer.
+        StartManager.bundleShow = true;                               // the bundle offer would open the shop first
         Restart();
         LoginAsGuest();
         Tap("BarraManager.CoinClick");
@@ -161,7 +162,6 @@ public class ShopTests : GameTest
     [Fact]
     public void BundleOfferOpensTheShopOnceAfterTheDailyReward()
     {
-        StartManager.bundleShow = false;                              // a fresh app: the offer was not pushed yet
         LoginAsGuest();
         Assert.StartsWith("- ", Find<PaddockHandler>().timerBundlePackText.text);
         Assert.False(Find<StoreHandler>().gameObject.activeInHierarchy);
