@@ -39,6 +39,7 @@ public abstract class GameTest : IDisposable
         LootboxHandler.playerLootboxes.Clear();
         LootboxHandler.maxLootboxes = 2;
         EndGameHandlerExtended.adCounterSingle = EndGameHandlerExtended.adCounterMulti = 0;
+        NavigationDataManager.OverrideNavigation = false;
     }
 
     static string DataFolder([CallerFilePath] string source = "")
