@@ -25,12 +25,6 @@ public class BikeScreenTests : GameTest
     }
 
     /// <summary>Taps the listed button whose text is that.</summary>
-    void Click(string text)
-    {
-        var line = Tap("buttons").Split('\n').First(l => l.Contains("\"" + text + "\""));
-        Tap("click " + line.Split(':')[0]);
-    }
-
     /// <summary>A guest whose server state a test sets through the server stand-in's host hooks, then a second start.</summary>
     void Guest(Action<JObject> arrange)
     {
@@ -73,7 +67,7 @@ public class BikeScreenTests : GameTest
         Assert.Contains("upgSpd/oneTxtPrice: \"100\"", show);
         Assert.Contains("[off] BuyBikeBtn", show);
 
-        Click("Chris Lane");
+        ClickText("Chris Lane");
         show = Show();
         Assert.Contains("RiderName: \"Chris Lane\"", show);
         Assert.Contains("BikeModel: \"250 SX-F\"", show);
@@ -88,7 +82,7 @@ public class BikeScreenTests : GameTest
     public void EquipAnOwnedBikeIsSavedAndShownInTheBarAndPaddock()
     {
         Guest(acc => { PlayFabServer.GrantItem(acc, "m_02"); SetXp(acc, "[" + Row("m_00", 1, 0) + "," + Row("m_02", 3, 0) + "]"); });
-        Click("Ryan Clark");
+        ClickText("Ryan Clark");
         Assert.Contains("[on ] EcquipBikeBtn", Show());
         Tap("BikeMenuHandler.EcquipBikeClick");
         Left();
@@ -217,8 +211,8 @@ public class BikeScreenTests : GameTest
     {
         LoginAsGuest();
         Tap("PaddockHandler.GotoBike");
-        Click("Chris Lane");
-        Click("0.00");
+        ClickText("Chris Lane");
+        ClickText("0.00");
         Assert.True(Logged("[STORE] Failed"));
         Assert.Contains(LocalizedString.GetText("lbl_errcrate_text"), Tap("show PopUpHandler"));
         Tap("PopUpHandler.Btn1Click");
@@ -226,7 +220,7 @@ public class BikeScreenTests : GameTest
         Assert.Contains("[on ] BuyBikeBtn", Show());
 
         SA.CrossPlatform.InApp.BillingTestHooks.ApproveNextPurchase("m_14");
-        Click("0.00");
+        ClickText("0.00");
         Assert.NotNull(PlayFabServer.FindItem(Me, "ItemId", "m_14"));
         Assert.NotNull(Xp("m_14"));
         string show = Show();
@@ -251,8 +245,8 @@ public class BikeScreenTests : GameTest
         Assert.Equal(StoreHandler.StorePage.Coins, StoreHandler.landingPage);
 
         Tap("PaddockHandler.GotoBike");
-        Click("Ryan Clark");                              // a crate-only bike
-        Click(LocalizedString.GetText("lbl_buy_crate"));
+        ClickText("Ryan Clark");                              // a crate-only bike
+        ClickText(LocalizedString.GetText("lbl_buy_crate"));
         Assert.True(Find<StoreHandler>().gameObject.activeInHierarchy);
     }
 }

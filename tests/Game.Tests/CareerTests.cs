@@ -10,19 +10,6 @@ using Xunit;
 public class CareerTests : GameTest
 {
 
-    int ButtonIndex(string path, string text)
-    {
-        string[] lines = Tap("buttons").Split('\n');
-        int i = Array.FindIndex(lines, l => l.Contains(path) && l.Contains(text));
-        Assert.True(i >= 0, path + " " + text + " not in:\n" + string.Join("\n", lines));
-        return i + 1;
-    }
-
-    string Click(string path, string text = "")
-    {
-        return Tap("click " + ButtonIndex(path, text));
-    }
-
     /// <summary>Taps a race button and stops on the loading screen's first frame (the next one loads Core).</summary>
     LoadingHandler TapIntoLoading(string raceType)
     {

@@ -15,14 +15,6 @@ public class CrateTests : GameTest
     }
 
     /// <summary>Taps the first listed button whose line holds path (and text).</summary>
-    string Click(string path, string text = "")
-    {
-        string[] lines = Tap("buttons").Split('\n');
-        int i = Array.FindIndex(lines, l => l.Contains(path) && l.Contains(text));
-        Assert.True(i >= 0, path + " not in:\n" + string.Join("\n", lines));
-        return Tap("click " + (i + 1));
-    }
-
     static int UnlockNowPrice(string lootboxId)
     {
         var row = LootboxData.objectList[lootboxId];

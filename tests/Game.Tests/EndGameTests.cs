@@ -51,7 +51,7 @@ public class EndGameTests : GameTest
         Assert.Contains("RewardText: \"+50\"", shown);                                  // a defeat's reward
 
         // A goal-time race: the goal with its milliseconds in three digits (83.05 s was shown as "1:23.50"), no opponent.
-        for (int i = 0; i < 5 && Scene == "EndGameNew"; i++) Click("Continue");
+        for (int i = 0; i < 5 && Scene == "EndGameNew"; i++) ClickText("Continue");
         SinglePlayerRacesData.objectList[2].goal_id = 83.05f;                           // the table as the game reads it
         CareerRace("Time attack");
         Hold();
@@ -94,7 +94,7 @@ public class EndGameTests : GameTest
         string shown = Results();
         Assert.Contains("Champ_name: \"Time Challenge\"", shown);
         Assert.Contains("Leaderboard/content/leaderboardPrefab(Clone)/scoreText: \"" + UtilClass.FloatTimeToString(CoreGameplayData.raceTime) + "\"", shown);
-        Click("Continue");
+        ClickText("Continue");
         Assert.Equal("MainMenu", Scene);
     }
 
@@ -109,7 +109,7 @@ public class EndGameTests : GameTest
         LoginAsGuest();
         CareerRace("Sprint");
         Ride(4);
-        Click("Continue");
+        ClickText("Continue");
         string shown = Results();
         Assert.Contains("[on ] pnl_XP", shown);
         Assert.Contains("XpNumber: \"+50\"", shown);
@@ -119,13 +119,13 @@ public class EndGameTests : GameTest
         Assert.Contains("LevelHolder: \"2\"", Tap("show LevelUpHandler"));
         Assert.Equal(1f, Find<EndGameHandlerExtended>().XpBar.fillAmount);
         Assert.Equal("2", PlayFabServer.GetData(Me, "playerlevel"));
-        Click("Close");
+        ClickText("Close");
         Assert.False(On("LevelUpPanel"));
-        Click("Continue");
+        ClickText("Continue");
         Assert.Contains("[on ] pnl_RWD", Results());
-        Click("Continue");
+        ClickText("Continue");
         Assert.Contains("[on ] pnl_VIDEO", Results());
-        Click("Continue");
+        ClickText("Continue");
         Assert.Equal("MainMenu", Scene);
         Assert.Equal(2, PlayerData.Instance.level);
         Assert.True(On("Panel_career"));
@@ -139,8 +139,8 @@ public class EndGameTests : GameTest
         int coins = PlayFabServer.Balance(Me, "C1");
         CareerRace("Sprint");
         Hold();
-        for (int i = 0; i < 3; i++) Click("Continue");
-        Click("Watch video");
+        for (int i = 0; i < 3; i++) ClickText("Continue");
+        ClickText("Watch video");
         string shown = Results();
         Assert.Contains("[on ] pnl_AFTER", shown);
         Assert.Contains("Reward_After: \"+100\"", shown);
@@ -154,7 +154,7 @@ public class EndGameTests : GameTest
         CareerRace("Sprint");
         Hold();
         int energy = PlayFabServer.Balance(Me, "EN");
-        Click("Replay");
+        ClickText("Replay");
         Assert.Equal("Core", Scene);
         Assert.Equal(energy - 1, PlayFabServer.Balance(Me, "EN"));
         Hold();
@@ -162,7 +162,7 @@ public class EndGameTests : GameTest
         // The server's balance emptied, then read by the game's own refresh.
         PlayFabServer.AddCurrency(Me, "EN", 1 - energy);
         Tap("PlayfabManager.getUserCurrency");
-        Click("Replay");
+        ClickText("Replay");
         Assert.Contains("lbl_title: \"Not enough energy\"", Tap("show PopUpHandler"));
         Assert.Equal("EndGameNew", Scene);
         Assert.Equal(0, PlayFabServer.Balance(Me, "EN"));
@@ -195,11 +195,11 @@ public class EndGameTests : GameTest
 
         // A crate won: a new slot, then its panel after the rewards.
         Assert.Equal(1, LootboxHandler.playerLootboxes.CountValids());
-        Click("Continue");
-        Click("Continue");
-        Click("Continue");
+        ClickText("Continue");
+        ClickText("Continue");
+        ClickText("Continue");
         Assert.Contains("[on ] pnl_LOOTBOX", Results());
-        Click("Continue");
+        ClickText("Continue");
         Assert.Equal("MainMenu", Scene);
         Assert.True(On("Panel_multiplayer"));
     }
@@ -244,10 +244,10 @@ public class EndGameTests : GameTest
         Assert.Contains("factionPointsText: \"+10\"", shown);
         Assert.Equal(10, PlayFabServer.GetStat(Me, "fans_challenge"));
         Assert.Equal(bucks + 20, PlayFabServer.Balance(Me, "C2"));
-        Click("Continue");
-        Click("Continue");
+        ClickText("Continue");
+        ClickText("Continue");
         Assert.Contains("[on ] factionPointsPanel", Results());
-        Click("Continue");
+        ClickText("Continue");
         Assert.Equal("MainMenu", Scene);
     }
 
@@ -259,7 +259,7 @@ public class EndGameTests : GameTest
         foreach (var answer in new[] { "Later", "No, thanks" })
         {
             UtilityTimes.SetCounter("racesreview", 4);
-            if (Scene == "EndGameNew") Click("Replay"); else CareerRace("Sprint");
+            if (Scene == "EndGameNew") ClickText("Replay"); else CareerRace("Sprint");
             Mark();
             Hold();
             Assert.Contains("lbl_title: \"Enjoying the game?\"", Tap("show PopUpHandler"));
@@ -270,12 +270,12 @@ public class EndGameTests : GameTest
 
         // Refused review_asks (2) times: never asked again, and interstitials begin, one every 3 races.
         UtilityTimes.SetCounter("racesreview", 4);
-        Click("Replay");
+        ClickText("Replay");
         Mark();
         Hold();
         Assert.DoesNotContain(PlayerHost.ActiveButtons(), b => PlayerHost.Path(b.transform).StartsWith("PopUpHandler"));
         Assert.True(Logged("Showing interstitial."));
-        Click("Replay");
+        ClickText("Replay");
         Mark();
         Hold();
         Assert.True(Logged("Do not show interstitial, counter at: 2"));

@@ -7,12 +7,6 @@ using Xunit;
 public class FansTests : GameTest
 {
 
-    void Click(string label)
-    {
-        string line = Tap("buttons").Split('\n').First(l => l.Contains("\"" + label + "\""));
-        Tap("click " + line.Split(':')[0]);
-    }
-
     static bool Loading { get { return MenuNavigationManager.Instance.MenuPanelDictionary["loading"].activeSelf; } }
 
     /// <summary>Server state: another player with a fans score and a replay on every fans track, to be matched against.</summary>
@@ -142,7 +136,7 @@ public class FansTests : GameTest
         Assert.Contains("[on ] btnRedeemReward", show);
         Tap("FansChallengeHandler.BtnRedeemReward");
         Assert.Contains("lbl_text: \"+20 Reward collected.\"", Tap("show PopUpHandler"));
-        Click("Collect");
+        ClickText("Collect");
         Assert.Equal(70, PlayerData.Instance.curr2);
 
         Tap("FansChallengeHandler.BtnRedeemReward");

@@ -54,11 +54,32 @@ public abstract class GameTest : IDisposable
         PlayerHost.Start(firstScene, Folder);
     }
 
-    protected string Tap(string line)
+    public static string Tap(string line)
     {
         string output = PlayerHost.Run(line);
         Assert.False(output.StartsWith("error"), line + " -> " + output);
         return output;
+    }
+
+    /// <summary>The number `buttons` gives the first active button whose line holds path and text.</summary>
+    protected static int ButtonIndex(string path, string text = "")
+    {
+        string[] lines = Tap("buttons").Split('\n');
+        int i = Array.FindIndex(lines, l => l.Contains(path) && l.Contains(text));
+        Assert.True(i >= 0, path + " " + text + " not in:\n" + string.Join("\n", lines));
+        return i + 1;
+    }
+
+    /// <summary>Taps the first active button whose `buttons` line holds path and text.</summary>
+    protected static string Click(string path, string text = "")
+    {
+        return Tap("click " + ButtonIndex(path, text));
+    }
+
+    /// <summary>Taps the active button whose own text is text (`buttons` shows it in quotes).</summary>
+    public static string ClickText(string text)
+    {
+        return Click("\"" + text + "\"");
     }
 
     protected T Find<T>() where T : Component
@@ -66,7 +87,7 @@ public abstract class GameTest : IDisposable
         return (T)PlayerHost.Find(typeof(T));
     }
 
-    protected static string Scene { get { return SceneManager.GetActiveScene().name; } }
+    public static string Scene { get { return SceneManager.GetActiveScene().name; } }
 
     /// <summary>The logged-in player's account on the server stand-in.</summary>
     protected static Newtonsoft.Json.Linq.JObject Me { get { return PlayFab.PlayFabServer.Account(PlayFab.PlayFabServer.CurrentPlayFabId); } }

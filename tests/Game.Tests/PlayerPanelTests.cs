@@ -13,12 +13,6 @@ public class PlayerPanelTests : GameTest
 
     static bool Loading { get { return MenuNavigationManager.Instance.MenuPanelDictionary["loading"].activeSelf; } }
 
-    void Click(string label)
-    {
-        string line = Tap("buttons").Split('\n').First(l => l.Contains(label));
-        Tap("click " + line.Split(':')[0]);
-    }
-
     PlayerPanelHandler Panel()
     {
         LoginAsGuest();

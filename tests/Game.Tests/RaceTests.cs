@@ -14,29 +14,13 @@ static class Racing
 {
     static int seen;
 
-    public static string Do(string line)
-    {
-        string output = PlayerHost.Run(line);
-        Assert.False(output.StartsWith("error"), line + " -> " + output);
-        return output;
-    }
-
-    static string Scene { get { return SceneManager.GetActiveScene().name; } }
-
-    /// <summary>Taps the active button whose text starts with text.</summary>
-    public static void Click(string text)
-    {
-        var line = Do("buttons").Split('\n').First(l => l.Contains("\"" + text));
-        Do("click " + line.Split(':')[0]);
-    }
-
     /// <summary>From MainMenu: career, the first city, the race button of that type; through Loading to Core.</summary>
     public static void CareerRace(string raceType)
     {
-        Do("PaddockHandler.GotoCareer");
-        Click("Anaheim");
-        Click(raceType);
-        Assert.Equal("Core", Scene);
+        GameTest.Tap("PaddockHandler.GotoCareer");
+        GameTest.ClickText("Anaheim");
+        GameTest.ClickText(raceType);
+        Assert.Equal("Core", GameTest.Scene);
         Mark();
     }
 
@@ -56,7 +40,7 @@ static class Racing
     }
 
     /// <summary>A touch on a race button, with no frame passing (as fast as a thumb).</summary>
-    public static void Touch(string method) { Do("call ButtonsController." + method); }
+    public static void Touch(string method) { GameTest.Tap("call ButtonsController." + method); }
 
     /// <summary>
     /// Rides as a player who watches the sections and touches `late` frames after each shows: throttle at the start,
@@ -87,8 +71,8 @@ static class Racing
     public static void ToResults()
     {
         Until("Race ended");
-        Do("settle");
-        Assert.Equal("EndGameNew", Scene);
+        GameTest.Tap("settle");
+        Assert.Equal("EndGameNew", GameTest.Scene);
     }
 }
 
@@ -249,15 +233,15 @@ public class RaceTests : GameTest
     public void PauseShowsThePanelWhileTheRaceGoesOnAndHomeLeavesIt()
     {
         StartCareerRace("Sprint");
-        Click("Pause");
+        ClickText("Pause");
         Assert.Contains("[on ] PausaPanel", Tap("show PausaManager"));
         float time = RaceControlHub.Instance.RaceCtrl.RaceTime;
         Tap("frames 30");
         Assert.True(RaceControlHub.Instance.RaceCtrl.RaceTime > time);
-        Click("Resume");
+        ClickText("Resume");
         Assert.Contains("[off] PausaPanel", Tap("show PausaManager"));
-        Click("Pause");
-        Click("Home");
+        ClickText("Pause");
+        ClickText("Home");
         Assert.Equal("MainMenu", Scene);
     }
 

@@ -13,14 +13,6 @@ public class ShopTests : GameTest
     static int Balance(string code) { return PlayFabServer.Balance(Me, code); }
 
     /// <summary>Taps the first listed button whose line holds path and text.</summary>
-    string Click(string path, string text = "")
-    {
-        string[] lines = Tap("buttons").Split('\n');
-        int i = Array.FindIndex(lines, l => l.Contains(path) && l.Contains(text));
-        Assert.True(i >= 0, path + " not in:\n" + string.Join("\n", lines));
-        return Tap("click " + (i + 1));
-    }
-
     bool Listed(string path) { return Tap("buttons").Contains(path); }
 
     void OpenShop(string tab)
