@@ -200,7 +200,7 @@ namespace PlayFab
 
         static JArray BikeXp() { return DataJson("playerBikeXp") as JArray ?? new JArray(); }
 
-        static JObject BikeEntry(JArray list, string bikeId, int level = 1)
+        internal static JObject BikeEntry(JArray list, string bikeId, int level = 1)
         {
             var e = list.OfType<JObject>().FirstOrDefault(b => (string)b["ID"] == bikeId);
             if (e == null)

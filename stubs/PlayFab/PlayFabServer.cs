@@ -285,7 +285,7 @@ namespace PlayFab
             if (vcs == null && ((string)ci["ItemClass"]).StartsWith("bike"))
             {
                 var xp = JArray.Parse(GetData(me, "playerBikeXp") ?? "[]");
-                xp.Add(new JObject { ["ID"] = productId, ["bike_lvl"] = 1, ["spd_lvl"] = 0, ["acc_lvl"] = 0, ["grp_lvl"] = 0, ["upgradeEnd"] = 0 });
+                CloudScript.BikeEntry(xp, productId);
                 SetData(me, "playerBikeXp", xp.ToString(Formatting.None));
             }
         }
