@@ -20,14 +20,14 @@ public static class PlayerHost
     static List<Button> listed = new List<Button>();
     static bool settle = true;
 
-    /// <summary>Reads settings.json (beside the program; defaults when missing) into EngineHost.Settings.</summary>
+    /// <summary>Reads settings.json (beside the program; defaults when missing) into EngineHost.Settings; a value that is not a string is kept as its JSON text.</summary>
     public static void LoadSettings(string path = null)
     {
         path = path ?? System.IO.Path.Combine(AppContext.BaseDirectory, "settings.json");
         var s = new Dictionary<string, string> { { "version", "1.0.0" }, { "localUserId", "100000000000001" }, { "localUserName", "Local Player" } };
         if (File.Exists(path))
-            foreach (var kv in System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(path)))
-                s[kv.Key] = kv.Value;
+            foreach (var kv in System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, System.Text.Json.JsonElement>>(File.ReadAllText(path)))
+                s[kv.Key] = kv.Value.ValueKind == System.Text.Json.JsonValueKind.String ? kv.Value.GetString() : kv.Value.GetRawText();
         EngineHost.Settings = s;
     }
 

@@ -364,7 +364,7 @@ namespace PlayFab
                 var friends = new HashSet<string> { who };
                 if (request.IncludeFacebookFriends != false)
                 {
-                    foreach (var f in PlayFabServer.FacebookFriends)
+                    foreach (var f in SA.Facebook.SA_FB.Friends().Select(u => u.Id))
                     {
                         var acc = PlayFabServer.FindAccount("fbUser", f);
                         if (acc != null) friends.Add((string)acc["id"]);

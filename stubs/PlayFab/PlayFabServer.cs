@@ -12,8 +12,6 @@ namespace PlayFab
 {
     public static class PlayFabServer
     {
-        /// <summary>Host hook: Facebook user ids of the signed-in Facebook user's friends (GetFriendLeaderboardAroundPlayer).</summary>
-        public static List<string> FacebookFriends = new List<string>();
         /// <summary>Host hook: receipts (ReceiptJson / ReceiptData text) that the billing stand-in marked as paid.</summary>
         public static HashSet<string> PaidReceipts = new HashSet<string>();
         /// <summary>Host hook: Facebook access token -> Facebook user id. A token not listed is itself the user id.</summary>
@@ -58,10 +56,30 @@ namespace PlayFab
             currentId = null;
             title = null;
             string path = StatePath;
-            state = path != null && File.Exists(path) ? (JObject)PlayFabSimpleJson.Parse(File.ReadAllText(path)) : new JObject();
+            bool fresh = path == null || !File.Exists(path);
+            state = fresh ? new JObject() : (JObject)PlayFabSimpleJson.Parse(File.ReadAllText(path));
             foreach (var k in new[] { "accounts", "titleData", "statVersions", "replays", "replaysSingle" })
                 if (!(state[k] is JObject)) state[k] = new JObject();
             if (state["counter"] == null) state["counter"] = 0;
+            if (fresh) SeedRiders();
+        }
+
+        /// <summary>A new state starts with the other riders of title.json "riders": an account each, with its display name, Facebook id, statistics and stored runs ({track: replay}).</summary>
+        static void SeedRiders()
+        {
+            if (!(Title["riders"] is JArray riders)) return;
+            foreach (JObject r in riders)
+            {
+                var acc = Account(CreateAccount(null));
+                acc["displayName"] = r["displayName"];
+                acc["fbUser"] = r["fbUser"];
+                acc["stats"] = r["stats"].DeepClone();
+                foreach (var run in (JObject)r["replays"])
+                {
+                    var byTrack = state["replays"][run.Key] as JObject ?? (JObject)(state["replays"][run.Key] = new JObject());
+                    byTrack[(string)acc["id"]] = run.Value.DeepClone();
+                }
+            }
         }
 
         public static void Changed() { changed = true; }

@@ -66,8 +66,11 @@ namespace SA.Facebook
     {
         /// <summary>Test/Player hook: the next Login answers IsFailed with Error "cancelled".</summary>
         public static bool CancelNextLogin;
-        /// <summary>Test hook: the friends GraphAPI.GetFriends answers (empty unless a test fills it).</summary>
-        public static readonly List<SA_FB_User> TestFriends = new List<SA_FB_User>();
+        /// <summary>The local user's friends: settings "friends" ([{"id", "name"}], Player/settings.json).</summary>
+        public static List<SA_FB_User> Friends()
+        {
+            return JArray.Parse(Setting("friends", "[]")).Select(f => new SA_FB_User((string)f["id"], (string)f["name"])).ToList();
+        }
 
         static int generation = -1;
         static bool initialized, loggedIn;
@@ -178,7 +181,7 @@ namespace SA.Facebook
             {
                 Sync();
                 EngineHost.Post(() => callback(loggedIn
-                    ? new SA_FB_GraphFriendsListResult(TestFriends.Take(limit).ToList())
+                    ? new SA_FB_GraphFriendsListResult(Friends().Take(limit).ToList())
                     : new SA_FB_GraphFriendsListResult(new SA_Error("not logged in"))));
             }
         }

@@ -127,14 +127,14 @@ public class CareerTests : GameTest
 
         // The time challenge: its rider and the best time on the board. Arranged on the server: a rival's time.
         Tap("scene MainMenu");
-        PlayFabServer.SetStat(PlayFabServer.Account(PlayFabServer.CreateAccount("rival")), "time_challenge_racetime", -83450);
+        PlayFabServer.SetStat(PlayFabServer.Account(PlayFabServer.CreateAccount("rival")), "time_challenge_racetime", -28450);
         Tap("PaddockHandler.GotoTime");
         Find<TimeChallengeHandler>().BtnRace();
         Assert.Equal("Loading", Scene);
         EngineHost.RunFrame();
         loading = Find<LoadingHandler>();
         Assert.Equal("Time challenge", loading.inforace.text);
-        Assert.Equal(TimeChallengeHandler.FloatToTimeUI("-83450"), loading.infochamp.text);
+        Assert.Equal(TimeChallengeHandler.FloatToTimeUI("-28450"), loading.infochamp.text);
         var rider = BikeData.objectList[TimeChallengeManager.CurrentChallenge.bikeData.ID];
         Assert.Equal((rider.name + " " + rider.surname).ToUpper(), loading.infocity.text);   // "RYAN CLARK"
         PlayerHost.Settle();

@@ -9,16 +9,6 @@ public class FansTests : GameTest
 
     static bool Loading { get { return MenuNavigationManager.Instance.MenuPanelDictionary["loading"].activeSelf; } }
 
-    /// <summary>Server state: another player with a fans score and a replay on every fans track, to be matched against.</summary>
-    static void Rival()
-    {
-        string id = PlayFabServer.CreateAccount("rival");
-        PlayFabServer.Account(id)["displayName"] = "Rival";
-        PlayFabServer.SetStat(PlayFabServer.Account(id), "fans_challenge", 50);
-        foreach (var track in new[] { "0", "1", "2", "3" })
-            PlayFabServer.State["replays"][track] = new JObject { [id] = JObject.Parse("{\"id\":\"m_01\",\"sk\":-1,\"b_lvl\":1,\"rt\":30,\"evt\":[]}") };
-    }
-
     /// <summary>Server state: this player already in faction 1 of challenge 1 (as InitChallengeForPlayer leaves it); next start.</summary>
     void InFaction1()
     {
@@ -70,12 +60,12 @@ public class FansTests : GameTest
     public void PickingAFactionSavesItStartsTheFreeFirstRaceAndIsKept()
     {
         LoginAsGuest();
-        Rival();
         Tap("PaddockHandler.GotoFans");
         Tap("FansChallengeHandler.BtnToFansChallenge");
         Assert.Contains("[on ] panelSelection", Tap("show FansChallengeHandler"));
         Tap("FansChallengeHandler.BtnFaction 2");
         Assert.True(Logged("[MULTIPLAYER MANAGER] Got replay"));
+        Assert.Equal("Leo Marsh", MultiplayerManager.OpponentName);   // a rider of the server's starting state
         Assert.Equal(RaceType.fans, CoreGameplayData.CurrentRaceType);
         Assert.NotEqual("MainMenu", Scene);
         Assert.Equal(10, PlayFabServer.Balance(Me, "EN"));
@@ -97,7 +87,6 @@ public class FansTests : GameTest
     public void APaidRaceSpendsEnergyAndTooLittleEnergyShowsNotEnoughMoney()
     {
         InFaction1();
-        Rival();
         PlayFabServer.AddCurrency(Me, "EN", -10);
         Tap("PlayerData.updateMoney");
         Tap("PaddockHandler.GotoFans");
@@ -148,8 +137,7 @@ public class FansTests : GameTest
     public void TheBracketRewardsAndBoardsShowTheChallenge()
     {
         InFaction1();
-        Rival();
-        PlayFabServer.SetStat(Me, "fans_challenge", 10);
+        PlayFabServer.SetStat(Me, "fans_challenge", 30);   // behind the starting state's Mia Torres (40)
         PlayFabServer.SetTitleData("fansChallengeRes", "{\"faction_1\":120,\"faction_2\":80}");
         Tap("PaddockHandler.GotoFans");
         Assert.Contains("yourPosition: \"Position 2\"", Tap("show FansChallengeHandler"));
@@ -158,7 +146,7 @@ public class FansTests : GameTest
         Assert.Contains("[on ] panelRewards", Tap("show FansChallengeHandler"));
         string rewards = Tap("show FansChallengeRewardHandler");
         Assert.Contains("rewText: \"+100\"", rewards);
-        Assert.Contains("Rival", rewards);
+        Assert.Contains("Mia Torres", rewards);
         Tap("FansChallengeHandler.BtnBack");
         Assert.Contains("[on ] panelRace", Tap("show FansChallengeHandler"));
         Tap("FansChallengeHandler.BtnTournament");

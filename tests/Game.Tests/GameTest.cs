@@ -19,9 +19,7 @@ public abstract class GameTest : IDisposable
     {
         EngineHost.DataPath = DataFolder();
         Folder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
-        PlayFab.PlayFabServer.FacebookFriends.Clear();
         PlayFab.PlayFabServer.PaidReceipts.Clear();
-        SA.Facebook.SA_FB.TestFriends.Clear();
         SA.Facebook.SA_FB.CancelNextLogin = false;
         Launch();
         PlayerHost.Start("StartLoading", Folder);

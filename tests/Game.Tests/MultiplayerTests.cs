@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using PlayFab;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -71,7 +72,10 @@ public class MultiplayerTests : GameTest
         Assert.Contains("lbl_text: \"Equip a 450 bike for this race.\"", Popup());
         Assert.False(Logged("ReadReplayGG"));
 
-        // Only the player's own run on the tier's tracks: no opponent, the game's own "no match" popup, nothing paid.
+        // Only the player's own run on the tier's tracks (the starting state's runs set aside): no opponent, the game's
+        // own "no match" popup, nothing paid.
+        var seeded = PlayFabServer.State["replays"];
+        PlayFabServer.State["replays"] = new JObject();
         RunBy(PlayerPrefs.GetString("PlayerId"), 0, PlayerData.Instance.name);
         RunBy(PlayerPrefs.GetString("PlayerId"), 1, PlayerData.Instance.name);
         int coins = PlayFabServer.Balance(acc, "C1");
@@ -88,15 +92,14 @@ public class MultiplayerTests : GameTest
         PlayFabServer.AddCurrency(acc, "C1", coins - 50);
         Tap("PlayfabManager.getUserCurrency");
 
-        // Another account raced both tracks: its run is the opponent, the bet is paid, Matchmaking loads.
-        RunBy("rival-device", 0, "Rival Rider");
-        RunBy("rival-device", 1, "Rival Rider");
+        // The server's starting state has other riders' runs on both tracks: one is the opponent, the bet is paid, Matchmaking loads.
+        PlayFabServer.State["replays"] = seeded;
         var scenes = new List<string>();
         SceneManager.activeSceneChanged += (a, b) => scenes.Add(b.name);
         TapTier("amateur");
         Assert.Equal("Matchmaking", scenes.First());
         Assert.Equal(coins - 100, PlayFabServer.Balance(acc, "C1"));
-        Assert.Equal("Rival Rider", MultiplayerManager.OpponentName);
+        Assert.Equal("Leo Marsh", MultiplayerManager.OpponentName);
         Assert.Equal(RaceType.multiplayer, CoreGameplayData.CurrentRaceType);
         Assert.Contains(MultiplayerManager.currentTrackId, new[] { 0, 1 });
     }
@@ -145,24 +148,14 @@ public class MultiplayerTests : GameTest
     [Fact]
     public void LeaderboardsShowWinsAndFriendsAfterFacebookLogin()
     {
-        // Server arrangement (host hooks): a Facebook friend with 3 wins and a stranger with 7.
-        string friend = PlayFabServer.CreateAccount("friend-device");
-        PlayFabServer.Account(friend)["displayName"] = "Friend Rider";
-        PlayFabServer.Account(friend)["fbUser"] = "fb-friend";
-        PlayFabServer.SetStat(PlayFabServer.Account(friend), "multiMatchWin", 3);
-        string stranger = PlayFabServer.CreateAccount("stranger-device");
-        PlayFabServer.Account(stranger)["displayName"] = "Stranger";
-        PlayFabServer.SetStat(PlayFabServer.Account(stranger), "multiMatchWin", 7);
-        PlayFabServer.FacebookFriends.Add("fb-friend");
-        PlayFabServer.Save();
-
+        // The server's starting state: Mia Torres (12 wins) and Kai Brandt (7), both Facebook friends (settings), Leo Marsh (3).
         LoginAsGuest();
         Tap("PaddockHandler.GotoMultiplayer");
         Tap("MultiplayerMenuHandler.BtnLeaderboard");
         string shown = Tap("show MultiplayerMenuHandler");
         Assert.Contains("[on ] pnlLeaderboard", shown);
-        Assert.Contains("leaderboardParentTOP/leaderboardPrefab(Clone)/nameText: \"Stranger\"", shown);
-        Assert.Contains("leaderboardParentTOP/leaderboardPrefab(Clone)/nameText: \"Friend Rider\"", shown);
+        Assert.Contains("leaderboardParentTOP/leaderboardPrefab(Clone)/nameText: \"Mia Torres\"", shown);
+        Assert.Contains("leaderboardParentTOP/leaderboardPrefab(Clone)/nameText: \"Leo Marsh\"", shown);
         Assert.Contains("leaderboardParentPLAYER/leaderboardPrefab(Clone)/nameText: \"" + PlayerData.Instance.name + "\"", shown);
         // Not logged into Facebook: the login button instead of the friends board.
         Assert.Contains("[on ] btnLoginFB", shown);
@@ -171,8 +164,8 @@ public class MultiplayerTests : GameTest
         Tap("MultiplayerMenuHandler.BtnLoginFacebook");
         shown = Tap("show MultiplayerMenuHandler");
         Assert.Contains("[off] btnLoginFB", shown);
-        Assert.Contains("leaderboardParentFRIENDS/leaderboardPrefab(Clone)/nameText: \"Friend Rider\"", shown);
-        Assert.DoesNotContain("leaderboardParentFRIENDS/leaderboardPrefab(Clone)/nameText: \"Stranger\"", shown);
+        Assert.Contains("leaderboardParentFRIENDS/leaderboardPrefab(Clone)/nameText: \"Kai Brandt\"", shown);
+        Assert.DoesNotContain("leaderboardParentFRIENDS/leaderboardPrefab(Clone)/nameText: \"Leo Marsh\"", shown);
 
         Tap("MultiplayerMenuHandler.BtnLeaderboardBack");
         Assert.Contains("[off] pnlLeaderboard", Tap("show MultiplayerMenuHandler"));

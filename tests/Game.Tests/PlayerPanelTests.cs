@@ -178,8 +178,7 @@ public class PlayerPanelTests : GameTest
     [Fact]
     public void FacebookFriendsAreListedOnceLoggedInAndTheInviteDialogOpens()
     {
-        SA_FB.TestFriends.Add(new SA_FB_User("200000000000002", "Ann Rider"));
-        SA_FB.TestFriends.Add(new SA_FB_User("200000000000003", "Bob Rider"));
+        // The local Facebook user's friends: Player/settings.json.
         Panel();
         Tap("PlayerPanelHandler.LeaderClick");
         Assert.True(Logged("[FRIEND HANDLER] Ops, friends data load failed"));
@@ -187,8 +186,8 @@ public class PlayerPanelTests : GameTest
         Tap("PlayerPanelHandler.AchiveClick");
         Tap("PlayerPanelHandler.LeaderClick");
         string friends = Tap("show FriendHandler");
-        Assert.Contains("\"Ann Rider\"", friends);
-        Assert.Contains("\"Bob Rider\"", friends);
+        Assert.Contains("\"Mia Torres\"", friends);
+        Assert.Contains("\"Nora Quinn\"", friends);
         Assert.False(Loading);
         Tap("FriendHandler.OnFriendsInviteClick");
         Assert.True(Logged("[FB] AppInvite https://play.google.com/store/apps/details?id=com.example.sampleapp"));

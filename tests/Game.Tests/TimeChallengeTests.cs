@@ -8,12 +8,11 @@ using Xunit;
 public class TimeChallengeTests : GameTest
 {
     /// <summary>Server arrangement (host hook): another account with a race time (stored negated in ms, as the race end does).</summary>
-    static string Rider(string device, string name, int time, string fbUser = null)
+    static string Rider(string device, string name, int time)
     {
         string id = PlayFabServer.CreateAccount(device);
         var acc = PlayFabServer.Account(id);
         acc["displayName"] = name;
-        if (fbUser != null) acc["fbUser"] = fbUser;
         PlayFabServer.SetStat(acc, "time_challenge_racetime", time);
         PlayFabServer.Save();
         return id;
@@ -30,9 +29,7 @@ public class TimeChallengeTests : GameTest
     [Fact]
     public void ChallengeShowsRiderFeeRewardBoardsAndTimeToBeat()
     {
-        Rider("fast-device", "Fast Rider", -83500);
-        Rider("friend-device", "Friend Rider", -95000, "fb-friend");
-        PlayFabServer.FacebookFriends.Add("fb-friend");
+        // The server's starting state: Mia Torres 29.8 s, Kai Brandt 31.25 s, Leo Marsh 33.9 s; the first two are friends (settings).
         LoginAsGuest();
         Tap("PaddockHandler.GotoTime");
         Tap("TimeChallengeHandler.BtnToLeaderbords");
@@ -43,10 +40,10 @@ public class TimeChallengeTests : GameTest
         Assert.Contains("btnPlayPrice: \"Entry fee 1\"", shown);
         Assert.Contains("lblRewPrizeText: \"10\"", shown);
         Assert.Contains("[on ] leaderbordsPanel", shown);
-        Assert.Contains("pnlTimeOppTime: \"Time to beat 1:23.500\"", shown);
-        Assert.Equal("1:23.500", TimeChallengeHandler.timeToBeat);
-        Assert.Contains("leaderboardTop/content/leaderboardPrefab(Clone)/nameText: \"Fast Rider\"", shown);
-        Assert.Contains("leaderboardTop/content/leaderboardPrefab(Clone)/scoreText: \"1:35.000\"", shown);
+        Assert.Contains("pnlTimeOppTime: \"Time to beat 0:29.800\"", shown);
+        Assert.Equal("0:29.800", TimeChallengeHandler.timeToBeat);
+        Assert.Contains("leaderboardTop/content/leaderboardPrefab(Clone)/nameText: \"Leo Marsh\"", shown);
+        Assert.Contains("leaderboardTop/content/leaderboardPrefab(Clone)/scoreText: \"0:31.250\"", shown);
         // Not logged into Facebook: the login button, no friends board.
         Assert.Contains("[on ] btnLoginFB", shown);
         Assert.DoesNotContain("leaderboardFriends/content/leaderboardPrefab", shown);
@@ -58,8 +55,8 @@ public class TimeChallengeTests : GameTest
         Tap("PaddockHandler.GotoTime");
         shown = Tap("show TimeChallengeHandler");
         Assert.Contains("[off] btnLoginFB", shown);
-        Assert.Contains("leaderboardFriends/content/leaderboardPrefab(Clone)/nameText: \"Friend Rider\"", shown);
-        Assert.DoesNotContain("leaderboardFriends/content/leaderboardPrefab(Clone)/nameText: \"Fast Rider\"", shown);
+        Assert.Contains("leaderboardFriends/content/leaderboardPrefab(Clone)/nameText: \"Kai Brandt\"", shown);
+        Assert.DoesNotContain("leaderboardFriends/content/leaderboardPrefab(Clone)/nameText: \"Leo Marsh\"", shown);
     }
 
     [Fact]
@@ -94,8 +91,8 @@ public class TimeChallengeTests : GameTest
         LoginAsGuest();
         var me = PlayFabServer.Account(PlayerData.Instance.playerId);
         // After the player's race (as the race end leaves it): his time on the board and "version|challenge id" saved.
-        PlayFabServer.SetStat(me, "time_challenge_racetime", -90000);
-        var fast = Rider("fast-device", "Fast Rider", -83500);
+        PlayFabServer.SetStat(me, "time_challenge_racetime", -29500);
+        var fast = Rider("fast-device", "Fast Rider", -28500);
         // Then the challenge ends (host hook: the title data's end date in the past).
         PlayFabServer.SetTitleData("TimeChallenges", "[{\"id\":\"tc01\",\"dateStart\":\"2020-01-01T00:00:00Z\",\"dateEnd\":\"2020-02-01T00:00:00Z\"," +
             "\"costType\":\"EN\",\"cost\":1,\"rewType\":\"C2\",\"rew\":10,\"track\":1,\"bikeData\":{\"ID\":\"m_02\",\"bike_lvl\":3}}]");
