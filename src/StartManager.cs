@@ -8,7 +8,7 @@ using SA.Facebook;
 /// <summary>
 /// Controller of the first scene ("StartLoading"): keeps the managers across scenes, shows the login choices
 /// (guest or Facebook), loads the game data after the login (title data, catalog, player data, statistics,
-/// currencies, achievements) and then opens MainMenu.
+/// currencies, achievements) and then opens MainMenu, or a new account's tutorial race.
 /// </summary>
 public class StartManager : MonoBehaviour
 {
@@ -201,7 +201,7 @@ public class StartManager : MonoBehaviour
 
     #region LOADING
     /// <summary>
-    /// Called by the login callback: loads the game data, then MainMenu.
+    /// Called by the login callback: loads the game data, then MainMenu (or the tutorial race).
     /// </summary>
     public static void StartLoading()
     {
@@ -257,8 +257,22 @@ public class StartManager : MonoBehaviour
             yield return null;
         }
 
-        Debug.Log("[START MANAGER] Loading done, opening MainMenu.");
         LoadingDONE = true;
+        // A new account (statistic "tutorial_step" 0) rides the tutorial race first, once: the statistic is saved as
+        // done. The race is the one track outside the career; its end loads this scene again (BikeController.GotoEndGame).
+        int tutorialStep;
+        if (PlayerData.StatsPlayfab.TryGetValue("tutorial_step", out tutorialStep) && tutorialStep == 0)
+        {
+            Debug.Log("[START MANAGER] Loading done, starting the tutorial race.");
+            TutorialManager.Tutorial = true;
+            PlayerData.StatsPlayfab["tutorial_step"] = 1;
+            playfab.savePlayerStats();
+            CoreGameplayData.CurrentRaceType = RaceType.singleplayer;
+            CoreGameplayData.CurrentRaceData = new SinglePlayerRacesData { id_track = "T_80002", id_opponent = "m_01" };
+            SceneManager.LoadScene("Loading");
+            yield break;
+        }
+        Debug.Log("[START MANAGER] Loading done, opening MainMenu.");
         SceneManager.LoadScene("MainMenu");
     }
     #endregion

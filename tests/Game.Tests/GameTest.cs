@@ -38,6 +38,7 @@ public abstract class GameTest : IDisposable
         LootboxHandler.maxLootboxes = 2;
         EndGameHandlerExtended.adCounterSingle = EndGameHandlerExtended.adCounterMulti = 0;
         NavigationDataManager.OverrideNavigation = false;
+        TutorialManager.Tutorial = TutorialManager.hookAfterTutorial = false;
     }
 
     static string DataFolder([CallerFilePath] string source = "")
@@ -95,9 +96,18 @@ public abstract class GameTest : IDisposable
         return EngineHost.Log.Any(l => l.Contains(text));
     }
 
-    protected void LoginAsGuest()
+    protected void LoginAsGuest() { Login("PlayfabManager.LoginAsGuest"); }
+
+    /// <summary>
+    /// Taps a login as an account that has ridden the tutorial race (server arrangement: its statistic "tutorial_step"
+    /// set as the login makes the account, before the game reads the statistics), so MainMenu opens.
+    /// </summary>
+    protected static void Login(string tap)
     {
-        Tap("PlayfabManager.LoginAsGuest");
+        Tap("call " + tap);
+        for (int n = 0; n < 100 && Me == null; n++) EngineHost.RunFrame();
+        PlayFab.PlayFabServer.SetStat(Me, "tutorial_step", 1);
+        PlayerHost.Settle();
         Assert.Equal("MainMenu", Scene);
     }
 

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using PlayFab;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class MainMenuTests : GameTest
@@ -192,14 +194,27 @@ public class MainMenuTests : GameTest
     }
 
     [Fact]
-    public void EndOfTheTutorialStartsTheDummyRaceAfterLogin()
+    public void ANewAccountRidesTheTutorialOnceAndTheDummyRaceFollowsTheNextLogin()
     {
-        TutorialManager.Tutorial = true;   // the tutorial race ran; its end loads the first scene
-        Tap("scene StartLoading");
         Tap("PlayfabManager.LoginAsGuest");
+        Assert.Equal("Core", Scene);
+        Assert.True(Logged("Building rider from 'RiderData_m_tutorial'"));
+        Racing.Mark();
+        Racing.Touch("AccDown");
+        Racing.Until("Race ended");
+        PlayerHost.Settle();
+        Assert.Equal("StartLoading", Scene);
+
+        var scenes = new List<string>();
+        SceneManager.activeSceneChanged += (a, b) => scenes.Add(b.name);
+        Tap("PlayfabManager.LoginAsGuest");
+        Assert.Equal(new[] { "MainMenu", "Matchmaking" }, scenes.Take(2));
         Assert.True(Logged("Dummy race '80002_00' loaded"));
-        Assert.NotEqual("MainMenu", Scene);
-        Assert.False(TutorialManager.hookAfterTutorial);
-        Assert.False(TutorialManager.Tutorial);
+
+        // A second start of the same install: straight to MainMenu, no tutorial and no dummy race.
+        Restart();
+        Tap("PlayfabManager.LoginAsGuest");
+        Assert.Equal("MainMenu", Scene);
+        Assert.False(Logged("Dummy race '80002_00' loaded"));
     }
 }

@@ -72,6 +72,7 @@ public class PlayerPanelTests : GameTest
         // Server state: another account already linked to the sign-in stand-in's Facebook user.
         string other = PlayFabServer.CreateAccount(null);
         PlayFabServer.Account(other)["fbUser"] = FbUser;
+        PlayFabServer.SetStat(PlayFabServer.Account(other), "tutorial_step", 1);
         Panel();
         Tap("PlayerPanelHandler.LoginFacebookClick");
         Assert.Contains("lbl_title: \"" + LocalizedString.GetText("lbl_facebookrecovery_title") + "\"", Tap("show PopUpHandler"));

@@ -28,8 +28,7 @@ public class StartTests : GameTest
     [Fact]
     public void FacebookButtonMakesALinkedAccountAndTheSavedSessionLogsInNextStart()
     {
-        Tap("StartManager.FacebookClick");
-        Assert.Equal("MainMenu", Scene);
+        Login("StartManager.FacebookClick");
         Assert.True(Logged("No Playfab account for this Facebook, creating new account"));
         string id = PlayerData.Instance.playerId;
         Assert.Contains("Local Player", Tap("show BarraManager"));
