@@ -303,7 +303,9 @@ public static partial class Scenes
         S(ach, "AchievementHandler", "rowPrefab", Row("AchievementRow", "AchievementPrefab"));
         S(ach, "AchievementHandler", "collectPopup", O("CollectPopup", player, false, "PopUpStoreHandler"));
         S(h, "pnl_Achievements", ach);
-        O("PermissionCheck", player, true, "MyPermissionCheck");
+        S(h, "moreGamesPanel", O("moreGamesPanel", player, false));
+        var permission = O("PermissionCheck", player, true, "MyPermissionCheck");
+        S(permission, "MyPermissionCheck", "PermissionDenied", O("PermissionDenied", permission, false));
     }
 
     static void MultiplayerPanel(GameObject multi)

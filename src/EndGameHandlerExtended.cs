@@ -163,8 +163,6 @@ public class EndGameHandlerExtended : MonoBehaviour {
         SetInfoBarSingle();
         setPlayerInfoSingle();
 
-        ResultTitle.text = CoreGameplayData.CurrentRaceData.cost.ToString();
-
         if (KeyMaster.TEST && CoreGameplayData.Win && CoreGameplayData.CurrentRaceData.id_race_type != 2) {
             WriteReplaySingle(CoreGameplayData.CurrentRaceData.id);
         }

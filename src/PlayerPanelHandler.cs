@@ -188,6 +188,8 @@ public class PlayerPanelHandler : MonoBehaviour
     {
         FacebookManager.OnUserDataChanged -= OnLoginFb;
         SetOption();
+        txt_playerName.text = PlayerData.Instance.name;
+        BarraManager.SetProfileImg(PlayerData.Instance.profileImage);
     }
 
     //Panel leaderboard, Es la primera vez que entra en este panel.

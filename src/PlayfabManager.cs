@@ -1034,7 +1034,7 @@ public class PlayfabManager : MonoBehaviour {
 
     public static void FacebookLinkPopupCheck()
     {
-        if (!SA_FB.IsLoggedIn && UtilityTimes.GetCounter("fblinktimes", 0) <= FbLinkTimes && UtilityTimes.GetCounter("fblinkraces", 0) >= FbLinkFrequency)
+        if (!SA_FB.IsLoggedIn && UtilityTimes.GetCounter("fblinktimes", 0) < FbLinkTimes && UtilityTimes.GetCounter("fblinkraces", 0) >= FbLinkFrequency)
         {
             FacebookLinkPopup();
         }

@@ -1,6 +1,9 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using SA.Facebook;
@@ -8,7 +11,7 @@ using SA.Facebook;
 /// <summary>
 /// Controller of the first scene ("StartLoading"): keeps the managers across scenes, shows the login choices
 /// (guest or Facebook), loads the game data after the login (title data, catalog, player data, statistics,
-/// currencies, achievements) and then opens MainMenu, or a new account's tutorial race.
+/// currencies, achievements, the app version) and then opens MainMenu, or a new account's tutorial race.
 /// </summary>
 public class StartManager : MonoBehaviour
 {
@@ -80,11 +83,17 @@ public class StartManager : MonoBehaviour
         }
 
         // Loading this scene again (RestartApplication, the end of the tutorial) brings fresh managers with
-        // it: the ones kept from before are destroyed, and the new ones are kept instead.
+        // it: the ones kept from before are destroyed, and the new ones are kept instead. Their scene hooks go
+        // with them (FansChallengeManager and TimeChallengeManager never remove their OnSceneCanged).
         foreach (GameObject old in keptManagers)
         {
             if (old != null && !managers.Contains(old))
             {
+                foreach (MonoBehaviour component in old.GetComponents<MonoBehaviour>())
+                {
+                    MethodInfo hook = component.GetType().GetMethod("OnSceneCanged", BindingFlags.Instance | BindingFlags.NonPublic);
+                    if (hook != null) SceneManager.activeSceneChanged -= (UnityAction<Scene, Scene>)Delegate.CreateDelegate(typeof(UnityAction<Scene, Scene>), component, hook);
+                }
                 Destroy(old);
             }
         }
@@ -241,6 +250,12 @@ public class StartManager : MonoBehaviour
                 AchievementChecker.achievements.Load(definitions, saved);
                 achievementsLoaded = true;
             });
+        });
+
+        // The latest published version is the server's; the paddock asks for an update when it is not the app's.
+        playfab.LoadTitleData("AppVersion", titles =>
+        {
+            if (titles.ContainsKey("AppVersion")) AppVersion.androidVersion = titles["AppVersion"];
         });
 
         // A new player gets the starting currencies and bike with the player data (InitializeNewUser), so

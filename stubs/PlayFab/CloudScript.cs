@@ -14,7 +14,7 @@ namespace PlayFab
 {
     public static class CloudScript
     {
-        // Title data keys of the game tables the functions read (data/title.json "titleData"; /tmp/contract/title-data.md).
+        // Title data keys of the game tables the functions read (data/title.json "titleData").
         const string TRaces = "SinglePlayerRaces", TMulti = "MultiplayerCategories", TLevels = "PlayerLevels",
             TEnergy = "EnergyShop", TRiders = "RiderShop", TAds = "Ads", TVip = "VipBonus",
             TCrates = "CratePerc", TLootbox = "Lootboxes", TSkins = "BikeSkins", TBikeLevels = "BikeStatsLevel",

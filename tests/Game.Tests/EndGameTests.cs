@@ -49,6 +49,7 @@ public class EndGameTests : GameTest
         Assert.Contains("right_name: \"Ryan Clark\"", shown);
         Assert.False(Find<EndGameHandlerExtended>().right_time.gameObject.activeSelf);   // no opponent time in an endurance race
         Assert.Contains("RewardText: \"+50\"", shown);                                  // a defeat's reward
+        Assert.Contains("ResultTitle: \"Defeat\"", shown);
 
         // A goal-time race: the goal with its milliseconds in three digits (83.05 s was shown as "1:23.50"), no opponent.
         for (int i = 0; i < 5 && Scene == "EndGameNew"; i++) ClickText("Continue");

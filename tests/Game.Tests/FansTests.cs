@@ -146,6 +146,7 @@ public class FansTests : GameTest
         Assert.Contains("[on ] panelRewards", Tap("show FansChallengeHandler"));
         string rewards = Tap("show FansChallengeRewardHandler");
         Assert.Contains("rewText: \"+100\"", rewards);
+        Assert.Contains("nameText: \"1st place\"", rewards);
         Assert.Contains("Mia Torres", rewards);
         Tap("FansChallengeHandler.BtnBack");
         Assert.Contains("[on ] panelRace", Tap("show FansChallengeHandler"));

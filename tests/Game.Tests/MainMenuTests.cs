@@ -164,21 +164,18 @@ public class MainMenuTests : GameTest
     }
 
     [Fact]
-    public void UpdatePromptShowsOncePerStartWhenANewerVersionIsOut()
+    public void UpdatePromptShowsOncePerStartWhenTheServerHasANewerVersion()
     {
         LoginAsGuest();
-        Assert.False(Logged("Popup 'lbl_update_title'"));
-        string published = AppVersion.androidVersion;
-        try
-        {
-            AppVersion.androidVersion = "9.9.9";
-            Tap("scene MainMenu");
-            Assert.Contains("lbl_title: \"Update\"", Tap("show PopUpHandler"));
-            Find<PopUpHandler>().btn1.onClick.Invoke();
-            Tap("scene MainMenu");
-            Assert.Equal(1, EngineHost.Log.Count(l => l.Contains("Popup 'lbl_update_title'")));
-        }
-        finally { AppVersion.androidVersion = published; }
+        Assert.False(Logged("Popup 'lbl_update_title'"));   // the server's version is the app's
+        PlayFabServer.SetTitleData("AppVersion", "9.9.9");
+        PlayFabServer.Save();
+        Restart();
+        LoginAsGuest();
+        Assert.Contains("lbl_title: \"Update\"", Tap("show PopUpHandler"));
+        Find<PopUpHandler>().btn1.onClick.Invoke();
+        Tap("scene MainMenu");
+        Assert.Equal(1, EngineHost.Log.Count(l => l.Contains("Popup 'lbl_update_title'")));
     }
 
     [Fact]
@@ -191,6 +188,15 @@ public class MainMenuTests : GameTest
         PlayfabManager.AddRaceFacebookLink();
         Tap("scene MainMenu");
         Assert.Contains("lbl_title: \"Link Facebook\"", Tap("show PopUpHandler"));
+
+        // "Later" waits for as many races again; the last prompt offers "Never", and after it none comes.
+        for (int times = 1; times <= PlayfabManager.FbLinkTimes; times++)
+        {
+            ClickText(times == PlayfabManager.FbLinkTimes ? "Never" : "Later");
+            for (int i = 0; i < PlayfabManager.FbLinkFrequency; i++) PlayfabManager.AddRaceFacebookLink();
+            Tap("scene MainMenu");
+            Assert.Equal(times < PlayfabManager.FbLinkTimes, PopUpHandler.PopupActive);
+        }
     }
 
     [Fact]

@@ -41,8 +41,9 @@ public class PlayerPanelTests : GameTest
         Tap("PlayerPanelHandler.SettingsClick");
         Assert.False(p.pnl_Leaderboard.activeSelf || p.pnl_Achievements.activeSelf);
         Assert.Same(p.spr_selected, p.btn_Settings.GetComponent<Image>().sprite);
-        Tap("PlayerPanelHandler.OnMoreGamesClick");
         Assert.False(p.moreGamesPanel.activeSelf);
+        Tap("PlayerPanelHandler.OnMoreGamesClick");
+        Assert.True(p.moreGamesPanel.activeSelf);
     }
 
     [Fact]
@@ -60,6 +61,7 @@ public class PlayerPanelTests : GameTest
         Assert.Equal(FbName, (string)Me["displayName"]);
         Assert.Equal(FbName, PlayerData.Instance.name);
         Assert.Contains("lbl_Player_Name: \"" + FbName + "\"", Tap("show BarraManager"));
+        Assert.Contains("txt_playerName: \"" + FbName + "\"", Tap("show PlayerPanelHandler"));
         Assert.NotNull(FacebookManager.userImage);
         Assert.False(p.btn_Facebook_Login.activeSelf);
         Assert.True(p.btn_Facebook_LogOut.activeSelf);

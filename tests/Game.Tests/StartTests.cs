@@ -76,5 +76,12 @@ public class StartTests : GameTest
         Assert.Equal("MainMenu", Scene);
         Assert.Equal(loads + 1, EngineHost.Log.Count(l => l.Contains("Title data 'Monetization' loaded")));
         Assert.Contains("Guest-" + PlayerData.Instance.playerId, Tap("show BarraManager"));
+
+        // The challenge managers of the first start no longer hook the scene changes: one check each per MainMenu.
+        PlayerPrefs.SetString("time_challenge_racetime", "0|tc00");
+        int seen = EngineHost.Log.Count;
+        Tap("scene MainMenu");
+        Assert.Equal(1, EngineHost.Log.Skip(seen).Count(l => l.Contains("[FANS CHALLENGE MANAGER] Fans challenge '1' status")));
+        Assert.Equal(1, EngineHost.Log.Skip(seen).Count(l => l.Contains("[TIME CHALLENGE MANAGER] Checking ended challenge")));
     }
 }
