@@ -558,10 +558,7 @@ namespace PlayFab
             JObject replay = null;
             try { replay = PlayFabSimpleJson.Parse(Str(evt) ?? "{}") as JObject; } catch (JsonException) { }
             replay = replay ?? new JObject { ["EVT"] = evt };
-            var byTrack = PlayFabServer.State[store][num] as JObject ?? new JObject();
-            byTrack[(string)me["id"]] = replay;
-            PlayFabServer.State[store][num] = byTrack;
-            PlayFabServer.Changed();
+            PlayFabServer.StoreRun(store, num, (string)me["id"], replay);
             Log("replay stored for " + num);
             return Status("OK");
         }

@@ -74,12 +74,17 @@ namespace PlayFab
                 acc["displayName"] = r["displayName"];
                 acc["fbUser"] = r["fbUser"];
                 acc["stats"] = r["stats"].DeepClone();
-                foreach (var run in (JObject)r["replays"])
-                {
-                    var byTrack = state["replays"][run.Key] as JObject ?? (JObject)(state["replays"][run.Key] = new JObject());
-                    byTrack[(string)acc["id"]] = run.Value.DeepClone();
-                }
+                foreach (var run in (JObject)r["replays"]) StoreRun("replays", run.Key, (string)acc["id"], run.Value.DeepClone());
             }
+        }
+
+        /// <summary>Keeps a player's run on a track (its last one): state[store] = {track: {playFabId: replay}}.</summary>
+        public static void StoreRun(string store, string track, string playFabId, JToken replay)
+        {
+            var byTrack = State[store][track] as JObject ?? new JObject();
+            byTrack[playFabId] = replay;
+            State[store][track] = byTrack;
+            Changed();
         }
 
         public static void Changed() { changed = true; }
