@@ -29,7 +29,9 @@ public class PausaManager : MonoBehaviour {
     /// Metodo llamado desde dentro del panel de carrera a escondidas para salir de la carrera
     /// </summary>
     public void HomeBtn() {
-        // Loads the main menu as a single scene, replacing the current one.
+        // Loads the main menu as a single scene, replacing the current one. Leaving the tutorial race ends
+        // the tutorial, as its end does.
+        TutorialManager.Tutorial = false;
         SceneManager.LoadScene("MainMenu");
     }
 

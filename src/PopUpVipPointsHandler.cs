@@ -98,6 +98,8 @@ public class PopUpVipPointsHandler : MonoBehaviour
         if (myXp >= nextLevelPoints && PlayerData.Instance.vipPlayerData.VipLevel < VipBonusData.objectList.Values.Count)
         {
             PlayerData.Instance.vipPlayerData.VipLevel++;
+            // The threshold pays for the level: only the remainder is kept.
+            PlayerData.Instance.vipPlayerData.VipXP = myXp - nextLevelPoints;
             OpenPopUpNextLevel(path);
 
         }

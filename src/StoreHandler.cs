@@ -108,8 +108,8 @@ public class StoreHandler : MonoBehaviour
     {
         get
         {
-            energyCdSequence = UtilityTimes.GetCounter(energyCdSequenceKey, 1);
-            // Reloads energyCdSequence from storage (default 1) as a side effect, and StartVideo
+            energyCdSequence = UtilityTimes.GetCounter(energyCdSequenceKey, 0);
+            // Reloads energyCdSequence from storage (default 0: no ad watched yet) as a side effect, and StartVideo
             // relies on that value. The ad is available while fewer than `sequence` ads have been
             // watched in the current window, or once the negated timer has passed `frequency`
             // seconds.

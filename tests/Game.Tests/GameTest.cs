@@ -53,6 +53,15 @@ public abstract class GameTest : IDisposable
         PlayerHost.Start(firstScene, Folder);
     }
 
+    /// <summary>Starts the game as a new install: no saved data, no server state, the statics of a new process.</summary>
+    protected void NewInstall()
+    {
+        PlayerHost.Quit();
+        Directory.Delete(Folder, true);
+        Launch();
+        PlayerHost.Start("StartLoading", Folder);
+    }
+
     public static string Tap(string line)
     {
         string output = PlayerHost.Run(line);

@@ -222,5 +222,17 @@ public class MainMenuTests : GameTest
         Tap("PlayfabManager.LoginAsGuest");
         Assert.Equal("MainMenu", Scene);
         Assert.False(Logged("Dummy race '80002_00' loaded"));
+
+        // A new install leaves the tutorial race by Pause → Home: the tutorial is over, as at its end.
+        NewInstall();
+        Tap("PlayfabManager.LoginAsGuest");
+        Assert.Equal("Core", Scene);
+        Racing.Mark();
+        Tap("PausaManager.HomeBtn");
+        Tap("settle");
+        Assert.Equal("MainMenu", Scene);
+        Racing.Until("Building rider from 'RiderData_m_00'");
+        Racing.CareerRace("Endurance");
+        Racing.Hold();
     }
 }

@@ -118,6 +118,7 @@ public class ShopTests : GameTest
             watched++;
             Assert.Equal(en + 3 * watched, Balance("EN"));           // VIP 1: bonus_energy 3
         }
+        Assert.Equal(3, watched);                                     // a new install's first window: three ads
         Assert.False(Listed("EnergyBtn0"));
         Assert.Contains("energyCdText: \"- 09:5", Tap("show StoreHandler"));
 
@@ -249,6 +250,14 @@ public class ShopTests : GameTest
         Assert.True(Find<StoreHandler>().pnlPopUpVipLevelUp.activeSelf);
         Click("PopUpVipLevelUp/buttonPnl");
         Assert.Equal("2", PlayFabServer.GetData(Me, "vipLevel"));
+        Assert.Equal("20", PlayFabServer.GetData(Me, "vipXP"));
+        Click("PopUpVipPoints/buttonPopUp");
+
+        Tap("StoreHandler.ActivePopUpVipPoints 180");                 // 200 of 200 exactly: VIP 3 with 0 left
+        Click("PopUpVipLevelUp/buttonPnl");
+        Assert.Equal("3", PlayFabServer.GetData(Me, "vipLevel"));
+        Assert.Equal("0", PlayFabServer.GetData(Me, "vipXP"));
+        Tap("StoreHandler.ActivePopUpVipPoints 20");
         Assert.Equal("20", PlayFabServer.GetData(Me, "vipXP"));
     }
 }
