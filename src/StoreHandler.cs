@@ -109,10 +109,10 @@ public class StoreHandler : MonoBehaviour
         get
         {
             energyCdSequence = UtilityTimes.GetCounter(energyCdSequenceKey, 0);
-            // Reloads energyCdSequence from storage (default 0: no ad watched yet) as a side effect, and StartVideo
-            // relies on that value. The ad is available while fewer than `sequence` ads have been
-            // watched in the current window, or once the negated timer has passed `frequency`
-            // seconds.
+            // Reloads energyCdSequence from storage (default 0: no ad watched yet) as a side effect,
+            // and StartVideo relies on that value. The ad is available while fewer than `sequence`
+            // ads have been watched in the current window, or once the negated timer has passed
+            // `frequency` seconds.
             return energyCdSequence < AdsData.objectList[energyCdKey].sequence || -EnergyTime > AdsData.objectList[energyCdKey].frequency;
         }
     }
