@@ -60,6 +60,7 @@ public class AnimationHandler : MonoBehaviour
         }
 
         UpdateAudio();
+        UpdateMotionBlur();
     }
 
     public void InitAnim()
@@ -203,14 +204,15 @@ public class AnimationHandler : MonoBehaviour
                 jumpEnd = true;
                 // The integer overload excludes the upper bound, so the variation is 0 to 3.
                 whipVariation = UnityEngine.Random.Range(0, 4);
-                // A forced whip keeps its timing and pose through landing; only an input-driven
-                // whip is reset to 0.
+                // A forced whip keeps its timing and pose through this landing and ends there; only
+                // an input-driven whip is reset to 0.
                 if (!whipForced)
                 {
                     whipTiming = 0f;
                     AnimBike.SetFloat("whip", whipTiming);
                     AnimRider.SetFloat("whip", whipTiming);
                 }
+                whipForced = false;
 
                 bike.ProjectPlaneNormal = Vector3.zero;
             }
@@ -384,7 +386,7 @@ public class AnimationHandler : MonoBehaviour
             engineRpm += famTarget * Time.deltaTime * 0.4f;
 
             // Gear changes happen only when the simulator velocity is above 20, that is AbsSpeed
-            // above 5. Below that, rpm is not carried between gears.
+            // above 5. Below that, rpm is not carried between gears and stays within 0..1.
             if (bikeController.AbsSpeed * 4f > 20f)
             {
                 if (engineGear == 1 && engineRpm < engineRpmIdle)
@@ -420,6 +422,10 @@ public class AnimationHandler : MonoBehaviour
                         engineRpm = Mathf.Clamp01(engineRpm);
                     }
                 }
+            }
+            else
+            {
+                engineRpm = Mathf.Clamp01(engineRpm);
             }
 
             // Rpm at or above 1 (top gear, or below the shift speed) is clamped and then knocked

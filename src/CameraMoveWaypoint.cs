@@ -51,8 +51,8 @@ public class CameraMoveWaypoint : MonoBehaviour
                         nextNode++;
                         aux = (BikePoss.Instance.transform.position.x - DistanceX - Camerawaypoint[currentNode].transform.position.x) / (Camerawaypoint[nextNode].transform.position.x - Camerawaypoint[currentNode].transform.position.x);
                     }
-                    // The camera locks as soon as the last node becomes the target.
-                    if (nextNode >= Camerawaypoint.Count - 1)
+                    // The camera locks once it has passed the last node.
+                    else
                     {
                         cameraLocked = true;
                     }

@@ -310,6 +310,7 @@ public class EndGameHandlerExtended : MonoBehaviour {
             error => {
                 Debug.Log("Error calling EndGame in Cloud Script:");
                 Debug.Log(error.ErrorMessage);
+                btn_Continue.SetActive(true);
             }
         );
     }
@@ -344,6 +345,7 @@ public class EndGameHandlerExtended : MonoBehaviour {
             },
             error => {
                 Debug.Log("Error calling EndGameMulti in Cloud Script:\n" + error.ErrorMessage);
+                btn_Continue.SetActive(true);
             }
         );
     }
@@ -362,6 +364,7 @@ public class EndGameHandlerExtended : MonoBehaviour {
             },
             error => {
                 Debug.Log("Error calling EndGameFans in Cloud Script:\n" + error.ErrorMessage);
+                btn_Continue.SetActive(true);
             }
         );
     }
@@ -440,7 +443,7 @@ public class EndGameHandlerExtended : MonoBehaviour {
             SceneManager.LoadScene("Core");
         }
         else {
-            PopupInappHandler.NotEnoughMoney(CurrencyType.EN, (cost - PlayerData.OwnedMoney(CurrencyType.EN)));
+            PopupInappHandler.NotEnoughMoney(curType, (cost - PlayerData.OwnedMoney(curType)));
         }
 
     }

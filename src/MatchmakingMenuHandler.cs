@@ -462,7 +462,7 @@ public class MatchmakingMenuHandler : MonoBehaviour
 			WWW www = new WWW(url);
 			yield return www;
 			
-			if (www != null && www.texture != null)
+			if (www != null && string.IsNullOrEmpty(www.error) && www.texture != null)
 			{
 				avatar = Sprite.Create(www.texture, new Rect(0.0f, 0.0f, www.texture.width, www.texture.height), new Vector2(0.5f, 0.5f));
 			}

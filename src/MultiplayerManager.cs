@@ -170,6 +170,7 @@ public class MultiplayerManager : MonoBehaviour
         }, (error) =>
         {
             Debug.LogError("Error calling ReadReplayGG in could script:\n" + error.ErrorMessage);
+            if (callbackFailed != null) callbackFailed(null);
             MenuNavigationManager.Instance.removeLoading();
         });
     }

@@ -56,7 +56,7 @@ public class TrackEditor : MonoBehaviour
 
             // Yaw accumulates along the track: the previous tile's yaw plus the end marker's local
             // z angle, so 90 plus 90 gives 180.
-            newTile.transform.eulerAngles = new Vector3(newTile.transform.rotation.x, PreviusTile.transform.localEulerAngles.y + PreviusTile.GetComponent<TileHandler>().EndPos.transform.localEulerAngles.z, newTile.transform.rotation.z);
+            newTile.transform.eulerAngles = new Vector3(newTile.transform.eulerAngles.x, PreviusTile.transform.localEulerAngles.y + PreviusTile.GetComponent<TileHandler>().EndPos.transform.localEulerAngles.z, newTile.transform.eulerAngles.z);
 
             BuildWayPoints(newTile.GetComponent<TileHandler>().Waypoint);
 
@@ -73,8 +73,9 @@ public class TrackEditor : MonoBehaviour
     {
         GameObject newTile = Instantiate(EndTile, Parent);
 
-        // The end tile is placed but not turned.
+        // The end tile is placed and turned as the tiles before it.
         newTile.transform.position = PreviusTile.GetComponent<TileHandler>().EndPos.transform.position;
+        newTile.transform.eulerAngles = new Vector3(newTile.transform.eulerAngles.x, PreviusTile.transform.localEulerAngles.y + PreviusTile.GetComponent<TileHandler>().EndPos.transform.localEulerAngles.z, newTile.transform.eulerAngles.z);
 
         BuildWayPoints(newTile.GetComponent<TileHandler>().Waypoint);
 

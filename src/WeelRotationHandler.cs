@@ -79,7 +79,7 @@ public class WeelRotationHandler : MonoBehaviour {
             // At 15 out of a maximum speed of 30, the rate is 0.5, which gives half the rotation,
             // emission and particle speed.
             var rateOfSpeed = currentSpeed / maxSpeed;
-            gameObject.transform.Rotate(rotateDegreesPerSecond * rateOfSpeed);
+            gameObject.transform.Rotate(rotateDegreesPerSecond * rateOfSpeed * Time.deltaTime);
 
             if (isDirtParticle)
             {

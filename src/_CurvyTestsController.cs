@@ -9,7 +9,7 @@ public class _CurvyTestsController : SplineController {
     /// </summary>
     protected override void UserAfterUpdate()
     {
-        float t = GetTF(this.Position) / 100;
+        float t = GetTF(this.Position);
         CurvySplineSegment gg = Spline.TFToSegment(t);
         Debug.Log("Segment: " + gg);
 

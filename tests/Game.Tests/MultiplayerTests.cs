@@ -92,8 +92,17 @@ public class MultiplayerTests : GameTest
         PlayFabServer.AddCurrency(acc, "C1", coins - 50);
         Tap("PlayfabManager.getUserCurrency");
 
-        // The server's starting state has other riders' runs on both tracks: one is the opponent, the bet is paid, Matchmaking loads.
+        // The server's starting state has other riders' runs on both tracks, but the server refuses the call (the session
+        // ended): the wait for the race ends with it, nothing is paid.
         PlayFabServer.State["replays"] = seeded;
+        int waiting = EngineHost.PendingCoroutines;
+        PlayFabServer.CurrentPlayFabId = null;
+        TapTier("amateur");
+        PlayFabServer.CurrentPlayFabId = acc.Value<string>("id");
+        Assert.Equal(waiting, EngineHost.PendingCoroutines);
+        Assert.Equal(coins, PlayFabServer.Balance(acc, "C1"));
+
+        // Again with the session: one is the opponent, the bet is paid, Matchmaking loads.
         var scenes = new List<string>();
         SceneManager.activeSceneChanged += (a, b) => scenes.Add(b.name);
         TapTier("amateur");

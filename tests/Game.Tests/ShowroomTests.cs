@@ -44,8 +44,8 @@ public class ShowroomTests : GameTest
         Assert.Equal(new[] { 0f, 10f, 20f, 40f, 50f }, tiles);
         Assert.Equal(Enumerable.Range(0, 8).Select(i => i.ToString()), Find<TrackEditor>().CameraWayPoints.Select(w => w.name));
 
-        // Between waypoints the camera stays DistanceX (1) behind the bike (as of the frame's start); past the last one
-        // it locks on the bike's x.
+        // Between waypoints, up to the last one, the camera stays DistanceX (1) behind the bike (as of the frame's
+        // start): the bike stops at 60, the camera at 59.
         Tap("frames 60");
         Transform camera = Find<CameraMoveWaypoint>().transform, bike = Find<BikePoss>().transform;
         Assert.InRange(bike.position.x, 20f, 40f);
@@ -53,7 +53,7 @@ public class ShowroomTests : GameTest
         Assert.Equal(new Vector3(0f, 3f, -10f), new Vector3(0f, camera.position.y, camera.position.z));
         Tap("frames 150");
         Assert.Equal(60f, bike.position.x, 3);
-        Assert.Contains("position (60.0, 3.0, -10.0)", Tap("show CameraMoveWaypoint"));
+        Assert.Contains("position (59.0, 3.0, -10.0)", Tap("show CameraMoveWaypoint"));
     }
 
     [Fact]

@@ -341,7 +341,7 @@ namespace BAG.SXMobile
                 
         public float GetCoveredTrackLength()
         {
-            float currentTrackSectionCovered = BikeTF * 100;
+            float currentTrackSectionCovered = BikeTF * Spline.Length;
             return _trackSectionsCompleteProgress + currentTrackSectionCovered;
         }
 
@@ -719,7 +719,7 @@ namespace BAG.SXMobile
         {
             get
             {
-                return GetTF(Position) / 100;
+                return GetTF(Position);
             }
         }
 
@@ -1078,7 +1078,7 @@ namespace BAG.SXMobile
 
         private void StoreF()
         {
-            float tf = GetTF(Position) / 100;
+            float tf = GetTF(Position);
             CurvySplineSegment s = Spline.TFToSegment(tf);
             if (s != _s)
             {
