@@ -83,8 +83,12 @@ public class BarraManager : MonoBehaviour {
         lbl_bikeLevel.text = PlayerBikeXpData.objectList[PlayerData.Instance.equippedBike].bike_lvl.ToString();
     }
 
+    /// <summary>
+    /// Disabling stops the running counters' coroutines, so their entries go with them.
+    /// </summary>
     private void OnDisable()
     {
+        counters.Clear();
         AudioManager.stopEffectLoop("Added_money_Loop");
         AudioManager.stopEffectLoop("Added_banknote");
         AudioManager.stopEffectLoop("Added_token");
@@ -247,8 +251,8 @@ public class BarraManager : MonoBehaviour {
         if (counters == null)
             counters = new Dictionary<string, Counter>();
 
-        // A running counter for this key is retargeted instead of getting a second coroutine. Its
-        // start stays the same and its timer restarts.
+        // A running counter for this key is retargeted instead of getting a second coroutine. It
+        // rolls on from the value it shows, and its timer restarts.
         if (counters.ContainsKey(key))
         {
             counters[key].End = end;
@@ -268,6 +272,7 @@ public class BarraManager : MonoBehaviour {
     private class Counter
     {
         public float current;
+        private float start;
         private int end;
         public float time;
         public float timer;
@@ -311,6 +316,7 @@ public class BarraManager : MonoBehaviour {
             // 4.5 s. A difference of 5002.5 gives InverseLerp 0.5, so 0.5 × 4 + 0.5 = 2.5 s.
             time = Mathf.Clamp01(Mathf.InverseLerp(5f, 10000f, Mathf.Abs(current - end))) * 4f + 0.5f;
             timer = 0f;
+            start = current;
         }
 
         private IEnumerator CounterCoroutine(Dictionary<string, Counter> counters, string key)
@@ -318,7 +324,7 @@ public class BarraManager : MonoBehaviour {
             Debug.Log("[BARRA MANAGER] Counter " + label.name + " started from '" + current + "' to '" + end + "'.");
 
             float vel = 10f;
-            float start = current;
+            start = current;
             while (timer < time)
             {
                 timer += Time.deltaTime;

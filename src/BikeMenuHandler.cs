@@ -612,7 +612,8 @@ public class BikeMenuHandler : MonoBehaviour {
         {
             btnsBikeList[i].targetGraphic.color = i == listInt ? btnBikeSelect : btnBikeNormal;
         }
-        SnapTo(listBikeTuplas[20]);
+        // Each category starts at its "450" header, the (listInt × 2)th header of the list.
+        SnapTo(listBikeTuplas.FindAll(t => t.name == "tupla")[listInt * 2]);
         
     } 
 
@@ -959,6 +960,13 @@ public class BikeMenuHandler : MonoBehaviour {
             };
             PlayFab.PlayFabClientAPI.ExecuteCloudScript (request, 
                                                         (PlayFab.ClientModels.ExecuteCloudScriptResult result) =>  {
+                // A script error comes back with no function result.
+                if (result.FunctionResult == null) {
+                    MenuNavigationManager.Instance.removeLoading ();
+                    PopUpHandler.ActivatePopup("lbl_errcrate_title", "lbl_errcrate_text");
+                    PlayerData.updateMoney ();
+                    return;
+                }
                 List<PlayFab.Json.JsonObject> repTmp = result.FunctionResult.ToString().DeserializeObject<List<PlayFab.Json.JsonObject>>();
                     List<PlayerBikeXpData> bikeXPList = repTmp [0]["playerBikeXp"].ToString().DeserializeObject<List<PlayerBikeXpData>>();
                 DataManager.Instance.parsePlayerBikeXP (bikeXPList);
@@ -1022,6 +1030,13 @@ public class BikeMenuHandler : MonoBehaviour {
             PlayFab.PlayFabClientAPI.ExecuteCloudScript(request,
                                                         (PlayFab.ClientModels.ExecuteCloudScriptResult result) =>
                                                         {
+                                                            if (result.FunctionResult == null)
+                                                            {
+                                                                MenuNavigationManager.Instance.removeLoading();
+                                                                PopUpHandler.ActivatePopup("lbl_errcrate_title", "lbl_errcrate_text");
+                                                                PlayerData.updateMoney();
+                                                                return;
+                                                            }
                                                             List<PlayFab.Json.JsonObject> repTmp = result.FunctionResult.ToString().DeserializeObject<List<PlayFab.Json.JsonObject>>();
                                                             List<PlayerBikeXpData> bikeXPList = repTmp[0]["playerBikeXp"].ToString().DeserializeObject<List<PlayerBikeXpData>>();
                                                             DataManager.Instance.parsePlayerBikeXP(bikeXPList);

@@ -44,10 +44,10 @@ public class FriendHandler : MonoBehaviour
                 GameObject l1 = Instantiate(friendPrefab, scrollviewHolder);
                 l1.GetComponent<FriendPrefab>().SetFriendName(user.Name);
                 // The image URL arrives later. l1 is declared inside the loop, so each callback
-                // updates its own row.
+                // updates its own row, unless ClearList has destroyed it by then.
                 user.GetProfileURL(SA_FB_ProfileImageSize.Album, (string imgUrl) =>
                 {
-                    l1.GetComponent<FriendPrefab>().SetFriendImageUrl(imgUrl);
+                    if (l1) l1.GetComponent<FriendPrefab>().SetFriendImageUrl(imgUrl);
                 });
                 posY += listItemHeight + listSpacing;
             }

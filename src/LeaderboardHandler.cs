@@ -84,8 +84,7 @@ public class LeaderboardHandler : MonoBehaviour
         }
 
         if(prefabLeaderboard == null) {
-            // Always loads the fixed path, not prefabLeaderboardName.
-            prefabLeaderboard = Resources.Load<GameObject>("Prefab/UI/leaderboardPrefab");
+            prefabLeaderboard = Resources.Load<GameObject>("Prefab/UI/" + prefabLeaderboardName);
         }
 
         // Removes the loading sprite as well as old rows, since both are children of

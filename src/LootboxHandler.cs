@@ -392,7 +392,9 @@ public class LootboxHandler : MonoBehaviour
 				{
 					lootbox.GUI.effect.SetActive(false);
 					lootbox.GUI.button.interactable = false;
+					lootbox.GUI.buttonInfoBig.text = LocalizedString.GetText("lbl_lootbox_unlock_now");
 					lootbox.GUI.buttonInfoSmall.text = string.Empty;
+					lootbox.GUI.info.text = LootboxData.objectList[lootbox.id].displayName;
 				}
 				else
 				{
@@ -530,6 +532,8 @@ public class LootboxHandler : MonoBehaviour
 			{
 				Debug.LogError("Error calling LootboxGrant in Cloud Script:\n" + error.ErrorMessage);
 				MenuNavigationManager.Instance.removeLoading();
+				// The slots were locked for the call: they are read again from the server.
+				GetLootboxUserData();
 			});
 	}
 }

@@ -117,6 +117,11 @@ public class PaddockHandler : MonoBehaviour
         PlayerData.updateBikeStats();
         LootboxHandler.Init();
 
+        //creamos las animaciones y las lanzamaos luego cuando sea el boton de la recompensa esta en estado ready
+        //se recuperan los animation de los todos los gameObject de los botones
+        btnDailyQuestAnimation = btnDailyQuest.GetComponent<Animation>();
+        btnSpinAndWinAnimation = sprSpinAndWin.GetComponent<Animation>();
+
         // Check if tutorial hook needed
         if (TutorialManager.hookAfterTutorial)
         {
@@ -131,7 +136,7 @@ public class PaddockHandler : MonoBehaviour
             mph.gameObject.SetActive(true);
             // The tutorial hook flag is cleared before leaving, so the dummy race is entered only
             // once per hook. Deactivating this object afterwards runs OnDisable and stops Update,
-            // so the else-branch setup is skipped entirely.
+            // so the else-branch setup is skipped.
             mph.MultiplayerDummyRace(80002, "00");
 
             // Disable paddock view to transition to multiplayer race
@@ -146,10 +151,6 @@ public class PaddockHandler : MonoBehaviour
             // timer stuff
             timerColor = timerBundlePackText.color;
             BundleStoreHandler.Init();
-            //creamos las animaciones y las lanzamaos luego cuando sea el boton de la recompensa esta en estado ready
-            //se recuperan los animation de los todos los gameObject de los botones
-            btnDailyQuestAnimation = btnDailyQuest.GetComponent<Animation>();
-            btnSpinAndWinAnimation = sprSpinAndWin.GetComponent<Animation>();
 
             // notifications
             SpinAndWinNotification(); // check spinandwin notification

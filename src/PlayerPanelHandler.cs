@@ -175,7 +175,8 @@ public class PlayerPanelHandler : MonoBehaviour
     public void LoginFacebookClick()
     {
         // The handler is subscribed before the link starts so the user data change is not missed.
-        // OnLoginFb removes it again.
+        // OnLoginFb removes it again; a second tap does not add it twice.
+        FacebookManager.OnUserDataChanged -= OnLoginFb;
         FacebookManager.OnUserDataChanged += OnLoginFb;
         PlayfabManager.FacebookLinkExecute();
     }

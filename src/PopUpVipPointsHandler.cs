@@ -235,9 +235,9 @@ public class PopUpVipPointsHandler : MonoBehaviour
 
     private void SetButtonListener(int vipPointsToAdd)
     {
-        // When the points reach the threshold no close listener is set, because StopLerp opens the
-        // level-up panel instead of showing the button.
-        if(myXp + vipPointsToAdd < nextLevelPoints)
+        // When the points reach the threshold below the top level no close listener is set, because
+        // StopLerp opens the level-up panel instead of showing the button.
+        if(myXp + vipPointsToAdd < nextLevelPoints || PlayerData.Instance.vipPlayerData.VipLevel >= VipBonusData.objectList.Values.Count)
         {
             buttonPopUp.GetComponent<Button>().onClick.RemoveAllListeners();
             buttonPopUp.GetComponent<Button>().onClick.AddListener(() => ClosePanel());

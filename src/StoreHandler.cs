@@ -226,6 +226,7 @@ public class StoreHandler : MonoBehaviour
                     btnEnergyPrefab.onClick.AddListener(() => CheckPaymentEnergy(pnlPopUpStore, tempData));
                     break;
                 case (int)BuyType.Google:
+                    storePriceString = string.Empty;
                     if (tempData.storegoogle != string.Empty)
                     {
                         if (GlobalStoreManager.storePriceList.ContainsKey(tempData.storegoogle))
@@ -386,8 +387,8 @@ public class StoreHandler : MonoBehaviour
     //Use ENERGY
     public static void CheckPaymentEnergy(GameObject popUpStore, EnergyShopData data)
     {
-            // Money is checked and deducted locally before the server call; the error branch only
-            // clears the loading overlay.
+            // Money is checked and deducted locally before the server call; the error branch clears
+            // the loading overlay and reads the balances again.
             if (PlayerData.useMoney(data.price, data.price_type))
             {
                     MenuNavigationManager.Instance.addLoading();
@@ -414,6 +415,7 @@ public class StoreHandler : MonoBehaviour
                         error =>
                         {
                         MenuNavigationManager.Instance.removeLoading();
+                        PlayerData.updateMoney();
                         }
                     );
 

@@ -57,7 +57,7 @@ public class BikeScreenTests : GameTest
         Tap("PaddockHandler.GotoBike");
         Tap("BikeMenuHandler.ListSelect 2");
         string show = Show();
-        // Six headers (450 and 250 of Stock, Legacy, Championship), each followed by a bike; ListSelect snaps to row 20.
+        // Six headers (450 and 250 of Stock, Legacy, Championship), each followed by a bike.
         var rows = show.Split('\n').Where(l => l.Contains("BikeListHolder/tupla/Text") || l.Contains("BikeListHolder/bike/Name")).ToList();
         Assert.Equal(21, rows.Count);
         Assert.Equal(6, rows.Count(l => l.Contains("tupla")));
@@ -178,6 +178,13 @@ public class BikeScreenTests : GameTest
         show = Show();
         Assert.Contains("BikeLevel: \"2\"", show);
         Assert.Contains("[on ] upgradingBikeBtn", show);   // the timed level-up runs
+
+        // Tapped again while it runs: the server refuses, the error popup shows and the tokens stay.
+        PlayFabServer.AddCurrency(Me, "C3", 10);
+        Tap("PlayerData.updateMoney");
+        Tap("BikeMenuHandler.BikeLevelUpClick");
+        Assert.Contains("lbl_title: \"" + LocalizedString.GetText("lbl_errcrate_title"), Tap("show PopUpHandler"));
+        Assert.Equal(15, PlayFabServer.Balance(Me, "C3"));
     }
 
     [Fact]

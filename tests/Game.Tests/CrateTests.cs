@@ -106,7 +106,9 @@ public class CrateTests : GameTest
         LoginAsGuest();
         Tap("LootboxHandler.DEBUGGRANT");
         Click("Lootbox/LootboxItem/button");
-        Click("Lootbox/LootboxItem/button");
+        // Paid now, and opened while the bucks still roll down on the top bar.
+        Tap("call click " + ButtonIndex("Lootbox/LootboxItem/button"));
+        Tap("frames 2");
         Click("Lootbox/LootboxItem/button", "Open");
         string skin = (string)JArray.Parse(PlayFabServer.GetData(Me, "skin")).Single();
         var bike = BikeData.objectList[skin.Split('-')[0]];
@@ -128,5 +130,11 @@ public class CrateTests : GameTest
         Click("Panel_crateopen/btnContinue");
         Assert.Contains("(active)", Tap("show PaddockHandler"));
         Assert.Contains("(active)", Tap("show BarraManager"));
+
+        // The bar, back on, rolls the next change of the bucks.
+        int c2 = PlayFabServer.Balance(Me, "C2");
+        PlayFabServer.AddCurrency(Me, "C2", 50);
+        Tap("PlayerData.updateMoney");
+        Assert.True(Logged("Counter lbl_Hard_Currency started from '" + c2 + "' to '" + (c2 + 50) + "'"));
     }
 }

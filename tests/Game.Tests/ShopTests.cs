@@ -259,5 +259,13 @@ public class ShopTests : GameTest
         Assert.Equal("0", PlayFabServer.GetData(Me, "vipXP"));
         Tap("StoreHandler.ActivePopUpVipPoints 20");
         Assert.Equal("20", PlayFabServer.GetData(Me, "vipXP"));
+
+        // At the top tier the threshold gives no level: the points are saved and the button closes the panel.
+        Restart();
+        OpenShop("Energy");
+        Tap("StoreHandler.ActivePopUpVipPoints 300");
+        Assert.Equal("320", PlayFabServer.GetData(Me, "vipXP"));
+        Click("PopUpVipPoints/buttonPopUp");
+        Assert.False(Find<StoreHandler>().popUpVipPointsPnl.activeSelf);
     }
 }
