@@ -89,6 +89,17 @@ public class AchievementData
 			};
 			PlayFabClientAPI.ExecuteCloudScript(clear, result =>
 			{
+				// A script error comes back with no function result.
+				if (result.FunctionResult == null)
+				{
+					PopUpHandler.ActivatePopup("ERROR", "Not able to collect achievement.");
+					if ((bool)btnCollect)
+					{
+						btnCollect.SetActive(true);
+					}
+					MenuNavigationManager.Instance.removeLoading();
+					return;
+				}
 				// The first entry that carries "status" decides the outcome. "200" goes on to the
 				// reward. Any other value restores the button and stops. Entries without status
 				// are skipped, so an array without any status counts as success.

@@ -462,10 +462,13 @@ public class MatchmakingMenuHandler : MonoBehaviour
 			WWW www = new WWW(url);
 			yield return www;
 			
-			if (www != null && string.IsNullOrEmpty(www.error) && www.texture != null)
+			// Each read of www.texture makes a new texture, so it is read once.
+			Texture2D texture = www.texture;
+			if (www != null && string.IsNullOrEmpty(www.error) && texture != null)
 			{
-				avatar = Sprite.Create(www.texture, new Rect(0.0f, 0.0f, www.texture.width, www.texture.height), new Vector2(0.5f, 0.5f));
+				avatar = Sprite.Create(texture, new Rect(0.0f, 0.0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
 			}
+			www.Dispose();
 		}
 		callback(url, avatar);
 	}

@@ -413,6 +413,8 @@ public static class UtilClass
         // receives the fallback, which may be null. On error, errorCallBack runs first, then
         // uiToSet and the callback are still applied.
         Sprite sprite = fallback;
+        // Each read of www.texture makes a new texture, so it is read once.
+        var texture = www.texture;
         if (!string.IsNullOrEmpty(www.error))
         {
             Debug.LogError("ERROR Download texture from URL: '" + url + "'.\n" + www.error);
@@ -423,7 +425,7 @@ public static class UtilClass
         }
         else
         {
-            if (www.texture != null)
+            if (texture != null)
             {
                 Debug.Log("Download texture DONE\nURL: '" + url + "'.");
             }
@@ -433,7 +435,6 @@ public static class UtilClass
             }
         }
 
-        var texture = www.texture;
         if (string.IsNullOrEmpty(www.error) && texture != null)
         {
             // The pivot is set to the bottom-left corner, not the centre.
@@ -449,6 +450,7 @@ public static class UtilClass
             callback(sprite);
         }
 
+        www.Dispose();
         yield break;
     }
 
@@ -591,10 +593,11 @@ public static class UtilClass
     {
         var obj = UnityEngine.Object.Instantiate(prefab);
         // The object is reparented first, so the local position and rotation are set relative to
-        // parent. Scale keeps whatever reparenting produced unless oneScale is set.
+        // parent. Scale keeps whatever reparenting produced unless oneScale is set. A rotation left
+        // at its default (all zero) is no rotation.
         obj.transform.SetParent(parent);
         obj.transform.localPosition = localPosition;
-        obj.transform.localRotation = localRotation;
+        obj.transform.localRotation = localRotation.Equals(default(Quaternion)) ? Quaternion.identity : localRotation;
         if (oneScale)
             obj.transform.localScale = Vector3.one;
         return obj;

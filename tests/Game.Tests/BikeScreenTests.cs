@@ -62,6 +62,7 @@ public class BikeScreenTests : GameTest
         Assert.Equal(21, rows.Count);
         Assert.Equal(6, rows.Count(l => l.Contains("tupla")));
         Assert.All(rows.Select((l, i) => i).Where(i => rows[i].Contains("tupla")), i => Assert.Contains("bike/Name", rows[i + 1]));
+        Assert.All(Bike.BikeListHolder.transform.Cast<Transform>(), row => Assert.Equal(Quaternion.identity, row.localRotation));
         Assert.Contains("RiderName: \"Marco Rossi\"", show);
         Assert.Contains("spd_lvl: \"<color=#d9f902ff>0</color> / 3\"", show);
         Assert.Contains("upgSpd/oneTxtPrice: \"100\"", show);
