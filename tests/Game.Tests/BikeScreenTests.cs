@@ -5,7 +5,7 @@ using PlayFab;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The bike screen (MainMenu, PaddockHandler.GotoBike): jobs J17-J25.</summary>
+/// <summary>The bike screen (MainMenu, PaddockHandler.GotoBike).</summary>
 public class BikeScreenTests : GameTest
 {
     BikeMenuHandler Bike { get { return Find<BikeMenuHandler>(); } }

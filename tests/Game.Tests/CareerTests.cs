@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Career (J39-J41) and the loading screen (J64).</summary>
+/// <summary>Career and the loading screen.</summary>
 public class CareerTests : GameTest
 {
 

@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 using PlayFab;
 using Xunit;
 
-/// <summary>Crates and lootbox slots (J36-J38): the slots on the paddock, unlocking, paying, opening.</summary>
+/// <summary>Crates and lootbox slots: the slots on the paddock, unlocking, paying, opening.</summary>
 public class CrateTests : GameTest
 {
 

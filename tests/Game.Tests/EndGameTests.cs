@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 using static Racing;
 
-/// <summary>The end of a race (J70-J78): results, the server's rewards, the steps back to MainMenu.</summary>
+/// <summary>The end of a race: results, the server's rewards, the steps back to MainMenu.</summary>
 public class EndGameTests : GameTest
 {
 

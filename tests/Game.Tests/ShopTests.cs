@@ -6,7 +6,7 @@ using SA.CrossPlatform.InApp;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The shop, purchases and VIP (J26-J35).</summary>
+/// <summary>The shop, purchases and VIP.</summary>
 public class ShopTests : GameTest
 {
 

@@ -17,7 +17,7 @@ public class StartTests : GameTest
         Assert.Contains("lbl_Soft_Currency: \"" + PlayerData.Instance.curr1.ToString("0,0", CultureInfo.CurrentCulture) + "\"", bar);
         Assert.Contains("lbl_Player_Level: \"1\"", bar);
         Assert.True(Logged("No user data available"));   // a new account: starting data from "InitializeNewUser"
-        Assert.True(Logged("[GP] Connected!"));   // J05: Google Play sign-in after the login
+        Assert.True(Logged("[GP] Connected!"));   // Google Play sign-in after the login
 
         Restart();
         LoginAsGuest();
