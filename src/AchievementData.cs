@@ -69,7 +69,7 @@ public class AchievementData
 		/// </summary>
 		public void Collect()
 		{
-			if ((bool)btnCollect)
+			if (btnCollect)
 			{
 				btnCollect.SetActive(false);
 			}
@@ -81,19 +81,19 @@ public class AchievementData
 
 		void SendPlayfabCollect()
 		{
-			ExecuteCloudScriptRequest clear = new ExecuteCloudScriptRequest()
+			ExecuteCloudScriptRequest request = new ExecuteCloudScriptRequest()
 			{
 				FunctionName = "CollectAch",
-				FunctionParameter = new LevelStatsPS<string>(id.ToString()),
+				FunctionParameter = new CollectAchArgument<string>(id.ToString()),
 				RevisionSelection = CloudScriptRevisionOption.Latest
 			};
-			PlayFabClientAPI.ExecuteCloudScript(clear, result =>
+			PlayFabClientAPI.ExecuteCloudScript(request, result =>
 			{
 				// A script error comes back with no function result.
 				if (result.FunctionResult == null)
 				{
 					PopUpHandler.ActivatePopup("ERROR", "Not able to collect achievement.");
-					if ((bool)btnCollect)
+					if (btnCollect)
 					{
 						btnCollect.SetActive(true);
 					}
@@ -103,20 +103,20 @@ public class AchievementData
 				// The first entry that carries "status" decides the outcome. "200" goes on to the
 				// reward. Any other value restores the button and stops. Entries without status
 				// are skipped, so an array without any status counts as success.
-				JsonArray errorhandler = JsonObjectExtensions.DeserializeObject<JsonArray>(result.FunctionResult.ToString());
-				for (int i = 0; i < errorhandler.Count; i++)
+				JsonArray entries = JsonObjectExtensions.DeserializeObject<JsonArray>(result.FunctionResult.ToString());
+				for (int i = 0; i < entries.Count; i++)
 				{
-					JsonObject error = errorhandler[i] as JsonObject;
-					if (error.ContainsKey("status"))
+					JsonObject entry = entries[i] as JsonObject;
+					if (entry.ContainsKey("status"))
 					{
-						if (error["status"].ToString() == "200")
+						if (entry["status"].ToString() == "200")
 						{
 							break;
 						}
 						else
 						{
 							PopUpHandler.ActivatePopup("ERROR", "Not able to collect achievement.");
-							if ((bool)btnCollect)
+							if (btnCollect)
 							{
 								btnCollect.SetActive(true);
 							}
@@ -149,7 +149,7 @@ public class AchievementData
 				Debug.LogError("Error calling CollectAch in Cloud Script:");
 				Debug.Log(error.ErrorMessage);
 				PopUpHandler.ActivatePopup("ERROR", "Not able to collect achievement.");
-				if ((bool)btnCollect)
+				if (btnCollect)
 				{
 					btnCollect.SetActive(true);
 				}

@@ -22,15 +22,15 @@ public class BundleStoreHandler : MonoBehaviour
 	{
 		get
 		{
-			int num = 0;
-			for (int num2 = packIds.Count - 1; num2 >= 0; num2--)
+			int count = 0;
+			for (int i = packIds.Count - 1; i >= 0; i--)
 			{
-				if (!packsBought.Contains(packIds[num2]))
+				if (!packsBought.Contains(packIds[i]))
 				{
-					num++;
+					count++;
 				}
 			}
-			return num;
+			return count;
 		}
 	}
 
@@ -60,23 +60,23 @@ public class BundleStoreHandler : MonoBehaviour
 			{
 				// Stored as ids joined by '#', e.g. "3#7#" gives 3 and 7; empty pieces from a
 				// trailing separator are skipped.
-				string[] array = data.Split('#');
-				for (int i = 0; i < array.Length; i++)
+				string[] ids = data.Split('#');
+				for (int i = 0; i < ids.Length; i++)
 				{
-					if (!string.IsNullOrEmpty(array[i]))
+					if (!string.IsNullOrEmpty(ids[i]))
 					{
-						packsBought.Add(int.Parse(array[i]));
+						packsBought.Add(int.Parse(ids[i]));
 					}
 				}
 			}
 			// Rebuilt only after packsBought is parsed, so bought bundles are never offered;
 			// duplicate keys are skipped.
 			packIds = new List<int>();
-			foreach (KeyValuePair<int, BundlePackData> @object in BundlePackData.objectList)
+			foreach (KeyValuePair<int, BundlePackData> entry in BundlePackData.objectList)
 			{
-				if (@object.Value.Eligible && !packIds.Contains(@object.Key) && !packsBought.Contains(@object.Key))
+				if (entry.Value.Eligible && !packIds.Contains(entry.Key) && !packsBought.Contains(entry.Key))
 				{
-					packIds.Add(@object.Key);
+					packIds.Add(entry.Key);
 				}
 			}
 			PaddockHandler.Instance.SetBtnBundlePack();

@@ -33,10 +33,10 @@ public class CareerMenuHandler : MonoBehaviour {
     void Start () {
         populateChampionship();
         SetSelected(CareerChampionshipBtnList[0].gameObject.GetComponent<CareerChampionshipBarButtonHandler>().Data);
-        float aux = PercProgression();
-        progression.text = aux.ToString("0.0")+"%";
+        float percent = PercProgression();
+        progression.text = percent.ToString("0.0")+"%";
         // fillAmount takes 0..1, so the percentage is divided by 100.
-        progressionBar.fillAmount = aux/100;
+        progressionBar.fillAmount = percent/100;
 	}
 
     public void RaceBtnClick(CareerCityData DataToLoad) {
@@ -58,18 +58,18 @@ public class CareerMenuHandler : MonoBehaviour {
     /// </summary>
     void populateChampionship()
     {
-        GameObject aux;
+        GameObject button;
 
         foreach (var dt in CareerChampionshipData.objectList.Values)
         {
-            aux = Instantiate(CareerChampionshipBtn);
-            championBtnList.Add(aux);
-            aux.GetComponent<RectTransform>().SetParent(ChampionshipParentObj.transform, false);
-            aux.GetComponent<CareerChampionshipBarButtonHandler>().InitializeBtn(dt);
+            button = Instantiate(CareerChampionshipBtn);
+            championBtnList.Add(button);
+            button.GetComponent<RectTransform>().SetParent(ChampionshipParentObj.transform, false);
+            button.GetComponent<CareerChampionshipBarButtonHandler>().InitializeBtn(dt);
             // foreach gives each iteration its own dt, so every listener keeps its own
             // championship.
-            aux.GetComponent<Button>().onClick.AddListener(() => ChampionshipBtnClick(dt));
-            CareerChampionshipBtnList.Add(aux);
+            button.GetComponent<Button>().onClick.AddListener(() => ChampionshipBtnClick(dt));
+            CareerChampionshipBtnList.Add(button);
         }
     }
 
@@ -83,20 +83,20 @@ public class CareerMenuHandler : MonoBehaviour {
             Destroy(cityBtnList[i]);
         }
         cityBtnList.Clear();
-        GameObject aux;
+        GameObject button;
         for (int i = 0; i < SelectedChampionship.citys.Count; i++)
         {
             // Every id in citys must exist in CareerCityData.objectList, or the lookup throws.
             CareerCityData dt = CareerCityData.objectList[SelectedChampionship.citys[i]];
-            aux = Instantiate(CareerCityBtn);
-            cityBtnList.Add(aux);
-            int temp_isComplete = CheckCompleteCity(SelectedChampionship, dt);
+            button = Instantiate(CareerCityBtn);
+            cityBtnList.Add(button);
+            int racesWon = CheckCompleteCity(SelectedChampionship, dt);
             int lockLevel = CheckLockCity(SelectedChampionship, dt);
-            aux.GetComponent<RectTransform>().SetParent(CityParentObj.transform, false);
-            aux.GetComponent<CareerPrefabHandler>().InitializeBtn(dt, temp_isComplete, lockLevel);
+            button.GetComponent<RectTransform>().SetParent(CityParentObj.transform, false);
+            button.GetComponent<CareerPrefabHandler>().InitializeBtn(dt, racesWon, lockLevel);
             // dt is declared inside the loop, so each listener captures its own city.
-            aux.GetComponent<Button>().onClick.AddListener(() => RaceBtnClick(dt));
-            CareerCityBtnList.Add(aux);
+            button.GetComponent<Button>().onClick.AddListener(() => RaceBtnClick(dt));
+            CareerCityBtnList.Add(button);
         }
 
     }
@@ -109,13 +109,13 @@ public class CareerMenuHandler : MonoBehaviour {
         populateCity();
         for (int i = 0; i < CareerChampionshipBtnList.Count; i++)
         {
-            CareerChampionshipBarButtonHandler aux = CareerChampionshipBtnList[i].GetComponent<CareerChampionshipBarButtonHandler>();
-            if (aux.Data.id == DataToLoad.id)
+            CareerChampionshipBarButtonHandler barButton = CareerChampionshipBtnList[i].GetComponent<CareerChampionshipBarButtonHandler>();
+            if (barButton.Data.id == DataToLoad.id)
             {
-                aux.backGround.sprite = aux.selectedImg;
+                barButton.backGround.sprite = barButton.selectedImg;
             }
             else {
-                aux.backGround.sprite = aux.notSelectedImg;
+                barButton.backGround.sprite = barButton.notSelectedImg;
             }
         }
     }
@@ -125,26 +125,26 @@ public class CareerMenuHandler : MonoBehaviour {
     /// </summary>
     private int CheckCompleteCity(CareerChampionshipData ChampionshipData, CareerCityData CityData)
     {
-        int isComplete = 0;
+        int wonCount = 0;
         int idChamp = ChampionshipData.id;
         int idCity = CityData.id;
-        List<int> SinglePlayerRacesList = new List<int>();
+        List<int> raceIds = new List<int>();
         // objectList is indexed by 0..Count-1, so those must be its keys.
         for (int i = 0; i < SinglePlayerRacesData.objectList.Count; i++)
         {
             if (SinglePlayerRacesData.objectList[i].id_championship == idChamp && SinglePlayerRacesData.objectList[i].id_city == idCity)
             {
-                SinglePlayerRacesList.Add(SinglePlayerRacesData.objectList[i].id);
+                raceIds.Add(SinglePlayerRacesData.objectList[i].id);
             }
         }
-        for (int i = 0; i < SinglePlayerRacesList.Count; i++)
+        for (int i = 0; i < raceIds.Count; i++)
         {
-            if (PlayerData.Instance.RacesWon.Contains(SinglePlayerRacesList[i]))
+            if (PlayerData.Instance.RacesWon.Contains(raceIds[i]))
             {
-                isComplete++;
+                wonCount++;
             }
         }
-        return isComplete;
+        return wonCount;
     }
 
     /// <summary>
@@ -153,18 +153,18 @@ public class CareerMenuHandler : MonoBehaviour {
     /// </summary>
     private int CheckLockCity(CareerChampionshipData championshipData,CareerCityData cityData)
     {
-        int isLock = 0;
+        int unlockLevel = 0;
         int idChamp = championshipData.id;
         int idCity = cityData.id;
         for (int i = 0; i < SinglePlayerRacesData.objectList.Count; i++)
         {
             if (SinglePlayerRacesData.objectList[i].id_championship == idChamp && SinglePlayerRacesData.objectList[i].id_city == idCity)
             {
-                isLock = SinglePlayerRacesData.objectList[i].livello_player;
+                unlockLevel = SinglePlayerRacesData.objectList[i].livello_player;
                 break;
             }
         }
-        return isLock;
+        return unlockLevel;
     }
 
     /// <summary>
@@ -174,20 +174,18 @@ public class CareerMenuHandler : MonoBehaviour {
     /// </summary>
     private float PercProgression()
     {
-        float aux = 0;
-        float NumCity = 16;
-        float PercForcity = 0;
-        float totalPerc = 0;
+        float championshipWeight = 16;
+        float wonWeight = 0;
+        float totalWeight = 0;
             foreach (var item in SinglePlayerRacesData.objectList.Values)
             {
-                float PercChampion = NumCity / (CareerChampionshipData.objectList[item.id_championship].citys.Count);
+                float raceWeight = championshipWeight / (CareerChampionshipData.objectList[item.id_championship].citys.Count);
                 if (PlayerData.Instance.RacesWon.Contains(item.id))
                 {
-                    PercForcity += PercChampion;
+                    wonWeight += raceWeight;
                 }
-                totalPerc += PercChampion;
+                totalWeight += raceWeight;
             }
-        aux = PercForcity/totalPerc;
-        return aux * 100;
+        return wonWeight/totalWeight * 100;
     }
 }

@@ -16,12 +16,12 @@ public class CareerPrefabHandler : MonoBehaviour {
     /// <summary>
     /// The label assumes four races per city, for example "3/4".
     /// </summary>
-    public void InitializeBtn(CareerCityData _Data,int isComplete,int lockLevel)
+    public void InitializeBtn(CareerCityData _Data,int completedRaces,int lockLevel)
     {
         Data = _Data;
         lbl_Title.text = Data.name;
-        lbl_complete.text = LocalizedString.GetText("lbl_completed") + " " + isComplete+"/4";
-        if (isComplete == 4)
+        lbl_complete.text = LocalizedString.GetText("lbl_completed") + " " + completedRaces+"/4";
+        if (completedRaces == 4)
         {
             // Only ever switched on here, so a reused button keeps the check.
             img_check.SetActive(true);

@@ -42,24 +42,24 @@ public class CareerRaceMenuHandler : MonoBehaviour {
         // objectList is indexed by 0..Count-1, so those must be its keys.
         for (int i = 0; i < SinglePlayerRacesData.objectList.Count; i++)
         {
-            SinglePlayerRacesData aux = SinglePlayerRacesData.objectList[i];
-            if (aux.id_championship == ChampionshipData.id && aux.id_city == CityDataToLoad.id)
+            SinglePlayerRacesData race = SinglePlayerRacesData.objectList[i];
+            if (race.id_championship == ChampionshipData.id && race.id_city == CityDataToLoad.id)
             {
-                SingleplayerDataList.Add(aux);
+                SingleplayerDataList.Add(race);
             }
         }
 
-        GameObject btnAux;
-        RaceTypeData rtAux;
+        GameObject raceButton;
+        RaceTypeData raceType;
 
         for (int i = 0; i < SingleplayerDataList.Count; i++)
         {
             // Each race's id_race_type must exist in RaceTypeData.objectList.
-            rtAux = RaceTypeData.objectList[SingleplayerDataList[i].id_race_type];
-            btnAux = Instantiate(RaceBtn);
-            btnAux.GetComponent<RacePrefabHandler>().SetButton(rtAux, SingleplayerDataList[i]);
-            btnAux.GetComponent<RectTransform>().SetParent(RaceParentObj.transform, false);
-            singlePlayerButtonList.Add(btnAux);
+            raceType = RaceTypeData.objectList[SingleplayerDataList[i].id_race_type];
+            raceButton = Instantiate(RaceBtn);
+            raceButton.GetComponent<RacePrefabHandler>().SetButton(raceType, SingleplayerDataList[i]);
+            raceButton.GetComponent<RectTransform>().SetParent(RaceParentObj.transform, false);
+            singlePlayerButtonList.Add(raceButton);
         }
 
         // The thumbnail path appends "_Thumb" to the icon name, so icon X loads Thumb/X_Thumb.
@@ -68,9 +68,9 @@ public class CareerRaceMenuHandler : MonoBehaviour {
         Championship.text = ChampionshipData.name;
         ChampionshipExtended.text = ChampionshipData.name;
         City.text = CityDataToLoad.name;
-        float aux2 = PercProgression();
-        progression.text = aux2.ToString("0.0") + "%";
-        progressionBar.fillAmount = aux2 / 100;
+        float percent = PercProgression();
+        progression.text = percent.ToString("0.0") + "%";
+        progressionBar.fillAmount = percent / 100;
     }
 
     /// <summary>
@@ -78,20 +78,18 @@ public class CareerRaceMenuHandler : MonoBehaviour {
     /// </summary>
     private float PercProgression()
     {
-        float aux = 0;
-        float NumCity = 16;
-        float PercForcity = 0;
-        float totalPerc = 0;
+        float championshipWeight = 16;
+        float wonWeight = 0;
+        float totalWeight = 0;
         foreach (var item in SinglePlayerRacesData.objectList.Values)
         {
-            float PercChampion = NumCity / (CareerChampionshipData.objectList[item.id_championship].citys.Count);
+            float raceWeight = championshipWeight / (CareerChampionshipData.objectList[item.id_championship].citys.Count);
             if (PlayerData.Instance.RacesWon.Contains(item.id))
             {
-                PercForcity += PercChampion;
+                wonWeight += raceWeight;
             }
-            totalPerc += PercChampion;
+            totalWeight += raceWeight;
         }
-        aux = PercForcity / totalPerc;
-        return aux * 100;
+        return wonWeight / totalWeight * 100;
     }
 }

@@ -34,21 +34,21 @@ public class jf<T>
 /// <summary>
 /// "RewardVideo": the AdsData id.
 /// </summary>
-public class jh<T>
+public class RewardVideoArgument<T>
 {
     public T id;
 
-    public jh(T id) { this.id = id; }
+    public RewardVideoArgument(T id) { this.id = id; }
 }
 
 /// <summary>
 /// "CollectAch": the achievement objective id.
 /// </summary>
-public class LevelStatsPS<T>
+public class CollectAchArgument<T>
 {
     public T id;
 
-    public LevelStatsPS(T id) { this.id = id; }
+    public CollectAchArgument(T id) { this.id = id; }
 }
 
 /// <summary>

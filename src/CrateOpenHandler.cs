@@ -108,14 +108,14 @@ public class CrateOpenHandler : MonoBehaviour
         ///////////////////////
 
         //ottengo nome piloti
-        string temp_riderId = riderId.Split('-')[0];
-        panelInfoText.text = BikeData.objectList[temp_riderId].DisplayName;
+        string bikeId = riderId.Split('-')[0];
+        panelInfoText.text = BikeData.objectList[bikeId].DisplayName;
         // A number of "0" is left off the label.
-        if (BikeData.objectList[temp_riderId].number != "0")
-            panelInfoText.text += "\n" + BikeData.objectList[temp_riderId].number;
-        panelInfoText.text += "\n" + BikeData.objectList[temp_riderId].manufacturerName + " " + BikeData.objectList[temp_riderId].modelName;
+        if (BikeData.objectList[bikeId].number != "0")
+            panelInfoText.text += "\n" + BikeData.objectList[bikeId].number;
+        panelInfoText.text += "\n" + BikeData.objectList[bikeId].manufacturerName + " " + BikeData.objectList[bikeId].modelName;
         //ottengo sprite brand
-        panelInfoImg.sprite = AssetBundles.AssetBundleManager.GetAsset<Sprite>(AssetBundles.AssetBundleManager.BundleIconeCostruttore, BikeData.objectList[temp_riderId].manufacturer.ToString());
+        panelInfoImg.sprite = AssetBundles.AssetBundleManager.GetAsset<Sprite>(AssetBundles.AssetBundleManager.BundleIconeCostruttore, BikeData.objectList[bikeId].manufacturer.ToString());
 
         panelInfo.SetActive(true);
 
@@ -124,11 +124,10 @@ public class CrateOpenHandler : MonoBehaviour
         // skin.
         if (BikeData.objectList.ContainsKey(riderId))
         {
-            temp_riderId = riderId;
-            BikeData new_rider = BikeData.objectList[riderId];
+            BikeData newBike = BikeData.objectList[riderId];
 
             //ACHIEVEMENTS
-            AchievementChecker.achievements.Increment(AchievementType.Sblocca_X_CatBikeY, (int)new_rider.championship);
+            AchievementChecker.achievements.Increment(AchievementType.Sblocca_X_CatBikeY, (int)newBike.championship);
             BadgeEffectHandler.badgesToPlay.Enqueue(new BadgeEffectHandler.BadgeData(BikeData.objectList[riderId].name + " " + BikeData.objectList[riderId].surname, BadgeEffectHandler.BikeNewIcon));
 
             BikeData.newBikes.Add(riderId);

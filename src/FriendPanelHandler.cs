@@ -86,26 +86,20 @@ public class FriendPanelHandler : MonoBehaviour {
     /// </summary>
     private float PercProgression()
     {
-        float percEquip = 0f;
-        float perc = 0;
-
-        float cGame = 16;
-        float cSlots = 0;
-        float cGSlots = 0;
+        float championshipWeight = 16;
+        float totalWeight = 0;
+        float wonWeight = 0;
 
         foreach (var race in SinglePlayerRacesData.objectList)
         {
-            var cSlot = cGame / CareerChampionshipData.objectList[race.Value.id_championship].citys.Count;
-            if (PlayerData.Instance.RacesWon.Contains(race.Value.id)) { cGSlots += cSlot; }
-            cSlots += cSlot;
+            var raceWeight = championshipWeight / CareerChampionshipData.objectList[race.Value.id_championship].citys.Count;
+            if (PlayerData.Instance.RacesWon.Contains(race.Value.id)) { wonWeight += raceWeight; }
+            totalWeight += raceWeight;
 
         }
 
-        // If there are no races, cSlots is 0 and this becomes 0/0, which is NaN.
-        perc += cGSlots / cSlots;
-
-        percEquip = perc;
-        return percEquip * 100;
+        // If there are no races, totalWeight is 0 and this becomes 0/0, which is NaN.
+        return wonWeight / totalWeight * 100;
     }
 
 }

@@ -55,10 +55,10 @@ public static class LootboxListExtension
     /// Counts every box not Unavailable, so Unlocking boxes count too.
     /// </summary>
     public static int CountValids(this List<Lootbox> list) {
-        int cont = 0;
+        int count = 0;
         for(int i = 0; i < list.Count; i++) {
-            if(list[i].status != LootboxStatus.Unavailable) { cont++; }
+            if(list[i].status != LootboxStatus.Unavailable) { count++; }
         }
-        return cont;
+        return count;
     }
 }

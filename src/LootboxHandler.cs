@@ -259,7 +259,7 @@ public class LootboxHandler : MonoBehaviour
 	public static List<Lootbox> ParseBoxes(string lootboxesString)
 	{
 		Debug.Log("[LOOTBOX HANDLER] Parsing:\n" + lootboxesString);
-		Lootbox l;
+		Lootbox box;
 		List<Lootbox> list = new List<Lootbox>();
 		if (string.IsNullOrEmpty(lootboxesString))
 		{
@@ -272,7 +272,7 @@ public class LootboxHandler : MonoBehaviour
 		// slots.
 		for (int i = 0; i < max; i++)
 		{
-			l = new Lootbox();
+			box = new Lootbox();
 			JsonObject jObj = null;
 
 			if (i < jArray.Count)
@@ -284,37 +284,37 @@ public class LootboxHandler : MonoBehaviour
 			// the GUI log shows 0 for them.
 			if (jObj == null || jObj.Count == 0)
 			{
-				list.Add(l);
-				l.status = LootboxStatus.NONE;
+				list.Add(box);
+				box.status = LootboxStatus.NONE;
 				continue;
 			}
 
-			l.id = jObj.KeyToString("ID");
-			l.status = (LootboxStatus)jObj.KeyToInt("status");
-			l.index = i;
+			box.id = jObj.KeyToString("ID");
+			box.status = (LootboxStatus)jObj.KeyToInt("status");
+			box.index = i;
 
 			// RoundtripKind keeps a trailing "Z" as UTC, so the comparison with DateTime.UtcNow is
 			// not shifted by the local offset.
 			if (!DateTime.TryParse(jObj.KeyToString("dateEnd"), 
 				null,
 				System.Globalization.DateTimeStyles.AllowWhiteSpaces | System.Globalization.DateTimeStyles.RoundtripKind, 
-				out l.dateEnd))
+				out box.dateEnd))
 			{
 				// A missing or unreadable end date means the timer never started, so the box is
 				// treated as Locked unless the server already marked it Unlocked.
-				l.dateEnd = DateTime.MinValue;
-				if (l.status != LootboxStatus.Unlocked)
+				box.dateEnd = DateTime.MinValue;
+				if (box.status != LootboxStatus.Unlocked)
 				{
-					l.status = LootboxStatus.Locked;
+					box.status = LootboxStatus.Locked;
 				}
 			}
-			else if (DateTime.UtcNow > l.dateEnd)
+			else if (DateTime.UtcNow > box.dateEnd)
 			{
-				Debug.Log("[LOOTBOX HANDLER] Player unlocked: " + l.index);
-				l.status = LootboxStatus.Unlocked;
+				Debug.Log("[LOOTBOX HANDLER] Player unlocked: " + box.index);
+				box.status = LootboxStatus.Unlocked;
 			}
 
-			list.Add(l);
+			list.Add(box);
 		}
 		return list;
 	}

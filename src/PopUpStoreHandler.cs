@@ -81,13 +81,13 @@ public class PopUpStoreHandler : MonoBehaviour
             {
                 string crateIcon = "Crate";
 
-                // iconName must contain a '0' or tempIcon[1] throws. Only the text between the
+                // iconName must contain a '0' or iconParts[1] throws. Only the text between the
                 // first and second '0' is kept: "Bike07" splits into "Bike" and "7", giving
                 // "Crate07".
-                string[] tempIcon = iconName.Split('0');
-                string numberCrap = tempIcon[1];
+                string[] iconParts = iconName.Split('0');
+                string crateNumber = iconParts[1];
 
-                crateIcon = crateIcon + "0" + numberCrap;
+                crateIcon = crateIcon + "0" + crateNumber;
 
                 LoadPlayerMenuBike.Instance.gameObject.SetActive(true);
 
@@ -140,10 +140,10 @@ public class PopUpStoreHandler : MonoBehaviour
             {
                 string pathIcon = "Img/Pulsanti/Bike/" + listCard[i].icon;
 
-                GameObject cardTemp = Instantiate(Resources.Load("Prefab/UI/CardUpgrade")) as GameObject;
-                cardTemp.GetComponent<RectTransform>().SetParent(CardParent.transform, false);
-                cardTemp.GetComponent<NewCardAnimationHandler>().SetObj(pathIcon);
-                listCardsObj.Add(cardTemp);
+                GameObject card = Instantiate(Resources.Load("Prefab/UI/CardUpgrade")) as GameObject;
+                card.GetComponent<RectTransform>().SetParent(CardParent.transform, false);
+                card.GetComponent<NewCardAnimationHandler>().SetObj(pathIcon);
+                listCardsObj.Add(card);
             }
         }
 
@@ -211,10 +211,10 @@ public class PopUpStoreHandler : MonoBehaviour
         }
     }
 
-    private void ActiveAutoRotationCards(List<GameObject> listCArds)
+    private void ActiveAutoRotationCards(List<GameObject> cards)
     {
         AudioManager.playEffect("Click_collect");
-        listCardsObj = listCArds;
+        listCardsObj = cards;
         StartCoroutine("StartRotationWithTimer");
     }
 

@@ -37,13 +37,13 @@ public class PopUpVipLevelUpHandler : MonoBehaviour
     /// </summary>
     private void ClosePanel()
     {
-        string newVipLevel = PlayerData.Instance.vipPlayerData.VipXP.ToString();
-        string newVipPoints = PlayerData.Instance.vipPlayerData.VipLevel.ToString();
+        string newVipXP = PlayerData.Instance.vipPlayerData.VipXP.ToString();
+        string newVipLevel = PlayerData.Instance.vipPlayerData.VipLevel.ToString();
 
         Dictionary<string, string> dataToChange = new Dictionary<string, string>()
         {
-            {"vipXP",newVipLevel},
-            {"vipLevel",newVipPoints}
+            {"vipXP",newVipXP},
+            {"vipLevel",newVipLevel}
         };
 
         PlayfabManager.Instance.savePlayerData(dataToChange);

@@ -23,7 +23,7 @@ public class PopUpVipPointsHandler : MonoBehaviour
     private int addPoints;
     private string path;
     
-    private int maxPlayerLevel;
+    private int maxVipLevel;
     
     private IEnumerator LerpBar()
     {
@@ -47,7 +47,7 @@ public class PopUpVipPointsHandler : MonoBehaviour
 
             // The 2-second cap ends the animation even if the eased fill never quite reaches its
             // target.
-            if (barPointsSlidePnl.fillAmount >= 1f || barPointsSlidePnl.fillAmount >= endValueFillAmount || timer > 2f)
+            if (barPointsSlidePnl.fillAmount >= 1f || barPointsSlidePnl.fillAmount >= endValueFillAmount || timer > time)
             {
                 StopLerp();
                 lerp = false;
@@ -74,7 +74,7 @@ public class PopUpVipPointsHandler : MonoBehaviour
             timer += Time.deltaTime;
             IncrementFillAmount(timer / time, endValueFillamount);
 
-            if (barPointsSlidePnl.fillAmount >= 1f || barPointsSlidePnl.fillAmount >= endValueFillamount || timer > 2f)
+            if (barPointsSlidePnl.fillAmount >= 1f || barPointsSlidePnl.fillAmount >= endValueFillamount || timer > time)
             {
                 StopLerp();
                 lerp = false;
@@ -105,12 +105,12 @@ public class PopUpVipPointsHandler : MonoBehaviour
         }
         else
         {
-            string newVipLevel = PlayerData.Instance.vipPlayerData.VipLevel.ToString();
+            string vipLevel = PlayerData.Instance.vipPlayerData.VipLevel.ToString();
             
             Dictionary<string, string> dataToChange = new Dictionary<string, string>()
             {
                 {"vipXP",myXp.ToString()},
-                {"vipLevel",newVipLevel}
+                {"vipLevel",vipLevel}
             };
 
             PlayfabManager.Instance.savePlayerData(dataToChange);
@@ -135,9 +135,9 @@ public class PopUpVipPointsHandler : MonoBehaviour
 
     public void SetPanel(int vipPointsToAdd)
     {
-        if (maxPlayerLevel == 0)
+        if (maxVipLevel == 0)
         {
-            maxPlayerLevel = GetMaxPlayerLevel();
+            maxVipLevel = GetMaxVipLevel();
         }
 
         this.gameObject.SetActive(true);
@@ -169,9 +169,9 @@ public class PopUpVipPointsHandler : MonoBehaviour
 
     public void SetPanelNextLevel(int vipPointsToAdd)
     {
-        if(maxPlayerLevel == 0)
+        if(maxVipLevel == 0)
         {
-            maxPlayerLevel = GetMaxPlayerLevel();
+            maxVipLevel = GetMaxVipLevel();
         }
 
         this.gameObject.SetActive(true);
@@ -201,7 +201,7 @@ public class PopUpVipPointsHandler : MonoBehaviour
         StartCoroutine("LerpBarNextLevel");
     }
 
-    private int GetMaxPlayerLevel()
+    private int GetMaxVipLevel()
     {
         int maxLevel = 0;
 

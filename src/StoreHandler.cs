@@ -250,23 +250,23 @@ public class StoreHandler : MonoBehaviour
                     btnEnergyPrefab = tempPrefab.GetComponent<Button>();
                     btnEnergyPrefab.onClick.RemoveAllListeners();
 
-                    var comp = tempPrefab.GetComponent<BtnStoreHandler>();
+                    var btnVideo = tempPrefab.GetComponent<BtnStoreHandler>();
 
                     // Kept in statics and fields so Update and StartVideo can reach the video
                     // button after this method returns.
                     energyCdDoneText = tempData.text;
                     energyBtn = btnEnergyPrefab;
-                    energyCdText = comp.Text;
+                    energyCdText = btnVideo.Text;
 
                     // Same check as Update: a ready button gets the listener, and a cooling one
                     // shows the countdown in its text slot with no listener.
                     if (EnergyCdDone)
                     {
-                        comp.SetPrefabEnergy(tempData.icon, "lbl_whatch_video", advEnergyReward, tempData.text, string.Empty);
+                        btnVideo.SetPrefabEnergy(tempData.icon, "lbl_whatch_video", advEnergyReward, tempData.text, string.Empty);
                         btnEnergyPrefab.onClick.AddListener(delegate { StartVideo(); });
                     }
                     else
-                        comp.SetPrefabEnergy(tempData.icon, "lbl_whatch_video", advEnergyReward, UtilClass.GetTimerTo(EnergyCd.Add(new TimeSpan(0, 0, AdsData.objectList[energyCdKey].frequency)), true, UtilClass.TimerFormat.CompactMS), string.Empty);
+                        btnVideo.SetPrefabEnergy(tempData.icon, "lbl_whatch_video", advEnergyReward, UtilClass.GetTimerTo(EnergyCd.Add(new TimeSpan(0, 0, AdsData.objectList[energyCdKey].frequency)), true, UtilClass.TimerFormat.CompactMS), string.Empty);
 
                     break;
                 default:
@@ -585,15 +585,15 @@ public class StoreHandler : MonoBehaviour
         MenuNavigationManager.Instance.addLoading();
         // The loading overlay is removed by both ad callbacks; when the ad is watched, removal
         // happens only when the server reply arrives.
-        AdvManager.Instance.ShowADV(AdvWatcht, advNotWhatcht);
+        AdvManager.Instance.ShowADV(AdWatched, AdNotWatched);
     }
 
-    static void AdvWatcht()
+    static void AdWatched()
     {
         ExecuteCloudScriptRequest _request = new ExecuteCloudScriptRequest()
         {
             FunctionName = "RewardVideo",
-            FunctionParameter = new jh<string>("Ads_recharge"),
+            FunctionParameter = new RewardVideoArgument<string>("Ads_recharge"),
             RevisionSelection = CloudScriptRevisionOption.Latest
         };
         PlayFabClientAPI.ExecuteCloudScript(
@@ -606,7 +606,7 @@ public class StoreHandler : MonoBehaviour
                 int advEnergyReward = VipBonusData.objectList[PlayerData.Instance.vipPlayerData.VipLevel.ToString()].bonus_energy;
                 // The amount shown is recomputed from the VIP table, not read from the server
                 // result.
-                PopUpHandler.ActivatePopup("lbl_congratulation", "+" + advEnergyReward, UtilClass.GetCurrencySprite(AdsData.objectList["Ads_recharge"].currencytype), string.Empty);
+                PopUpHandler.ActivatePopup("lbl_congratulation", "+" + advEnergyReward, UtilClass.GetCurrencySprite(AdsData.objectList[energyCdKey].currencytype), string.Empty);
             },
             error =>
             {
@@ -619,7 +619,7 @@ public class StoreHandler : MonoBehaviour
         AdvManager.Instance.RewardedVideo();
     }
 
-    static void advNotWhatcht()
+    static void AdNotWatched()
     {
         MenuNavigationManager.Instance.removeLoading();
         AdvManager.Instance.RewardedVideo();

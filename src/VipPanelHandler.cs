@@ -20,7 +20,7 @@ public class VipPanelHandler : MonoBehaviour
     public UITextLocalized nextTierName;
     #endregion
 
-    private int maxPlayerLevel;
+    private int maxVipLevel;
 
     #region grid
     private List<GameObject> upBarVipList;
@@ -33,7 +33,7 @@ public class VipPanelHandler : MonoBehaviour
     {
         // Must run before CreateVipPlayer, which compares VipLevel with this count to decide
         // whether a next tier exists.
-        maxPlayerLevel = GetMaxPlayerLevel();
+        maxVipLevel = GetMaxVipLevel();
 
         CreateVipPlayer();
         RefreshGrid();
@@ -41,8 +41,8 @@ public class VipPanelHandler : MonoBehaviour
 
     private void CreateVipPlayer()
     {
-        float MaxXpLvl = 0;
-        float myXpPoints=0;
+        float levelUpXp = 0;
+        float vipXp=0;
         foreach (var info in VipBonusData.objectList.Values)
         {
 
@@ -54,37 +54,37 @@ public class VipPanelHandler : MonoBehaviour
                 nameTier.color = ColorSchemeHandler.Instance.Vips_Text;
                 nameTier.loc_Text = info.name;
 
-                string ProfileIconPath = "Img/VIP Badges/" + VipBonusData.objectList[PlayerData.Instance.vipPlayerData.VipLevel.ToString()].icon;
-                iconTier.sprite = Resources.Load<Sprite>(ProfileIconPath);
+                string badgePath = "Img/VIP Badges/" + VipBonusData.objectList[PlayerData.Instance.vipPlayerData.VipLevel.ToString()].icon;
+                iconTier.sprite = Resources.Load<Sprite>(badgePath);
 
 
                 // The next tier is looked up by the key VipLevel + 1, so tier ids must run without
                 // gaps. For example, level 2 out of 5 tiers shows tier "3".
-                if (PlayerData.Instance.vipPlayerData.VipLevel < maxPlayerLevel)
+                if (PlayerData.Instance.vipPlayerData.VipLevel < maxVipLevel)
                 {
                     // The current tier's vip_point_levelup is the threshold for reaching the next
                     // tier. For example, 500 - 320 XP leaves 180 to show.
                     nextTierPoints.loc_Text = (info.vip_point_levelup - PlayerData.Instance.vipPlayerData.VipXP).ToString();
                     nextTierPoints.color = ColorSchemeHandler.Instance.Vips_Text;
 
-                    ProfileIconPath = "Img/VIP Badges/" + VipBonusData.objectList[(PlayerData.Instance.vipPlayerData.VipLevel+1).ToString()].icon;
-                    iconNextTier.sprite = Resources.Load<Sprite>(ProfileIconPath);
+                    badgePath = "Img/VIP Badges/" + VipBonusData.objectList[(PlayerData.Instance.vipPlayerData.VipLevel+1).ToString()].icon;
+                    iconNextTier.sprite = Resources.Load<Sprite>(badgePath);
 
-                    MaxXpLvl = info.vip_point_levelup;
+                    levelUpXp = info.vip_point_levelup;
                     nextTierName.loc_Text = VipBonusData.objectList[(PlayerData.Instance.vipPlayerData.VipLevel + 1).ToString()].name;
                 }
                 else
                 {
                     // At the top tier the next-tier widgets are blanked, but the bar is still
                     // scaled by this tier's own threshold.
-                    MaxXpLvl = info.vip_point_levelup;
+                    levelUpXp = info.vip_point_levelup;
                     iconNextTier.enabled = false;
                     nextTierPoints.loc_Text = string.Empty;
                     nextTierPointsLbl.loc_Text = string.Empty;
                     nextTierName.loc_Text = string.Empty;
                 }
 
-                myXpPoints = PlayerData.Instance.vipPlayerData.VipXP;
+                vipXp = PlayerData.Instance.vipPlayerData.VipXP;
 
             }
             
@@ -102,13 +102,13 @@ public class VipPanelHandler : MonoBehaviour
             // example, (800 - 500) / 1000 = 0.3, while the other entries give 800 / 1000 = 0.8.
             if( PlayerData.Instance.vipPlayerData.VipLevel - 1 >0)
             {
-                if (info.id == (1).ToString())
+                if (info.id == "1")
                 {
-                    barPointsSlide.fillAmount = (myXpPoints - info.vip_point_levelup) / MaxXpLvl;
+                    barPointsSlide.fillAmount = (vipXp - info.vip_point_levelup) / levelUpXp;
                     continue;
                 }
             }
-            barPointsSlide.fillAmount =  (myXpPoints) / MaxXpLvl;
+            barPointsSlide.fillAmount =  (vipXp) / levelUpXp;
             
         }
     }
@@ -116,16 +116,16 @@ public class VipPanelHandler : MonoBehaviour
     /// <summary>
     /// Counts the table entries. This equals the highest level only while ids run 1..N.
     /// </summary>
-    private int GetMaxPlayerLevel()
+    private int GetMaxVipLevel()
     {
-        int regres = 0;
+        int tierCount = 0;
 
         foreach (var info in VipBonusData.objectList.Values)
         {
-            regres++;
+            tierCount++;
         }
 
-        return regres;
+        return tierCount;
     }
     /// <summary>
     /// The order matters. Old cells are destroyed, the column count is set, and then the rows are
@@ -173,19 +173,19 @@ public class VipPanelHandler : MonoBehaviour
     private void SetWidthGrid()
     {
         // Starts at 1 to leave room for the label column. For example, 5 tiers give 6 columns.
-        int regres = 1;
+        int columnCount = 1;
         foreach (var info in VipBonusData.objectList.Values)
         {
-            regres++;
+            columnCount++;
         }
 
-        upBar.GetComponent<GridLayoutGroup>().constraintCount = regres;
-        centralGridVip.GetComponent<GridLayoutGroup>().constraintCount = regres;
+        upBar.GetComponent<GridLayoutGroup>().constraintCount = columnCount;
+        centralGridVip.GetComponent<GridLayoutGroup>().constraintCount = columnCount;
     }
 
     private void CreateUpBar()
     {
-        int cont = 0;
+        int position = 0;
         bool bonusFreeBar=false;
         GameObject obj;
         GameObject iconVipGrid;
@@ -203,26 +203,26 @@ public class VipPanelHandler : MonoBehaviour
             iconVipGrid = Instantiate(Resources.Load("Prefab/Store/Vip/IconVipGrid")) as GameObject;
             iconVipGrid.GetComponent<RectTransform>().SetParent(upBar.transform, false);
             upBarVipList.Add(iconVipGrid);
-            cont++;
+            position++;
 
             bool myLevel = false;
-            string ProfileIconPath = "Img/VIP Badges/" + info.icon;
+            string badgePath = "Img/VIP Badges/" + info.icon;
             
-            // cont is the 1-based position in the enumeration, not the tier id. The highlight
+            // position counts 1-based through the enumeration, not by tier id. The highlight
             // therefore relies on the dictionary enumerating in level order.
-            if(cont == PlayerData.Instance.vipPlayerData.VipLevel)
+            if(position == PlayerData.Instance.vipPlayerData.VipLevel)
             {
                 myLevel = true;
                
             }
 
-            iconVipGrid.GetComponent<TextVipGridPrefab>().SetPrefabIconVipGrid(ProfileIconPath, info.name, myLevel);
+            iconVipGrid.GetComponent<TextVipGridPrefab>().SetPrefabIconVipGrid(badgePath, info.name, myLevel);
         }
     }
 
     private void CreateRowBonusSoft()
     {
-        int cont = 0;
+        int position = 0;
         GameObject obj = Instantiate(Resources.Load("Prefab/Store/Vip/BonusSoft")) as GameObject;
         obj.GetComponent<RectTransform>().SetParent(centralGridVip.transform, false);
         gridVipList.Add(obj);
@@ -231,9 +231,9 @@ public class VipPanelHandler : MonoBehaviour
         {
             GameObject textVipObj = Instantiate(Resources.Load("Prefab/Store/Vip/TextVipGrid")) as GameObject;
             textVipObj.GetComponent<RectTransform>().SetParent(centralGridVip.transform, false);
-            cont++;
+            position++;
             bool myLevel = false;
-            if (cont == PlayerData.Instance.vipPlayerData.VipLevel)
+            if (position == PlayerData.Instance.vipPlayerData.VipLevel)
             {
                 myLevel = true;
             }
@@ -244,7 +244,7 @@ public class VipPanelHandler : MonoBehaviour
 
     private void CreateRowBonusHard()
     {
-        int cont = 0;
+        int position = 0;
         GameObject obj = Instantiate(Resources.Load("Prefab/Store/Vip/BonusHard")) as GameObject;
         obj.GetComponent<RectTransform>().SetParent(centralGridVip.transform, false);
         gridVipList.Add(obj);
@@ -253,9 +253,9 @@ public class VipPanelHandler : MonoBehaviour
         {
             GameObject textVipObj = Instantiate(Resources.Load("Prefab/Store/Vip/TextVipGrid")) as GameObject;
             textVipObj.GetComponent<RectTransform>().SetParent(centralGridVip.transform, false);
-            cont++;
+            position++;
             bool myLevel = false;
-            if (cont == PlayerData.Instance.vipPlayerData.VipLevel)
+            if (position == PlayerData.Instance.vipPlayerData.VipLevel)
             {
                 myLevel = true;
             }
@@ -266,7 +266,7 @@ public class VipPanelHandler : MonoBehaviour
 
     private void CreateRowBonusXp()
     {
-        int cont = 0;
+        int position = 0;
         GameObject obj = Instantiate(Resources.Load("Prefab/Store/Vip/BonusXp")) as GameObject;
         obj.GetComponent<RectTransform>().SetParent(centralGridVip.transform, false);
         gridVipList.Add(obj);
@@ -275,9 +275,9 @@ public class VipPanelHandler : MonoBehaviour
         {
             GameObject textVipObj = Instantiate(Resources.Load("Prefab/Store/Vip/TextVipGrid")) as GameObject;
             textVipObj.GetComponent<RectTransform>().SetParent(centralGridVip.transform, false);
-            cont++;
+            position++;
             bool myLevel = false;
-            if (cont == PlayerData.Instance.vipPlayerData.VipLevel)
+            if (position == PlayerData.Instance.vipPlayerData.VipLevel)
             {
                 myLevel = true;
             }
@@ -288,7 +288,7 @@ public class VipPanelHandler : MonoBehaviour
 
     private void CreateRowBonusPoint()
     {
-        int cont = 0;
+        int position = 0;
         GameObject obj = Instantiate(Resources.Load("Prefab/Store/Vip/BonusPoint")) as GameObject;
         obj.GetComponent<RectTransform>().SetParent(centralGridVip.transform, false);
         gridVipList.Add(obj);
@@ -297,9 +297,9 @@ public class VipPanelHandler : MonoBehaviour
         {
             GameObject textVipObj = Instantiate(Resources.Load("Prefab/Store/Vip/TextVipGrid")) as GameObject;
             textVipObj.GetComponent<RectTransform>().SetParent(centralGridVip.transform, false);
-            cont++;
+            position++;
             bool myLevel = false;
-            if (cont == PlayerData.Instance.vipPlayerData.VipLevel)
+            if (position == PlayerData.Instance.vipPlayerData.VipLevel)
             {
                 myLevel = true;
             }
@@ -310,7 +310,7 @@ public class VipPanelHandler : MonoBehaviour
 
     private void CreateRowBonusFree()
     {
-        int cont = 0;
+        int position = 0;
         GameObject obj = Instantiate(Resources.Load("Prefab/Store/Vip/BonusFree")) as GameObject;
         obj.GetComponent<RectTransform>().SetParent(centralGridVip.transform, false);
         gridVipList.Add(obj);
@@ -319,9 +319,9 @@ public class VipPanelHandler : MonoBehaviour
         {
             GameObject textVipObj = Instantiate(Resources.Load("Prefab/Store/Vip/TextVipGrid")) as GameObject;
             textVipObj.GetComponent<RectTransform>().SetParent(centralGridVip.transform, false);
-            cont++;
+            position++;
             bool myLevel = false;
-            if (cont == PlayerData.Instance.vipPlayerData.VipLevel)
+            if (position == PlayerData.Instance.vipPlayerData.VipLevel)
             {
                 myLevel = true;
             }
@@ -333,7 +333,7 @@ public class VipPanelHandler : MonoBehaviour
 
     private void CreateRowBonusVideo()
     {
-        int cont = 0;
+        int position = 0;
         GameObject obj = Instantiate(Resources.Load("Prefab/Store/Vip/BonusVideoCoins")) as GameObject;
         obj.GetComponent<RectTransform>().SetParent(centralGridVip.transform, false);
         gridVipList.Add(obj);
@@ -342,9 +342,9 @@ public class VipPanelHandler : MonoBehaviour
         {
             GameObject textVipObj = Instantiate(Resources.Load("Prefab/Store/Vip/TextVipGrid")) as GameObject;
             textVipObj.GetComponent<RectTransform>().SetParent(centralGridVip.transform, false);
-            cont++;
+            position++;
             bool myLevel = false;
-            if (cont == PlayerData.Instance.vipPlayerData.VipLevel)
+            if (position == PlayerData.Instance.vipPlayerData.VipLevel)
             {
                 myLevel = true;
             }
@@ -355,7 +355,7 @@ public class VipPanelHandler : MonoBehaviour
 
     private void CreateRowBonusVideoEnergy()
     {
-        int cont = 0;
+        int position = 0;
         GameObject obj = Instantiate(Resources.Load("Prefab/Store/Vip/BonusVideoEnergy")) as GameObject;
         obj.GetComponent<RectTransform>().SetParent(centralGridVip.transform, false);
         gridVipList.Add(obj);
@@ -364,9 +364,9 @@ public class VipPanelHandler : MonoBehaviour
         {
             GameObject textVipObj = Instantiate(Resources.Load("Prefab/Store/Vip/TextVipGrid")) as GameObject;
             textVipObj.GetComponent<RectTransform>().SetParent(centralGridVip.transform, false);
-            cont++;
+            position++;
             bool myLevel = false;
-            if (cont == PlayerData.Instance.vipPlayerData.VipLevel)
+            if (position == PlayerData.Instance.vipPlayerData.VipLevel)
             {
                 myLevel = true;
             }

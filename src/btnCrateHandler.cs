@@ -26,14 +26,13 @@ public class btnCrateHandler : MonoBehaviour {
     }
 
     public void InfoBtnClick() {
-        string perc = CreateInfo();
         // PopUp must carry a PopUpPerc component.
-        PopUp.GetComponent<PopUpPerc>().SetText(perc);
+        PopUp.GetComponent<PopUpPerc>().SetText(CreateInfo());
     }
 
     public string CreateInfo()
     {
-        string Ret = string.Empty;
+        string info = string.Empty;
         List<CratePerc> percData = new List<CratePerc>();
         // A crate with no odds entry gives an empty text rather than an error.
         if (CratePerc.allBikecrates.ContainsKey(CrateData.dt_id))
@@ -48,8 +47,8 @@ public class btnCrateHandler : MonoBehaviour {
         {
             // One line per bike: name, surname, model, then the odds as a percent and the
             // localized probability label.
-            Ret += BikeData.objectList[percData[i].bikeId].name + " " + BikeData.objectList[percData[i].bikeId].surname + " " + BikeData.objectList[percData[i].bikeId].modelName + " " + percData[i].perc + "% " + LocalizedString.GetText("lbl_prob") + "\n";
+            info += BikeData.objectList[percData[i].bikeId].name + " " + BikeData.objectList[percData[i].bikeId].surname + " " + BikeData.objectList[percData[i].bikeId].modelName + " " + percData[i].perc + "% " + LocalizedString.GetText("lbl_prob") + "\n";
         }
-        return Ret;
+        return info;
     }
 }
