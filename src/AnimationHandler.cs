@@ -95,7 +95,6 @@ public class AnimationHandler : MonoBehaviour
         
 
         float MinSpeed = bike.baseStats.minSpeed;
-        float MaxSpeed = bike.baseStats.maxSpeed;
         float accStep = bike.baseStats.acceleration;
 
         if (isEngulfed)
@@ -272,10 +271,10 @@ public class AnimationHandler : MonoBehaviour
         // kept between 0 and the time of the curve's last key. The curve needs at least one key.
         // With a last key at 0.5 and whipSpeed 1, a full whip takes 0.5 s of holding.
         whipTiming = Mathf.Clamp(whipTiming + (whip ? 1f : -1f) * Time.deltaTime * whipSpeed, 0f, whipAnimCurve.keys[whipAnimCurve.length - 1].time);
-        float flipValue = Mathf.Clamp01(whipAnimCurve.Evaluate(whipTiming));
+        float whipValue = Mathf.Clamp01(whipAnimCurve.Evaluate(whipTiming));
 
-        AnimBike.SetFloat("whip", flipValue);
-        AnimRider.SetFloat("whip", flipValue);
+        AnimBike.SetFloat("whip", whipValue);
+        AnimRider.SetFloat("whip", whipValue);
     }
 
 
@@ -373,17 +372,17 @@ public class AnimationHandler : MonoBehaviour
 
             // A negative target only lowers rpm; Throttle is clamped at 0, so the simulator never
             // receives a negative throttle.
-            float famTarget = 0f;
-            if (AccDown) famTarget = 2f;
-            else if (bikeController.CurrentTrackSectionType == TrackSectionType.JumpStart) famTarget = -1f;
-            else famTarget = -0.5f;
+            float throttleTarget = 0f;
+            if (AccDown) throttleTarget = 2f;
+            else if (bikeController.CurrentTrackSectionType == TrackSectionType.JumpStart) throttleTarget = -1f;
+            else throttleTarget = -0.5f;
 
-            engineSimulator.Throttle = Mathf.Clamp(famTarget, 0f, 10f);
+            engineSimulator.Throttle = Mathf.Clamp(throttleTarget, 0f, 10f);
             engineSimulator.Velocity = bikeController.AbsSpeed * 4f;
 
             // At a factor of 0.4, rpm climbs 0.8 per second while accelerating, and falls 0.4 per
             // second on a jump take-off or 0.2 per second when coasting.
-            engineRpm += famTarget * Time.deltaTime * 0.4f;
+            engineRpm += throttleTarget * Time.deltaTime * 0.4f;
 
             // Gear changes happen only when the simulator velocity is above 20, that is AbsSpeed
             // above 5. Below that, rpm is not carried between gears and stays within 0..1.

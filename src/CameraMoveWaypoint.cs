@@ -15,7 +15,7 @@ public class CameraMoveWaypoint : MonoBehaviour
     private int nextNode;
     private float direction = 1;
     private bool cameraLocked;
-    private bool cameraRedy;
+    private bool cameraReady;
 
     // Use this for initialization
     void Start()
@@ -31,25 +31,25 @@ public class CameraMoveWaypoint : MonoBehaviour
     {
 
         // Idle until SetWaypointList supplies a list.
-        if (cameraRedy == true)
+        if (cameraReady == true)
         {
             if (!cameraLocked)
             {
 
                 // Fraction of the current segment covered in x, with the bike shifted back by
                 // DistanceX. For example, with nodes at x=0 and x=10, the bike at 6 and DistanceX
-                // 1, aux is 0.5. Consecutive nodes must differ in x.
-                float aux = (BikePoss.Instance.transform.position.x - DistanceX - Camerawaypoint[currentNode].transform.position.x) / (Camerawaypoint[nextNode].transform.position.x - Camerawaypoint[currentNode].transform.position.x);
+                // 1, segmentFraction is 0.5. Consecutive nodes must differ in x.
+                float segmentFraction = (BikePoss.Instance.transform.position.x - DistanceX - Camerawaypoint[currentNode].transform.position.x) / (Camerawaypoint[nextNode].transform.position.x - Camerawaypoint[currentNode].transform.position.x);
 
-                // Advances at most one segment per frame. Lerp clamps aux to 0..1, so any
-                // overshoot holds the camera at the node.
-                if (aux >= 1)
+                // Advances at most one segment per frame. Lerp clamps segmentFraction to 0..1, so
+                // any overshoot holds the camera at the node.
+                if (segmentFraction >= 1)
                 {
                     if (nextNode < Camerawaypoint.Count - 1)
                     {
                         currentNode = nextNode;
                         nextNode++;
-                        aux = (BikePoss.Instance.transform.position.x - DistanceX - Camerawaypoint[currentNode].transform.position.x) / (Camerawaypoint[nextNode].transform.position.x - Camerawaypoint[currentNode].transform.position.x);
+                        segmentFraction = (BikePoss.Instance.transform.position.x - DistanceX - Camerawaypoint[currentNode].transform.position.x) / (Camerawaypoint[nextNode].transform.position.x - Camerawaypoint[currentNode].transform.position.x);
                     }
                     // The camera locks once it has passed the last node.
                     else
@@ -57,12 +57,12 @@ public class CameraMoveWaypoint : MonoBehaviour
                         cameraLocked = true;
                     }
 
-                    Debug.Log(aux);
+                    Debug.Log(segmentFraction);
                 }
                 if (!cameraLocked)
                 {
-                    transform.rotation = Quaternion.Lerp(Camerawaypoint[currentNode].transform.rotation, Camerawaypoint[nextNode].transform.rotation, aux);
-                    transform.position = Vector3.Lerp(Camerawaypoint[currentNode].transform.position, Camerawaypoint[nextNode].transform.position, aux);
+                    transform.rotation = Quaternion.Lerp(Camerawaypoint[currentNode].transform.rotation, Camerawaypoint[nextNode].transform.rotation, segmentFraction);
+                    transform.position = Vector3.Lerp(Camerawaypoint[currentNode].transform.position, Camerawaypoint[nextNode].transform.position, segmentFraction);
                 }
             }
             else
@@ -80,25 +80,25 @@ public class CameraMoveWaypoint : MonoBehaviour
     /// </summary>
     private int GetNextNode()
     {
-        int aux = 0;
+        int nearestIndex = 0;
 
         for (int i = 0; i < Camerawaypoint.Count; i++)
         {
-            if (Vector3.Distance(Camerawaypoint[aux].transform.position, transform.position) > Vector3.Distance(Camerawaypoint[i].transform.position, transform.position))
+            if (Vector3.Distance(Camerawaypoint[nearestIndex].transform.position, transform.position) > Vector3.Distance(Camerawaypoint[i].transform.position, transform.position))
             {
-                aux = i;
+                nearestIndex = i;
             }
         }
-        return aux;
+        return nearestIndex;
     }
 
     /// <summary>
     /// Does not reset currentNode, nextNode or cameraLocked. The list needs at least two nodes.
     /// </summary>
-    public void SetWaypointList(List<GameObject> CameraWayPoint)
+    public void SetWaypointList(List<GameObject> waypoints)
     {
-        Camerawaypoint = CameraWayPoint;
-        cameraRedy = true;
+        Camerawaypoint = waypoints;
+        cameraReady = true;
     }
 
 }

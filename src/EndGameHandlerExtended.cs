@@ -148,7 +148,7 @@ public class EndGameHandlerExtended : MonoBehaviour {
     private void SetupEndgameSingle() {
         bool showAd = false;
         if (PlayfabManager.AdInsterstitialStartSingle == 1) {
-            if (PlayfabManager.AppReviewed || UtilityTimes.GetCounter("racesreviewrefused", 0) >= PlayfabManager.ReviewAsks) {
+            if (PlayfabManager.AppReviewed || UtilityTimes.GetCounter(UtilityTimes.KeyRacesReviewRefused, 0) >= PlayfabManager.ReviewAsks) {
                 showAd = true;
             }
         } else if (PlayfabManager.AdInsterstitialStartSingle == 0) {
@@ -375,7 +375,7 @@ public class EndGameHandlerExtended : MonoBehaviour {
         {
             request.Statistics = new List<StatisticUpdate>();
             request.Statistics.Add(new StatisticUpdate() {
-                StatisticName = "time_challenge_racetime",
+                StatisticName = TimeChallengeManager.leaderboardStatisticName,
                 Value = Mathf.FloorToInt(CoreGameplayData.raceTime * -1000f)
             });
         }
@@ -388,11 +388,11 @@ public class EndGameHandlerExtended : MonoBehaviour {
                 StartCoroutine(LevelRewardTimeCoroutine());
 
                 PlayFab.ClientModels.GetPlayerStatisticVersionsRequest getPlayerStatisticVersionsRequest = new PlayFab.ClientModels.GetPlayerStatisticVersionsRequest();
-                getPlayerStatisticVersionsRequest.StatisticName = "time_challenge_racetime";
+                getPlayerStatisticVersionsRequest.StatisticName = TimeChallengeManager.leaderboardStatisticName;
                 PlayFab.PlayFabClientAPI.GetPlayerStatisticVersions(getPlayerStatisticVersionsRequest,
                     r => {
-                        if (r.StatisticVersions.Count > 0 && r.StatisticVersions[0].StatisticName == "time_challenge_racetime") {
-                            PlayerPrefs.SetString("time_challenge_racetime", r.StatisticVersions[r.StatisticVersions.Count - 1].Version + "|" + ch.id);
+                        if (r.StatisticVersions.Count > 0 && r.StatisticVersions[0].StatisticName == TimeChallengeManager.leaderboardStatisticName) {
+                            PlayerPrefs.SetString(TimeChallengeManager.leaderboardStatisticName, r.StatisticVersions[r.StatisticVersions.Count - 1].Version + "|" + ch.id);
                         }
                     },
                     e => Debug.LogError("[END GAME HANDLER EXTENDED] Error calling GetPlayerStatisticVersions on PlayFabClientAPI:\n" + e.ErrorMessage)
@@ -405,15 +405,15 @@ public class EndGameHandlerExtended : MonoBehaviour {
 
     IEnumerator LevelRewardTimeCoroutine() {
         yield return CoroutineOptimization.WaitSeconds4;
-        leaderboard.Get(LeaderboardType.Player, "time_challenge_racetime", 10, null, TimeChallengeHandler.FloatToTimeUI);
+        leaderboard.Get(LeaderboardType.Player, TimeChallengeManager.leaderboardStatisticName, 10, null, TimeChallengeHandler.FloatToTimeUI);
     }
 
-    public void setTimeUI(float RaceTime, UITextLocalized obj) {
-        if (RaceTime != 0) {
-            obj.loc_Text = UtilClass.FloatTimeToString(RaceTime);
+    public void setTimeUI(float raceTime, UITextLocalized label) {
+        if (raceTime != 0) {
+            label.loc_Text = UtilClass.FloatTimeToString(raceTime);
         }
         else {
-            obj.loc_Text = "lbl_dnf";
+            label.loc_Text = "lbl_dnf";
         }
     }
 
@@ -450,10 +450,9 @@ public class EndGameHandlerExtended : MonoBehaviour {
 
     //Replay
     public void WriteReplaySingle(int race) {
-        string _EVT = CoreGameplayData.RaceEVT;
         var request = new ExecuteCloudScriptRequest(){
             FunctionName = "WriteReplaySingleGG",
-            FunctionParameter = new {num=race,EVT=_EVT}
+            FunctionParameter = new {num=race,EVT=CoreGameplayData.RaceEVT}
         };
         PlayFabClientAPI.ExecuteCloudScript(
             request,
@@ -466,10 +465,9 @@ public class EndGameHandlerExtended : MonoBehaviour {
         );
     }
     public void WriteReplayMulti() {
-        string _EVT = CoreGameplayData.RaceEVT;
         var request = new ExecuteCloudScriptRequest(){
             FunctionName = "WriteReplayGG",
-            FunctionParameter = new {num=MultiplayerManager.currentTrackId,EVT=_EVT}
+            FunctionParameter = new {num=MultiplayerManager.currentTrackId,EVT=CoreGameplayData.RaceEVT}
         };
         PlayFabClientAPI.ExecuteCloudScript(
             request,
@@ -488,14 +486,14 @@ public class EndGameHandlerExtended : MonoBehaviour {
         Champ_name.text = CareerChampionshipData.objectList[CoreGameplayData.CurrentRaceData.id_championship].name;
         Race_Type.RefreshText(RaceTypeData.objectList[CoreGameplayData.CurrentRaceData.id_race_type].name);
 
-        string CHICON = CareerChampionshipData.objectList[CoreGameplayData.CurrentRaceData.id_championship].icon;
-        string picname = "Img/Pulsanti/Campionati/" + CHICON;
+        string champIcon = CareerChampionshipData.objectList[CoreGameplayData.CurrentRaceData.id_championship].icon;
+        string picname = "Img/Pulsanti/Campionati/" + champIcon;
 
         img_Championship.sprite = Instantiate(Resources.Load<Sprite>(picname));
 
-        string CITICON = CareerCityData.objectList[CoreGameplayData.CurrentRaceData.id_city].icon2;
-        CITICON = CITICON.Split('_')[1];
-        picname = "Img/Pulsanti/Citta/Mappe/Thumb/" + CITICON + "_Thumb";
+        string cityIcon = CareerCityData.objectList[CoreGameplayData.CurrentRaceData.id_city].icon2;
+        cityIcon = cityIcon.Split('_')[1];
+        picname = "Img/Pulsanti/Citta/Mappe/Thumb/" + cityIcon + "_Thumb";
         img_City.sprite = Instantiate(Resources.Load<Sprite>(picname));
         img_City.color = Color.white;
 
@@ -613,7 +611,7 @@ public class EndGameHandlerExtended : MonoBehaviour {
         }
         setRewardInfo(CoreGameplayData.CurrentRaceData.price_Type, reward);
 
-        string TempStringID = string.Empty;
+        string opponentBikeId = string.Empty;
 
         switch (CoreGameplayData.CurrentRaceData.id_race_type) {
             //sprint
@@ -623,14 +621,14 @@ public class EndGameHandlerExtended : MonoBehaviour {
                     + BikeData.objectList[PlayerData.Instance.equippedBike].manufacturerName + "\n"
                     + BikeData.objectList[PlayerData.Instance.equippedBike].modelName;
                 setTimeUI(CoreGameplayData.raceTime, left_time);
-                TempStringID = CoreGameplayData.CurrentRaceData.id_opponent;
-                BikeData BikeObject = BikeData.objectList[TempStringID];
-                right_name.text = BikeObject.number + " " + BikeObject.surname;
+                opponentBikeId = CoreGameplayData.CurrentRaceData.id_opponent;
+                BikeData opponentBike = BikeData.objectList[opponentBikeId];
+                right_name.text = opponentBike.number + " " + opponentBike.surname;
                 setTimeUI(CoreGameplayData.opponentRaceTime, right_time);
 
                 right_bike.text = string.Empty
-                    + BikeObject.manufacturerName + "\n"
-                    + BikeObject.modelName;
+                    + opponentBike.manufacturerName + "\n"
+                    + opponentBike.modelName;
 
                 left_bikelvl.text = PlayerBikeXpData.objectList[PlayerData.Instance.equippedBike].bike_lvl.ToString();
                 right_bikelvl.text = CoreGameplayData.CurrentRaceData.rarity_opponentBike.ToString();
@@ -644,11 +642,11 @@ public class EndGameHandlerExtended : MonoBehaviour {
                     + BikeData.objectList[PlayerData.Instance.equippedBike].modelName;
 
                 setTimeUI(CoreGameplayData.raceTime, left_time);
-                TempStringID = CoreGameplayData.CurrentRaceData.id_opponent;
-                BikeObject = BikeData.objectList[TempStringID];
-                right_name.text = BikeObject.name + " " + BikeObject.surname;
+                opponentBikeId = CoreGameplayData.CurrentRaceData.id_opponent;
+                opponentBike = BikeData.objectList[opponentBikeId];
+                right_name.text = opponentBike.name + " " + opponentBike.surname;
                 right_time.gameObject.SetActive(false);     //we don't need this in Endurance
-                right_bike.text = BikeObject.manufacturerName + "\n" + BikeObject.modelName;
+                right_bike.text = opponentBike.manufacturerName + "\n" + opponentBike.modelName;
 
                 left_bikelvl.text = PlayerBikeXpData.objectList[PlayerData.Instance.equippedBike].bike_lvl.ToString();
                 right_bikelvl.text = CoreGameplayData.CurrentRaceData.rarity_opponentBike.ToString();
@@ -666,15 +664,13 @@ public class EndGameHandlerExtended : MonoBehaviour {
 
                 timeAttackObj.SetActive(true);
                 lbl_timeAttack.loc_Text = "lbl_loading_time";
-                int t_mins = (int)CoreGameplayData.CurrentRaceData.goal_id;
-                int t_min = t_mins / 60;
-                int t_sec = t_mins % 60;
+                int goalSeconds = (int)CoreGameplayData.CurrentRaceData.goal_id;
+                int minutes = goalSeconds / 60;
+                int seconds = goalSeconds % 60;
 
-                float t_ms = CoreGameplayData.CurrentRaceData.goal_id * 1000;
-                int x_ms = (int)t_ms % 1000;
-                string t_Time = string.Format("{0}:{1:00}.{2:000}", t_min, t_sec, x_ms);
-
-                txt_timeAttack.text = t_Time;
+                float goalMilliseconds = CoreGameplayData.CurrentRaceData.goal_id * 1000;
+                int milliseconds = (int)goalMilliseconds % 1000;
+                txt_timeAttack.text = string.Format("{0}:{1:00}.{2:000}", minutes, seconds, milliseconds);
                 left_bikelvl.text = PlayerBikeXpData.objectList[PlayerData.Instance.equippedBike].bike_lvl.ToString();
                 break;
             //Special
@@ -685,11 +681,11 @@ public class EndGameHandlerExtended : MonoBehaviour {
                     + BikeData.objectList[PlayerData.Instance.equippedBike].modelName;
 
                 setTimeUI(CoreGameplayData.raceTime, left_time);
-                TempStringID = CoreGameplayData.CurrentRaceData.id_opponent;
-                BikeObject = BikeData.objectList[TempStringID];
-                right_name.text = BikeObject.name + " " + BikeObject.surname;
+                opponentBikeId = CoreGameplayData.CurrentRaceData.id_opponent;
+                opponentBike = BikeData.objectList[opponentBikeId];
+                right_name.text = opponentBike.name + " " + opponentBike.surname;
                 right_time.gameObject.SetActive(false);     //we don't need this in Special
-                right_bike.text = BikeObject.manufacturerName + "\n" + BikeObject.modelName;
+                right_bike.text = opponentBike.manufacturerName + "\n" + opponentBike.modelName;
 
                 left_bikelvl.text = PlayerBikeXpData.objectList[PlayerData.Instance.equippedBike].bike_lvl.ToString();
                 right_bikelvl.text = CoreGameplayData.CurrentRaceData.rarity_opponentBike.ToString();
@@ -737,9 +733,9 @@ public class EndGameHandlerExtended : MonoBehaviour {
         left_bikelvl.text = PlayerBikeXpData.objectList[PlayerData.Instance.equippedBike].bike_lvl.ToString();
         setTimeUI(CoreGameplayData.raceTime, left_time);
 
-        BikeData BikeObject = BikeData.objectList[MultiplayerManager.OpponentBikeId];
+        BikeData opponentBike = BikeData.objectList[MultiplayerManager.OpponentBikeId];
         right_name.text = MultiplayerManager.OpponentName;
-        right_bike.text = BikeObject.manufacturerName + "\n" + BikeObject.modelName;
+        right_bike.text = opponentBike.manufacturerName + "\n" + opponentBike.modelName;
         right_bikelvl.text = MultiplayerManager.OpponentBikeLvl.ToString();
         setTimeUI(BikeController.OppontTime, right_time);
 
@@ -760,9 +756,9 @@ public class EndGameHandlerExtended : MonoBehaviour {
         left_bikelvl.text = PlayerBikeXpData.objectList[PlayerData.Instance.equippedBike].bike_lvl.ToString();
         setTimeUI(CoreGameplayData.raceTime, left_time);
 
-        BikeData BikeObject = BikeData.objectList[MultiplayerManager.OpponentBikeId];
+        BikeData opponentBike = BikeData.objectList[MultiplayerManager.OpponentBikeId];
         right_name.text = MultiplayerManager.OpponentName;
-        right_bike.text = BikeObject.manufacturerName + "\n" + BikeObject.modelName;
+        right_bike.text = opponentBike.manufacturerName + "\n" + opponentBike.modelName;
         right_bikelvl.text = MultiplayerManager.OpponentBikeLvl.ToString();
         setTimeUI(BikeController.OppontTime, right_time);
     }
@@ -800,14 +796,14 @@ public class EndGameHandlerExtended : MonoBehaviour {
     private void FillXpBar() {
         int maxXP = PlayerData.XpForLEvelUp();
 
-        int tempcurrentXP = PlayerData.Instance.xpPoint + XP_reward;
+        int xpAfterReward = PlayerData.Instance.xpPoint + XP_reward;
 
-        float temprfillBarPercent = tempcurrentXP / (float)maxXP;
+        float fillBarPercent = xpAfterReward / (float)maxXP;
         if (LEVELUP_reward) {
             StartCoroutine(LerpBar(1f));
         }
         else {
-            StartCoroutine(LerpBar(temprfillBarPercent));
+            StartCoroutine(LerpBar(fillBarPercent));
         }
     }
 
@@ -820,7 +816,7 @@ public class EndGameHandlerExtended : MonoBehaviour {
             timer += Time.deltaTime;
 
             IncrementFillAmount(timer / time, endValueFillAmount);
-            if (XpBar.fillAmount >= 1.0f || XpBar.fillAmount >= endValueFillAmount || timer > 2f) {
+            if (XpBar.fillAmount >= 1.0f || XpBar.fillAmount >= endValueFillAmount || timer > time) {
                 StopLerp();
                 lerp = false;
                 StopCoroutine("LerpBar");
@@ -990,17 +986,17 @@ public class EndGameHandlerExtended : MonoBehaviour {
 
     private void StartVideo()
     {
-        AdvManager.Instance.ShowADV(AdvWatcht, advNotWhatcht);
+        AdvManager.Instance.ShowADV(AdWatched, AdNotWatched);
     }
 
-    private void AdvWatcht()
+    private void AdWatched()
     {
         AudioManager.playEffect("Click_Race");
         SceneManager.LoadScene("Core");
         AdvManager.Instance.RewardedVideo();
     }
 
-    private void advNotWhatcht()
+    private void AdNotWatched()
     {
         AdvManager.Instance.RewardedVideo();
     }

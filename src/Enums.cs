@@ -41,5 +41,5 @@ public enum championshipRegion { all, west, east, any, italian }
 
 public static class Championship
 {
-    public const championshipCategory C750 = championshipCategory.c250x;
+    public const championshipCategory C250 = championshipCategory.c250x;
 }

@@ -133,9 +133,9 @@ public class FansChallengeData
     static public FactionCardData[] GetFactions()
     {
         int id = ChallengeID;
-        FactionCardData[] fcd = new FactionCardData[objectList[id].factions.Count];
-        objectList[id].factions.Values.CopyTo(fcd, 0);
-        return fcd;
+        FactionCardData[] factions = new FactionCardData[objectList[id].factions.Count];
+        objectList[id].factions.Values.CopyTo(factions, 0);
+        return factions;
     }
 
     public DateTime GetChallengeStart()

@@ -397,7 +397,7 @@ public class FansChallengeHandler : MonoBehaviour
             }
 
             // Converts the 1-based selection to the 0-based index that victoryFactionCards uses.
-            int playerFactionId = (FansChallengeManager.FactionSelection - 1);
+            int playerFactionIndex = (FansChallengeManager.FactionSelection - 1);
 
             txtWinner.text = maxPointsFaction.name + " " + LocalizedString.GetText(lbl_won) + "!";
 
@@ -405,7 +405,7 @@ public class FansChallengeHandler : MonoBehaviour
             {
                 // victoryFactionCards and factionCards are indexed by faction index, so each must
                 // be at least as long as factions.
-                victoryFactionCards[i].SetCard(FansChallengeManager.Singleton.factions[i], playerFactionId == i, FansChallengeManager.Singleton.factions[i] == maxPointsFaction);
+                victoryFactionCards[i].SetCard(FansChallengeManager.Singleton.factions[i], playerFactionIndex == i, FansChallengeManager.Singleton.factions[i] == maxPointsFaction);
                 factionCards[i].ButtonInteractable(false);
             }
 
@@ -775,8 +775,8 @@ public class FansChallengeHandler : MonoBehaviour
         // Seconds until the challenge ends, plus three hours. For example, an end 2 days away
         // gives 172800 + 10800 = 183600. If the end is more than three hours past, the value is
         // negative.
-        int sec = (int)((FansChallengeManager.CurrentChallenge.GetChallengeEnd() - DateTime.UtcNow).TotalSeconds) + 3 * 3600;
-        LocalNotificationManager.SetLocalNotification("lbl_fans_challenge_end_notification", sec);
+        int endNoticeDelay = (int)((FansChallengeManager.CurrentChallenge.GetChallengeEnd() - DateTime.UtcNow).TotalSeconds) + 3 * 3600;
+        LocalNotificationManager.SetLocalNotification("lbl_fans_challenge_end_notification", endNoticeDelay);
         MultiplayerManager.MatchmakingRequest(RaceType.fans, CurrencyType.EN, 0);
     }
 
@@ -798,18 +798,18 @@ public class FansChallengeHandler : MonoBehaviour
             {
                 // The cloud result is a JSON array whose first element is an object carrying "res"
                 // and, on OK, the reward fields.
-                JsonArray _res = result.FunctionResult.ToString().DeserializeObject<JsonArray>();
-                JsonObject _resO = _res[0] as JsonObject;
+                JsonArray resultArray = result.FunctionResult.ToString().DeserializeObject<JsonArray>();
+                JsonObject resultObject = resultArray[0] as JsonObject;
 
                 // redeemed is set before res is inspected. Both an OK and a KO answer therefore
                 // hide the victory panel and redeem button on the next StateEnd.
                 FansChallengeManager.Singleton.redeemed = true;
 
-                if (_resO["res"].ToString() == "OK")
+                if (resultObject["res"].ToString() == "OK")
                 {
                     // Enum.Parse throws unless t_rew_type matches a CurrencyType name exactly.
-                    CurrencyType totalRewardCT = (CurrencyType)Enum.Parse(typeof(CurrencyType), _resO["t_rew_type"].ToString());
-                    int totalReward = int.Parse(_resO["t_rewq"].ToString());
+                    CurrencyType totalRewardCT = (CurrencyType)Enum.Parse(typeof(CurrencyType), resultObject["t_rew_type"].ToString());
+                    int totalReward = int.Parse(resultObject["t_rewq"].ToString());
 
                     PopUpHandler.ActivatePopup("lbl_fans_redeem_title",
                         "+" + totalReward + " " + LocalizedString.GetText("lbl_fans_redeem_text"),
@@ -821,7 +821,7 @@ public class FansChallengeHandler : MonoBehaviour
                                    PlayerData.updateMoney();
                                });
                 }
-                else if (_resO["res"].ToString() == "KO")
+                else if (resultObject["res"].ToString() == "KO")
                 {
                     // KO means the reward was already claimed.
                     PopUpHandler.ActivatePopup("lbl_fans_redeemed_title", "lbl_fans_redeemed_text", null, "lbl_ok", null, String.Empty, null);
@@ -845,10 +845,10 @@ public class FansChallengeHandler : MonoBehaviour
 
     void StartVideo()
     {
-        AdvManager.Instance.ShowADV(AdvWatcht, advNotWhatcht);
+        AdvManager.Instance.ShowADV(AdWatched, AdNotWatched);
     }
 
-    void AdvWatcht()
+    void AdWatched()
     {
         AdvManager.Instance.RewardedVideo();
         NavigationDataManager.ListaDiNavigazione = NavigationController.Instance.ListaDiNavigazione;
@@ -856,7 +856,7 @@ public class FansChallengeHandler : MonoBehaviour
         MultiplayerManager.MatchmakingRequest(RaceType.fans, CurrencyType.EN, 0);
     }
 
-    void advNotWhatcht()
+    void AdNotWatched()
     {
         AdvManager.Instance.RewardedVideo();
     }

@@ -36,7 +36,7 @@ public class FansChallengeTournamentHandler : MonoBehaviour
             // states.
             var waitOrEnded = currentChallenge.ChallengeStatus == FansChallengeData.Status.Ended || currentChallenge.ChallengeStatus == FansChallengeData.Status.Wait;
 
-            var ind = 0;
+            var currentSlot = 0;
 
             foreach (var challenge in FansChallengeData.objectList)
             {
@@ -51,10 +51,10 @@ public class FansChallengeTournamentHandler : MonoBehaviour
                         waitOrEnded && nextChallenge != null && nextChallenge.challengeId == challenge.Key);
                 }
 
-                // ind stays 0 if the current challenge is not in objectList.
+                // currentSlot stays 0 if the current challenge is not in objectList.
                 if (challenge.Value == currentChallenge)
                 {
-                    ind = challenge.Value.turn_id;
+                    currentSlot = challenge.Value.turn_id;
                 }
             }
 
@@ -66,15 +66,15 @@ public class FansChallengeTournamentHandler : MonoBehaviour
                     // side; the callback writes into the slot found above.
                     PlayfabManager.Instance.LoadTitleData("fansChallengeRes", (result) =>
                     {
-                        var jo = ((string)result["fansChallengeRes"]).DeserializeObject<JsonObject>();
+                        var factionTotals = result["fansChallengeRes"].DeserializeObject<JsonObject>();
 
-                        items[ind].SetPoints(jo["faction_1"].ToString(), jo["faction_2"].ToString());
+                        items[currentSlot].SetPoints(factionTotals["faction_1"].ToString(), factionTotals["faction_2"].ToString());
                     });
                 }
                 else
                 {
                     // Empty strings blank the points and hide both stars.
-                    items[ind].SetPoints();
+                    items[currentSlot].SetPoints();
                 }
             }
         }

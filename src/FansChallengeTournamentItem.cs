@@ -58,13 +58,12 @@ public class FansChallengeTournamentItem : MonoBehaviour
 
                 riders[i].idFaction = f.Key;
 
-                var tc = riders[i].riderPoints;
                 // selected was just set from active, so text is black on the highlighted cell and
                 // white elsewhere.
                 var color = selected.activeSelf ? Color.black : Color.white;
 
                 riders[i].riderSurname.color = color;
-                tc.color = color;
+                riders[i].riderPoints.color = color;
 
                 riders[i].points = f.Value.points;
 
@@ -132,12 +131,11 @@ public class FansChallengeTournamentItem : MonoBehaviour
             riders[i].riderSurname.text = string.Empty;
             riders[i].riderNum.gameObject.SetActive(false);
 
-            var tc = riders[i].riderPoints;
             var color = Color.white;
 
             riders[i].riderNum.color = color;
             riders[i].riderSurname.color = color;
-            tc.color = color;
+            riders[i].riderPoints.color = color;
         }
 
         selected.SetActive(false);

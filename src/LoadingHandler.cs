@@ -30,7 +30,7 @@ public class LoadingHandler : MonoBehaviour {
 
     IEnumerator UpdateLoadingBar()
     {
-        AsyncOperation async = SceneManager.LoadSceneAsync("Core");
+        SceneManager.LoadSceneAsync("Core");
         yield return null;
     }
 
@@ -51,11 +51,10 @@ public class LoadingHandler : MonoBehaviour {
                     int minute = goaltime / 60;
                     int second = goaltime % 60;
 
-                    float mil = CoreGameplayData.CurrentRaceData.goal_id * 1000f;
-                    int milToTime = ((int)mil % 1000);
+                    float goalMilliseconds = CoreGameplayData.CurrentRaceData.goal_id * 1000f;
+                    int milliseconds = ((int)goalMilliseconds % 1000);
 
-                    string time = string.Format("{0}:{1:00}.{2:000}", minute, second, milToTime);
-                    infochamp.text = time;
+                    infochamp.text = string.Format("{0}:{1:00}.{2:000}", minute, second, milliseconds);
                     infolbl.loc_Text = "lbl_loading_time";
                 }
                 else

@@ -73,7 +73,7 @@ public class MatchmakingMenuHandler : MonoBehaviour
 	/// <summary>
 	/// A single empty entry means dummy opponents get no avatar URL and show the default icon.
 	/// </summary>
-	private static string[] avetarListFAKE = new string[] 
+	private static string[] avatarListFAKE = new string[] 
 	{
 		string.Empty,
 	};
@@ -110,7 +110,7 @@ public class MatchmakingMenuHandler : MonoBehaviour
 		matchmakingListPics = new Dictionary<string, Sprite>();
 		// Counts finished downloads, failed or empty ones included, because DownloadImageFromUrl
 		// always calls back once.
-		int c = 0;
+		int finishedDownloads = 0;
 		for (int i = 0; i < matchmakingList.Length ; i++)
 		{
 			StartCoroutine(DownloadImageFromUrl(matchmakingList[i].Profile.AvatarUrl, delegate(string url, Sprite avatar)
@@ -121,7 +121,7 @@ public class MatchmakingMenuHandler : MonoBehaviour
 				{
 					matchmakingListPics.Add(url, avatar);
 				}
-				c++;
+				finishedDownloads++;
 			}));
 		}
 		StartCoroutine(DownloadImageFromUrl(MultiplayerManager.OpponentImgURL, delegate(string url, Sprite avatar) 
@@ -130,14 +130,14 @@ public class MatchmakingMenuHandler : MonoBehaviour
 			{
 				matchmakingListPics.Add(url, avatar);
 			}
-			c++;
+			finishedDownloads++;
 		}));
 
 		// wait for downloads
 		int j = 0;
 		// Waits for every list avatar plus the opponent's one, animating the dots every half
 		// second.
-		while(c < matchmakingList.Length + 1)
+		while(finishedDownloads < matchmakingList.Length + 1)
 		{
 			oppName.text = "\n" + LocalizedString.GetText("lbl_matchmaking_search") + UtilClass.StringIncremental(".", ref j, 1, 3);
 			yield return CoroutineOptimization.WaitSeconds05;
@@ -229,38 +229,38 @@ public class MatchmakingMenuHandler : MonoBehaviour
 			// FX propear
 			FxManager.SetCoinTarget(CurrencyType.C1, reward[0].transform);
 			// ANIMATE MED
-			int mi = 0;
-			// Five steps, mi 0 to 4. With a bet of 1000 both stakes show 1000, 750, 500, 250, 0
+			int step = 0;
+			// Five steps, step 0 to 4. With a bet of 1000 both stakes show 1000, 750, 500, 250, 0
 			// while the reward shows 0, 500, 1000, 1500, 2000, ending at twice the bet. Integer
 			// division means a bet of 1002 starts at 1000.
-			while(mi <= 4)
+			while(step <= 4)
 			{
-				int rMoney = (int)(((CatData.bet) / 4) * mi * 2f);
-				int pMoney = (CatData.bet) / 4 * (4 - mi);
-				playerMoney.sprite = UtilClass.GetCurrencySpriteReward(CurrencyType.C1, pMoney);
-				playerMoneyText.text = pMoney.ToString();
-				oppMoney.sprite = UtilClass.GetCurrencySpriteReward(CurrencyType.C1, pMoney);
-				oppMoneyText.text = pMoney.ToString();
+				int rewardMoney = (int)(((CatData.bet) / 4) * step * 2f);
+				int stakeMoney = (CatData.bet) / 4 * (4 - step);
+				playerMoney.sprite = UtilClass.GetCurrencySpriteReward(CurrencyType.C1, stakeMoney);
+				playerMoneyText.text = stakeMoney.ToString();
+				oppMoney.sprite = UtilClass.GetCurrencySpriteReward(CurrencyType.C1, stakeMoney);
+				oppMoneyText.text = stakeMoney.ToString();
 
-				reward[0].sprite = UtilClass.GetCurrencySpriteReward(CurrencyType.C1, rMoney);
-				if(mi == 1)
+				reward[0].sprite = UtilClass.GetCurrencySpriteReward(CurrencyType.C1, rewardMoney);
+				if(step == 1)
 				{
 					// The reward image fades in at the first non-zero step.
 					StartCoroutine(FadeIn(reward[0], 0.1f));
 				}
-				if(mi > 0)
+				if(step > 0)
 				{
 					// Coins per drop are bet / 100 clamped to 1..30, so a bet of 1000 drops 10.
 					FxManager.DropCoins(CurrencyType.C1, Mathf.Clamp((CatData.bet) / 100, 1, 30), playerMoney.transform.position);
 					FxManager.DropCoins(CurrencyType.C1, Mathf.Clamp((CatData.bet) / 100, 1, 30), oppMoney.transform.position);
 				}
-				rewardText.text = rMoney.ToString();
+				rewardText.text = rewardMoney.ToString();
 				rewardSI.SlideIn();
 				playerMoneySI.SlideIn();
 				oppMoneySI.SlideIn();
 
 				yield return CoroutineOptimization.WaitSeconds05;
-				mi++;
+				step++;
 			}
 		}
 		yield return CoroutineOptimization.WaitSeconds2;
@@ -294,8 +294,8 @@ public class MatchmakingMenuHandler : MonoBehaviour
 				matchmakingList[j] = new PlayerLeaderboardEntry();
 				matchmakingList[j].Profile = new PlayerProfileModel();
 				matchmakingList[j].Profile.DisplayName = matchmakingList[j].DisplayName = matchmakingListFAKE[j];
-				matchmakingList[j].Profile.AvatarUrl = avetarListFAKE != null && avetarListFAKE.Length > 0 ?
-					avetarListFAKE[UnityEngine.Random.Range(0, avetarListFAKE.Length)] :
+				matchmakingList[j].Profile.AvatarUrl = avatarListFAKE != null && avatarListFAKE.Length > 0 ?
+					avatarListFAKE[UnityEngine.Random.Range(0, avatarListFAKE.Length)] :
 					string.Empty;
 			}
 			if(callback != null)
@@ -396,10 +396,10 @@ public class MatchmakingMenuHandler : MonoBehaviour
 					CatData.trackIds,
 					CatData.bet,
 					CatData.betCurType,
-					delegate(Dictionary<string, object> obj)
+					delegate(Dictionary<string, object> raceSequence)
 					{
 						// multiplayer race assigned
-						MultiplayerManager.SerializedSequence = obj;
+						MultiplayerManager.SerializedSequence = raceSequence;
 						CoreGameplayData.CurrentRaceType = raceType;
 						CoreGameplayData.CurrentMultiplayerRaceData = CatData;
 						if(callback != null)
@@ -423,10 +423,10 @@ public class MatchmakingMenuHandler : MonoBehaviour
 					BikeData.objectList[PlayerData.Instance.equippedBike].championship == championshipCategory.c450x ? FansChallengeManager.CurrentChallenge.trackPool450 : FansChallengeManager.CurrentChallenge.trackPool250, 
 					cost,
 					CurrencyType.EN,
-					delegate(Dictionary<string, object> obj)
+					delegate(Dictionary<string, object> raceSequence)
 					{
 						// multiplayer race assigned
-						MultiplayerManager.SerializedSequence = obj;
+						MultiplayerManager.SerializedSequence = raceSequence;
 						CoreGameplayData.CurrentRaceType = raceType;
 						CoreGameplayData.CurrentFanChallengeRaceData = FansChallengeManager.CurrentChallenge;
 						if(callback != null)

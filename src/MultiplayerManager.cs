@@ -148,8 +148,8 @@ public class MultiplayerManager : MonoBehaviour
             }
             // Trim drops only leading and trailing '[' and ']' characters, which unwraps a
             // one-element JSON array around the object.
-            Dictionary<string, object> cloudCode = Json.Deserialize(result.FunctionResult.ToString().Trim(new char[] { '[', ']' })) as Dictionary<string, object>;
-            if (cloudCode == null || !cloudCode.ContainsKey("response"))
+            Dictionary<string, object> reply = Json.Deserialize(result.FunctionResult.ToString().Trim(new char[] { '[', ']' })) as Dictionary<string, object>;
+            if (reply == null || !reply.ContainsKey("response"))
             {
                 Debug.LogError("[MULTIPLAYER MANAGER] Calling ReadReplayGG: no 'response' in json.");
                 PopUpHandler.ActivatePopup("lbl_multi_nomatch_title", "lbl_multi_nomatch_text");
@@ -162,10 +162,10 @@ public class MultiplayerManager : MonoBehaviour
             // Check for money
             if (!PlayerData.useMoney(cost, costType, "none", string.Empty))
             {
-                if (callbackFailed != null) callbackFailed(cloudCode["response"] as Dictionary<string, object>);
+                if (callbackFailed != null) callbackFailed(reply["response"] as Dictionary<string, object>);
                 PopupInappHandler.NotEnoughMoney(costType, cost - PlayerData.OwnedMoney(costType));
             }
-            else callbackSuccess(cloudCode["response"] as Dictionary<string, object>);
+            else callbackSuccess(reply["response"] as Dictionary<string, object>);
             MenuNavigationManager.Instance.removeLoading();
         }, (error) =>
         {

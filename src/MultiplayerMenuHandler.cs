@@ -46,14 +46,14 @@ public class MultiplayerMenuHandler : MonoBehaviour
 		int tier = 1;
 		foreach (MultiplayerCategoryData data in MultiplayerCategoryData.objectList.Values)
 		{
-			GameObject prefab = Instantiate(MultiplayerBtn) as GameObject;
-			MultiplayerBtnList.Add(prefab);
-			prefab.GetComponent<RectTransform>().SetParent(MultiplayerParentObj.transform, false);
-            MutiplayerButtonPrefabHandler tempMPH = prefab.GetComponent<MutiplayerButtonPrefabHandler>();
-            tempMPH.InitializeBtn(data, tier);
-            // tempMPH is declared inside the loop, so each listener captures its own button's
-            // handler. Data is read at click time.
-            prefab.GetComponent<Button>().onClick.AddListener(() => { MultiplayerBtnClick(tempMPH.Data); });
+			GameObject button = Instantiate(MultiplayerBtn);
+			MultiplayerBtnList.Add(button);
+			button.GetComponent<RectTransform>().SetParent(MultiplayerParentObj.transform, false);
+            MutiplayerButtonPrefabHandler buttonHandler = button.GetComponent<MutiplayerButtonPrefabHandler>();
+            buttonHandler.InitializeBtn(data, tier);
+            // buttonHandler is declared inside the loop, so each listener captures its own
+            // button's handler. Data is read at click time.
+            button.GetComponent<Button>().onClick.AddListener(() => { MultiplayerBtnClick(buttonHandler.Data); });
 			tier++;
         }
 	}
@@ -67,7 +67,7 @@ public class MultiplayerMenuHandler : MonoBehaviour
         if (BikeData.objectList[PlayerData.Instance.equippedBike].championship != UtilClass.GetChampionshipCategory(data.category))
         {
             AudioManager.playEffect("Click_Locked");
-            if (UtilClass.GetChampionshipCategory(data.category) == Championship.C750)
+            if (UtilClass.GetChampionshipCategory(data.category) == Championship.C250)
                 PopUpHandler.ActivatePopup("lbl_popup_wrongbike", "msg_popup_wrongbike_250", null, "lbl_ok");
 			else
                 PopUpHandler.ActivatePopup("lbl_popup_wrongbike", "msg_popup_wrongbike_450", null, "lbl_ok");
@@ -93,8 +93,7 @@ public class MultiplayerMenuHandler : MonoBehaviour
     public void MultiplayerDummyRace(int trackId, string dummyFileName)
     {
         // Dummy races always use the category under key 0, and the fee is 0 in MatchmakingDummy.
-        MultiplayerCategoryData data = MultiplayerCategoryData.objectList[0];
-        MultiplayerManager.Data = data;
+        MultiplayerManager.Data = MultiplayerCategoryData.objectList[0];
         MultiplayerManager.MatchmakingDummy(RaceType.multiplayer, trackId, dummyFileName);
     }
 

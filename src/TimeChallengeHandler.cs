@@ -143,26 +143,26 @@ public class TimeChallengeHandler : MonoBehaviour
                         SetRewardUI(TimeChallengeManager.CurrentChallenge);
 
                         // Player.
-                        leaderboardPlayer.Get(LeaderboardType.Player, "time_challenge_racetime", 10, null, FloatToTimeUI);
+                        leaderboardPlayer.Get(LeaderboardType.Player, TimeChallengeManager.leaderboardStatisticName, 10, null, FloatToTimeUI);
 
                         // Top
-                        leaderboardTop.Get(LeaderboardType.Top, "time_challenge_racetime",
+                        leaderboardTop.Get(LeaderboardType.Top, TimeChallengeManager.leaderboardStatisticName,
                             10, (Dictionary<string, LeaderboardData> results) =>
                             {
                                 // Scores are stored negated in milliseconds (FloatToTimeUI divides
                                 // by -1000), so the highest score is the shortest time; starting
                                 // at int.MinValue lets any entry win.
-                                int minTime = int.MinValue;
+                                int bestScore = int.MinValue;
                                 foreach (var kvp in results)
                                 {
-                                    if (kvp.Value.score > minTime)
+                                    if (kvp.Value.score > bestScore)
                                     {
-                                        minTime = kvp.Value.score;
+                                        bestScore = kvp.Value.score;
                                         // Rewritten on each improvement; after the loop it holds
                                         // the best of the returned entries. With no results it
                                         // keeps its previous value and the loading panel stays
                                         // visible.
-                                        timeToBeat = FloatToTimeUI(minTime.ToString());
+                                        timeToBeat = FloatToTimeUI(bestScore.ToString());
 
                                         // Update UI
                                         if (pnlTimeOppTime != null)
@@ -188,7 +188,7 @@ public class TimeChallengeHandler : MonoBehaviour
                         {
                             btnLoginFB.SetActive(false);
                             btnShare.SetActive(true);
-                            leaderboardFriends.Get(LeaderboardType.Friends, "time_challenge_racetime", 10, null, FloatToTimeUI);
+                            leaderboardFriends.Get(LeaderboardType.Friends, TimeChallengeManager.leaderboardStatisticName, 10, null, FloatToTimeUI);
                         }
                     }
                     break;

@@ -22,7 +22,6 @@ public class TrackEditor : MonoBehaviour
     
     void Start()
     {
-        SinglePlayerRacesData racedata = CoreGameplayData.CurrentRaceData;
         SetStart();
     }
 
@@ -47,8 +46,8 @@ public class TrackEditor : MonoBehaviour
         // Each entry indexes Tiles; an empty list goes straight to the end tile.
         if (Index < CoreGameplayData.TilesList.Count)
         {
-            int temp = CoreGameplayData.TilesList[Index];
-            GameObject newTile = Instantiate(Tiles[temp], Parent);
+            int tileIndex = CoreGameplayData.TilesList[Index];
+            GameObject newTile = Instantiate(Tiles[tileIndex], Parent);
           
             newTile.transform.position = PreviusTile.GetComponent<TileHandler>().EndPos.transform.position;
 

@@ -9,10 +9,10 @@ public class _CurvyTestsController : SplineController {
     /// </summary>
     protected override void UserAfterUpdate()
     {
-        float t = GetTF(this.Position);
-        CurvySplineSegment gg = Spline.TFToSegment(t);
-        Debug.Log("Segment: " + gg);
+        float tf = GetTF(this.Position);
+        CurvySplineSegment segment = Spline.TFToSegment(tf);
+        Debug.Log("Segment: " + segment);
 
-        Debug.Log(gg.GetNearestPointF(this.transform.position));
+        Debug.Log(segment.GetNearestPointF(this.transform.position));
     }
 }

@@ -289,20 +289,20 @@ namespace BAG.SXMobile
             StartCoroutine(InitEngineAudio());
         }
 
-        public void SetStats(float acc, float accStep, float grip, string category)
+        public void SetStats(float speed, float acceleration, float grip, string category)
         {
             // Enum.Parse is case-sensitive and throws if the string is not a BikeCategory name.
-            SetStats(acc, accStep, grip, (BikeCategory)System.Enum.Parse(typeof(BikeCategory), category));
+            SetStats(speed, acceleration, grip, (BikeCategory)System.Enum.Parse(typeof(BikeCategory), category));
         }
 
-        public void SetStats(float acc, float accStep, float grip, BikeCategory category)
+        public void SetStats(float speed, float acceleration, float grip, BikeCategory category)
         {
             // Builds a fresh stats object from baseStats on every call, discarding any earlier
             // state.
             _stats = new BAG.SXMobile.Data.BikeStats(baseStats);
-            _stats.SetAccelleration(acc);
+            _stats.SetMaxSpeed(speed);
         
-            _stats.SetAccellerationStep(accStep);
+            _stats.SetAcceleration(acceleration);
             _stats.SetGrip(grip);
             _stats.SetCategory(category);
         }
@@ -1079,18 +1079,18 @@ namespace BAG.SXMobile
         private void StoreF()
         {
             float tf = GetTF(Position);
-            CurvySplineSegment s = Spline.TFToSegment(tf);
-            if (s != _s)
+            CurvySplineSegment segment = Spline.TFToSegment(tf);
+            if (segment != _lastSegment)
             {
-                _s = s;
-                Debug.Log("Segment >>>>>>>>>>>>><: " + s);
+                _lastSegment = segment;
+                Debug.Log("Segment >>>>>>>>>>>>><: " + segment);
             }
 
-            _lastStoredF = s.GetNearestPointF(transform.position);
+            _lastStoredF = segment.GetNearestPointF(transform.position);
             Debug.Log("Last stored F: " + _lastStoredF);
         }
 
-        private CurvySplineSegment _s;
+        private CurvySplineSegment _lastSegment;
 
         static Dictionary<string, int> wf;
     }

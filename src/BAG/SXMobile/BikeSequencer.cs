@@ -70,8 +70,8 @@ namespace BAG.SXMobile
             }
             else
             {
-                bikeId = CoreGameplayData.CurrentRaceData.id_opponent.ToString().Split('-')[0];
-                spd = acc = grp = (int)CoreGameplayData.CurrentRaceData.rarity_opponentBike;
+                bikeId = CoreGameplayData.CurrentRaceData.id_opponent.Split('-')[0];
+                spd = acc = grp = CoreGameplayData.CurrentRaceData.rarity_opponentBike;
             }
 
             switch (BikeData.objectList[bikeId].championship)

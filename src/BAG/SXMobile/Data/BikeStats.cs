@@ -31,12 +31,12 @@ namespace BAG.SXMobile.Data
         public float Grip { get { return grip; } }
         public float ActualBoost { get { return actualBoost; } }
 
-        public void SetAccelleration(float value)
+        public void SetMaxSpeed(float value)
         {
             maxSpeed = Mathf.Max(baseStats.minSpeed, baseStats.maxSpeed * value / 100f);
         }
 
-        public void SetAccellerationStep(float value)
+        public void SetAcceleration(float value)
         {
             acceleration = baseStats.acceleration * value / 100f;
         }
