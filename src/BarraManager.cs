@@ -14,17 +14,17 @@ public class BarraManager : MonoBehaviour {
     private AnimationCurve counterAnim;
     public Sprite profileDefault;
 
-    public Image Profile;//ok
-    public Text lbl_Player_Name;//ok
-    public Text lbl_Player_Level;//ok
+    public Image Profile;
+    public Text lbl_Player_Name;
+    public Text lbl_Player_Level;
 
-    public Text lbl_Soft_Currency;//ok
-    public Text lbl_Hard_Currency;//ok
+    public Text lbl_Soft_Currency;
+    public Text lbl_Hard_Currency;
 
-    public Text lbl_Premium_Currency;//ok
-    public Text lbl_Energy;//ok
-    public Text lbl_Energy_Next;//ok
-    public GameObject EnergyNext;//ok
+    public Text lbl_Premium_Currency;
+    public Text lbl_Energy;
+    public Text lbl_Energy_Next;
+    public GameObject EnergyNext;
 
     public GameObject MoreBtn;
     public GameObject ReplayBtn;
@@ -323,7 +323,6 @@ public class BarraManager : MonoBehaviour {
         {
             Debug.Log("[BARRA MANAGER] Counter " + label.name + " started from '" + current + "' to '" + end + "'.");
 
-            float vel = 10f;
             start = current;
             while (timer < time)
             {

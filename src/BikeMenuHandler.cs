@@ -375,36 +375,36 @@ public class BikeMenuHandler : MonoBehaviour {
 
 
 
-        Vector3 v3min;
-        int Max;
+        Vector3 topStat;
+        int topLevel;
         Vector3 minStat = GetMinManufacturer (bikeData.manufacturer, bikeData.championship);
         if (bikeData.championship == championshipCategory.class_250) {
             // The last BikeStatsLevel row holds the highest stat level for each class, and it is
             // used as the index of the full-bar values.
-            Max = BikeStatsLevel.objectList[BikeStatsLevel.objectList.Count -1].Max250;
-            v3min = new Vector3 (BikeStattsLevel250.objectList [Max].spd,
-                BikeStattsLevel250.objectList [Max].acc,
-                BikeStattsLevel250.objectList [Max].grp);
+            topLevel = BikeStatsLevel.objectList[BikeStatsLevel.objectList.Count -1].Max250;
+            topStat = new Vector3 (BikeStattsLevel250.objectList [topLevel].spd,
+                BikeStattsLevel250.objectList [topLevel].acc,
+                BikeStattsLevel250.objectList [topLevel].grp);
             Vector3 vCurr = new Vector3(BikeStattsLevel250.objectList [data.spd_lvl].spd,
                 BikeStattsLevel250.objectList [data.acc_lvl].acc,
                 BikeStattsLevel250.objectList [data.grp_lvl].grp);
             // Bars run from the manufacturer minimum (empty) to the class's top-level stat (full).
             // A minimum of 40, a top of 80 and a current value of 60 give 0.5. Each axis indexes
             // the table by its own stat level.
-            spd_bar.fillAmount = (vCurr.x - minStat.x) / (v3min.x - minStat.x);
-            acc_bar.fillAmount = (vCurr.y - minStat.y) / (v3min.y - minStat.y);
-            grp_bar.fillAmount = (vCurr.z - minStat.z) / (v3min.z - minStat.z);
+            spd_bar.fillAmount = (vCurr.x - minStat.x) / (topStat.x - minStat.x);
+            acc_bar.fillAmount = (vCurr.y - minStat.y) / (topStat.y - minStat.y);
+            grp_bar.fillAmount = (vCurr.z - minStat.z) / (topStat.z - minStat.z);
         } else {
-            Max = BikeStatsLevel.objectList[BikeStatsLevel.objectList.Count -1].Max450;
-            v3min = new Vector3 (BikeStattsLevel450.objectList [Max].spd,
-                BikeStattsLevel450.objectList [Max].acc,
-                BikeStattsLevel450.objectList [Max].grp);
+            topLevel = BikeStatsLevel.objectList[BikeStatsLevel.objectList.Count -1].Max450;
+            topStat = new Vector3 (BikeStattsLevel450.objectList [topLevel].spd,
+                BikeStattsLevel450.objectList [topLevel].acc,
+                BikeStattsLevel450.objectList [topLevel].grp);
             Vector3 vCurr = new Vector3(BikeStattsLevel450.objectList [data.spd_lvl].spd,
                 BikeStattsLevel450.objectList [data.acc_lvl].acc,
                 BikeStattsLevel450.objectList [data.grp_lvl].grp);
-            spd_bar.fillAmount = (vCurr.x - minStat.x) / (v3min.x - minStat.x);
-            acc_bar.fillAmount = (vCurr.y - minStat.y) / (v3min.y - minStat.y);
-            grp_bar.fillAmount = (vCurr.z - minStat.z) / (v3min.z - minStat.z);
+            spd_bar.fillAmount = (vCurr.x - minStat.x) / (topStat.x - minStat.x);
+            acc_bar.fillAmount = (vCurr.y - minStat.y) / (topStat.y - minStat.y);
+            grp_bar.fillAmount = (vCurr.z - minStat.z) / (topStat.z - minStat.z);
         }
     }
 
@@ -476,9 +476,9 @@ public class BikeMenuHandler : MonoBehaviour {
                 break;
             case BikeMenuStatus.UpgradeBike:
                 LevelUpdateBikeBtn.SetActive(true);
-                int b = PlayerBikeXpData.objectList[selectedBike].bike_lvl;
+                int bikeLevel = PlayerBikeXpData.objectList[selectedBike].bike_lvl;
                 
-                LevelUpText.loc_Text = BikeStatsLevel.objectList[b].cost.ToString();
+                LevelUpText.loc_Text = BikeStatsLevel.objectList[bikeLevel].cost.ToString();
                 break;
             default:
                 break;
@@ -490,9 +490,9 @@ public class BikeMenuHandler : MonoBehaviour {
     /// Manufacturer minimums form the empty end of the stat bars. A manufacturer without its own
     /// case uses the Honda values.
     /// </summary>
-    public Vector3 GetMinManufacturer(bikeManufacturer quale , championshipCategory cat) {
+    public Vector3 GetMinManufacturer(bikeManufacturer manufacturer , championshipCategory cat) {
         Vector3 retValue;
-        switch (quale) {
+        switch (manufacturer) {
             case bikeManufacturer.Honda: 
                     if (cat == championshipCategory.class_250) {
                         retValue = new Vector3(
@@ -949,12 +949,12 @@ public class BikeMenuHandler : MonoBehaviour {
         if (PlayerData.Instance.curr3 >= cost) {
 
             MenuNavigationManager.Instance.addLoading ();
-            POwnedBikes bikeID = PlayerData.Instance.PlayerBikes [selectedBike];
+            POwnedBikes ownedBike = PlayerData.Instance.PlayerBikes [selectedBike];
 
             PlayFab.ClientModels.ExecuteCloudScriptRequest request = new PlayFab.ClientModels.ExecuteCloudScriptRequest {
                 FunctionName = "UpgradeBikeLvl",
                 FunctionParameter = new {
-                    bikeInstanceId = bikeID.instanceItemId
+                    bikeInstanceId = ownedBike.instanceItemId
                 },
                 RevisionSelection = PlayFab.ClientModels.CloudScriptRevisionOption.Latest
             };
@@ -973,18 +973,18 @@ public class BikeMenuHandler : MonoBehaviour {
 
                 // Read after parsePlayerBikeXP, so achievements and analytics get the post-upgrade
                 // level.
-                PlayerBikeXpData player_data = PlayerBikeXpData.objectList [selectedBike];
+                PlayerBikeXpData bikeXp = PlayerBikeXpData.objectList [selectedBike];
 
-                DailyQuestRewardChecker.dailyQuests.IncrementBikeRarity(bikeID.id, 1);
-                AchievementChecker.achievements.AssignValueIncremented(AchievementType.Raggiungi_Xlevel_Ybike, 0, player_data.bike_lvl);
+                DailyQuestRewardChecker.dailyQuests.IncrementBikeRarity(ownedBike.id, 1);
+                AchievementChecker.achievements.AssignValueIncremented(AchievementType.Raggiungi_Xlevel_Ybike, 0, bikeXp.bike_lvl);
                 AchievementChecker.SaveAchievements();
                 SetSelectBikeData ();
                 PlayerData.updateMoney ();
                 UpdateBikeList();
 
                 MenuNavigationManager.Instance.removeLoading ();
-                SA.FirebaseWrapper.FirebaseWrapper.Instance.Analytics.LogEvent ("Sink", new Firebase.Analytics.Parameter ("Cthree", cost), new Firebase.Analytics.Parameter ("BikeLevelUp", bikeID.id));
-                SA.FirebaseWrapper.FirebaseWrapper.Instance.Analytics.LogEvent ("BIKE:bikeLevelUp", "BIKE:bikeLevelUp", player_data.bike_lvl);
+                SA.FirebaseWrapper.FirebaseWrapper.Instance.Analytics.LogEvent ("Sink", new Firebase.Analytics.Parameter ("Cthree", cost), new Firebase.Analytics.Parameter ("BikeLevelUp", ownedBike.id));
+                SA.FirebaseWrapper.FirebaseWrapper.Instance.Analytics.LogEvent ("BIKE:bikeLevelUp", "BIKE:bikeLevelUp", bikeXp.bike_lvl);
                 
             },
                                                         (PlayFab.PlayFabError error) =>  {

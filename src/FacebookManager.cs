@@ -48,7 +48,7 @@ public class FacebookManager : Singleton<FacebookManager>
     /// <summary>
     /// Reflects only the Facebook session, not whether the PlayFab account is linked.
     /// </summary>
-    public static bool IsAuntificated
+    public static bool IsAuthenticated
     {
         get
         {
@@ -138,7 +138,7 @@ public class FacebookManager : Singleton<FacebookManager>
 
             if (callback != null)
             {
-                callback(result as SA_FB_Result);
+                callback(result);
             }
         });
 

@@ -41,13 +41,13 @@ public class FriendHandler : MonoBehaviour
             int posY = -10;
             foreach (SA.Facebook.SA_FB_User user in res.Users)
             {
-                GameObject l1 = Instantiate(friendPrefab, scrollviewHolder);
-                l1.GetComponent<FriendPrefab>().SetFriendName(user.Name);
-                // The image URL arrives later. l1 is declared inside the loop, so each callback
-                // updates its own row, unless ClearList has destroyed it by then.
+                GameObject friendRow = Instantiate(friendPrefab, scrollviewHolder);
+                friendRow.GetComponent<FriendPrefab>().SetFriendName(user.Name);
+                // The image URL arrives later. friendRow is declared inside the loop, so each
+                // callback updates its own row, unless ClearList has destroyed it by then.
                 user.GetProfileURL(SA_FB_ProfileImageSize.Album, (string imgUrl) =>
                 {
-                    if (l1) l1.GetComponent<FriendPrefab>().SetFriendImageUrl(imgUrl);
+                    if (friendRow) friendRow.GetComponent<FriendPrefab>().SetFriendImageUrl(imgUrl);
                 });
                 posY += listItemHeight + listSpacing;
             }

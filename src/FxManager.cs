@@ -14,10 +14,10 @@ public class FxManager : MonoBehaviour
     /// With no override set, or once it is destroyed, the inspector slot is used. Slots 0 to 3 are
     /// C1, C2, C3 and EN.
     /// </summary>
-    public static Transform CoinC1Target => coinC1Target == null ? singleton.coinTargets[0] : coinC1Target;
-    public static Transform CoinC2Target => coinC2Target == null ? singleton.coinTargets[1] : coinC2Target;
-    public static Transform CoinC3Target => coinC3Target == null ? singleton.coinTargets[2] : coinC3Target;
-    public static Transform CoinENTarget => coinENTarget == null ? singleton.coinTargets[3] : coinENTarget;
+    public static Transform CoinC1Target => coinC1Target == null ? singleton.coinTargets[(int)CurrencyType.C1] : coinC1Target;
+    public static Transform CoinC2Target => coinC2Target == null ? singleton.coinTargets[(int)CurrencyType.C2] : coinC2Target;
+    public static Transform CoinC3Target => coinC3Target == null ? singleton.coinTargets[(int)CurrencyType.C3] : coinC3Target;
+    public static Transform CoinENTarget => coinENTarget == null ? singleton.coinTargets[(int)CurrencyType.EN] : coinENTarget;
 
     public GameObject[] coins;
     public Transform[] coinTargets;
@@ -79,19 +79,19 @@ public class FxManager : MonoBehaviour
     }
     public static void DropCoinsC1(int coinN)
     {
-        singleton._DropCoinsRandom(coinN, 0);
+        singleton._DropCoinsRandom(coinN, (int)CurrencyType.C1);
     }
     public static void DropCoinsC2(int coinN)
     {
-        singleton._DropCoinsRandom(coinN, 1);
+        singleton._DropCoinsRandom(coinN, (int)CurrencyType.C2);
     }
     public static void DropCoinsC3(int coinN)
     {
-        singleton._DropCoinsRandom(coinN, 2);
+        singleton._DropCoinsRandom(coinN, (int)CurrencyType.C3);
     }
     public static void DropCoinsEN(int coinN)
     {
-        singleton._DropCoinsRandom(coinN, 3);
+        singleton._DropCoinsRandom(coinN, (int)CurrencyType.EN);
     }
 
     void _DropCoinsRandom(int coinN, int index)

@@ -136,16 +136,16 @@ public class GUISlideIn : MonoBehaviour {
 
     private System.Collections.IEnumerator SlideInX(RectTransform tr, System.Action Callback)
     {
-        // tmp is the time along the curve. With speed 2, it passes 0.995 after about 0.4975
+        // curveTime is the time along the curve. With speed 2, it passes 0.995 after about 0.4975
         // seconds. Speed must be positive, or the loop never ends.
         float range = 0.995f;
-        float tmp = 0;
-        while (tmp < range)
+        float curveTime = 0;
+        while (curveTime < range)
         {
-            tmp += Time.deltaTime * speed;
+            curveTime += Time.deltaTime * speed;
             // The default curve has a single key with the value 1, so the element appears at full
             // size at once unless the curve is edited.
-            tr.sizeDelta = new Vector2(sizeByTime.Evaluate(tmp) * targetSize.x, tr.sizeDelta.y);
+            tr.sizeDelta = new Vector2(sizeByTime.Evaluate(curveTime) * targetSize.x, tr.sizeDelta.y);
             yield return null;
         }
         // This snaps both axes to the full target before the callback runs.
@@ -160,11 +160,11 @@ public class GUISlideIn : MonoBehaviour {
     private System.Collections.IEnumerator SlideInY(RectTransform tr, System.Action Callback)
     {
         float range = 0.9995f;
-        float tmp = 0;
-        while (tmp < range)
+        float curveTime = 0;
+        while (curveTime < range)
         {
-            tmp += Time.deltaTime * speed;
-            tr.sizeDelta = new Vector2(tr.sizeDelta.x, sizeByTime.Evaluate(tmp) * targetSize.y);
+            curveTime += Time.deltaTime * speed;
+            tr.sizeDelta = new Vector2(tr.sizeDelta.x, sizeByTime.Evaluate(curveTime) * targetSize.y);
             yield return null;
         }
         tr.sizeDelta = targetSize;

@@ -12,7 +12,7 @@ public class GlobalGooglePlayManager : MonoBehaviour
     /// <summary>
     /// Set only by a successful sign-in callback and never reset.
     /// </summary>
-    bool isAutenticated;
+    bool isAuthenticated;
     public static bool eseguito;
     void Awake()
     {
@@ -24,7 +24,7 @@ public class GlobalGooglePlayManager : MonoBehaviour
     public void Connect()
     {
         Debug.Log("[GP] connect");
-        UM_GameService.SignInClient.SingIn(new System.Action<SA_Result>(ActionConnectionResultReceived));
+        UM_GameService.SignInClient.SingIn(ActionConnectionResultReceived);
 
     }
 
@@ -35,7 +35,7 @@ public class GlobalGooglePlayManager : MonoBehaviour
         if (result.IsSucceeded)
         {
             Debug.Log("[GP] Connected!");
-            isAutenticated = true;
+            isAuthenticated = true;
         }
         else
         {
@@ -46,30 +46,30 @@ public class GlobalGooglePlayManager : MonoBehaviour
     public void unlockAchivement(string id)
     {
         Debug.Log("[GP] unlockAchivement");
-        if (isAutenticated)
+        if (isAuthenticated)
         {
-            Debug.Log("[GP] isAutenticated " + isAutenticated);
+            Debug.Log("[GP] isAuthenticated " + isAuthenticated);
             UM_GameService.AchievementsClient.Unlock(id, OnAchievementUpdated);
         } else
         {
             // Each call while signed out starts a new sign-in and its own waiting coroutine, so
             // every requested unlock runs once sign-in succeeds.
             Connect();
-            StartCoroutine(unlockAchivementRutnine(id));
+            StartCoroutine(unlockAchivementRoutine(id));
         }
     }
 
 
-    IEnumerator unlockAchivementRutnine(string id )
+    IEnumerator unlockAchivementRoutine(string id )
     {
-        Debug.Log("[GP] unlockAchivementRutnine 1");
+        Debug.Log("[GP] unlockAchivementRoutine 1");
         // Polls once per frame and keeps waiting for as long as no sign-in has succeeded.
-        while (!isAutenticated)
+        while (!isAuthenticated)
         {
             yield return null;
 
         }
-        Debug.Log("[GP] unlockAchivementRutnine 2");
+        Debug.Log("[GP] unlockAchivementRoutine 2");
         UM_GameService.AchievementsClient.Unlock(id, OnAchievementUpdated);
     }
 
@@ -84,9 +84,9 @@ public class GlobalGooglePlayManager : MonoBehaviour
     public void ShowAchievementsUI()
     {
 
-        if (isAutenticated)
+        if (isAuthenticated)
         {
-            Debug.Log("[GP] ShowAchievementsUI " + isAutenticated);
+            Debug.Log("[GP] ShowAchievementsUI " + isAuthenticated);
             UM_GameService.AchievementsClient.ShowUI();
 
         }
@@ -94,20 +94,20 @@ public class GlobalGooglePlayManager : MonoBehaviour
         {
             // Same pattern as unlockAchivement: the UI opens after the first successful sign-in.
             Connect();
-            StartCoroutine(ShowAchievementsUIRutnine());
+            StartCoroutine(ShowAchievementsUIRoutine());
 
         }
 
     }
 
-    IEnumerator ShowAchievementsUIRutnine()
+    IEnumerator ShowAchievementsUIRoutine()
     {
-        Debug.Log("[GP] ShowAchievementsUIRutnine 1");
-        while (!isAutenticated)
+        Debug.Log("[GP] ShowAchievementsUIRoutine 1");
+        while (!isAuthenticated)
         {
             yield return null;
         }
-        Debug.Log("[GP] ShowAchievementsUIRutnine 2");
+        Debug.Log("[GP] ShowAchievementsUIRoutine 2");
         UM_GameService.AchievementsClient.ShowUI();
     }
 

@@ -92,46 +92,46 @@ public class LeaderboardHandler : MonoBehaviour
         Clear();
 
         // Create dynamic UI
-        RectTransform RT = null;
+        RectTransform rowRect = null;
 
         leaderboardGoList = new List<GameObject>();
 
         // Create children
         foreach(KeyValuePair<string, LeaderboardData> item in leaderboardDict) {
-            // A prefab without a LeaderboardPrefab component makes RTScript null and throws on the
+            // A prefab without a LeaderboardPrefab component makes row null and throws on the
             // next lines.
-            RT = leaderboardParent.InstantiateAsChild(prefabLeaderboard).GetComponent<RectTransform>();
-            leaderboardGoList.Add(RT.gameObject);
+            rowRect = leaderboardParent.InstantiateAsChild(prefabLeaderboard).GetComponent<RectTransform>();
+            leaderboardGoList.Add(rowRect.gameObject);
 
-            LeaderboardPrefab RTScript = RT.transform.GetComponent<LeaderboardPrefab>();
+            LeaderboardPrefab row = rowRect.transform.GetComponent<LeaderboardPrefab>();
 
             // Set pos
-            RTScript.posText.text = (item.Value.pos + 1).ToString();
+            row.posText.text = (item.Value.pos + 1).ToString();
 
             // Set name
-            RTScript.nameText.text = item.Value.name;
+            row.nameText.text = item.Value.name;
 
             // Set score
             if(scoreMod != null) {
                 // scoreMod receives the score already as text, so it can only reformat the string.
-                RTScript.scoreText.text = scoreMod(item.Value.score.ToString());
+                row.scoreText.text = scoreMod(item.Value.score.ToString());
             }
             else {
-                RTScript.scoreText.text = item.Value.score.ToString();
+                row.scoreText.text = item.Value.score.ToString();
             }
 
             // Localplayer highlight
             if(item.Key == PlayerData.Instance.playerId) {
-                RTScript.Select();
+                row.Select();
             }
 
         }
 
         // Height setup
-        if(RT) {
+        if(rowRect) {
             // Height covers n rows plus n-1 gaps, e.g. 5 rows of 80 with spacing 10 give 5*80 +
             // 10*4 = 440. Needs a VerticalLayoutGroup on the parent.
-            leaderboardParent.sizeDelta = new Vector2(leaderboardParent.sizeDelta.x, RT.sizeDelta.y * leaderboardDict.Count + leaderboardParent.GetComponent<VerticalLayoutGroup>().spacing * (leaderboardDict.Count - 1));
+            leaderboardParent.sizeDelta = new Vector2(leaderboardParent.sizeDelta.x, rowRect.sizeDelta.y * leaderboardDict.Count + leaderboardParent.GetComponent<VerticalLayoutGroup>().spacing * (leaderboardDict.Count - 1));
         }
     }
 
@@ -141,7 +141,7 @@ public class LeaderboardHandler : MonoBehaviour
         }
 
         // Added as a child so the next Clear or Populate removes it.
-        RectTransform loading = leaderboardParent.InstantiateAsChild(prefabLoading).GetComponent<RectTransform>();
+        leaderboardParent.InstantiateAsChild(prefabLoading);
     }
 
     public void Clear() {
@@ -239,12 +239,12 @@ public class LeaderboardHandler : MonoBehaviour
     /// <summary>
     /// Skips rows with a zero score, so fewer entries than requested may come back.
     /// </summary>
-    private Dictionary<string, LeaderboardData> GetLeaderboardDict(List<PlayerLeaderboardEntry> leaderboard) {
+    private Dictionary<string, LeaderboardData> GetLeaderboardDict(List<PlayerLeaderboardEntry> entries) {
 
         Dictionary<string, LeaderboardData> dict = new Dictionary<string, LeaderboardData>();
 
         // Fill leaderboard
-        foreach(PlayerLeaderboardEntry row in leaderboard) {
+        foreach(PlayerLeaderboardEntry row in entries) {
             // The duplicate check uses PlayFabId but the key added is Profile.PlayerId; if they
             // differ, a repeated key makes Add throw. A row with no Profile also throws.
             if(!dict.ContainsKey(row.PlayFabId) && row.StatValue != 0) {

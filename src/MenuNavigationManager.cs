@@ -19,9 +19,9 @@ public class MenuNavigationManager : MonoBehaviour
 		Instance = this;
 		for (int i = 0; i < MenuPanel.Count; i++)
 		{
-			string[] temp = MenuPanel[i].name.Split('_');
+			string[] nameParts = MenuPanel[i].name.Split('_');
 			// A name without an underscore, or two panels with the same key, throws here.
-			MenuPanelDictionary.Add(temp[1].ToLower(), MenuPanel[i]);
+			MenuPanelDictionary.Add(nameParts[1].ToLower(), MenuPanel[i]);
 		}
 	}
 

@@ -19,10 +19,10 @@ public class MenuRotateAmbient : MonoBehaviour {
 			}
 			else if(Input.GetTouch(0).phase == TouchPhase.Moved)
 			{
-				Vector2 pos = Input.GetTouch(0).deltaPosition;
-				direction = -pos.x;
+				Vector2 delta = Input.GetTouch(0).deltaPosition;
+				direction = -delta.x;
 				// 0.1 degree per pixel dragged.
-				transform.Rotate(0, -pos.x * speed, 0);
+				transform.Rotate(0, -delta.x * speed, 0);
 			}
 		} 
 		else 

@@ -132,12 +132,12 @@ public class PaddockHandler : MonoBehaviour
             TutorialManager.hookAfterTutorial = false;
 
             // Transition to multiplayer dummy race
-            MultiplayerMenuHandler mph = transform.parent.GetComponentInChildren<MultiplayerMenuHandler>(true);
-            mph.gameObject.SetActive(true);
+            MultiplayerMenuHandler multiplayerMenu = transform.parent.GetComponentInChildren<MultiplayerMenuHandler>(true);
+            multiplayerMenu.gameObject.SetActive(true);
             // The tutorial hook flag is cleared before leaving, so the dummy race is entered only
             // once per hook. Deactivating this object afterwards runs OnDisable and stops Update,
             // so the else-branch setup is skipped.
-            mph.MultiplayerDummyRace(80002, "00");
+            multiplayerMenu.MultiplayerDummyRace(80002, "00");
 
             // Disable paddock view to transition to multiplayer race
             gameObject.SetActive(false);
@@ -361,7 +361,7 @@ public class PaddockHandler : MonoBehaviour
     /// <summary>
     /// metodod donde se encarga de activar la notificaion del botton BundlePack.
     /// </summary>
-    public void SetBtnBundlePack(bool checkd = false)
+    public void SetBtnBundlePack(bool seen = false)
     {
         // settimeout fixes bug in unity where negative number constantly sets the time
         // Texts are set in update
@@ -370,10 +370,10 @@ public class PaddockHandler : MonoBehaviour
         timerBundlePack.gameObject.SetActive(BundleStoreHandler.BundlesAvailable > 0);
 
         // marca de color amarillo si quiere verlo  y blanco es que no quiere , que se cuenta como que lo ha visto
-        timerBundlePackText.color = checkd ? Color.white : timerColor;
+        timerBundlePackText.color = seen ? Color.white : timerColor;
 
         // si es falso quiere decir que no quiere y es la primera vez que lo hace
-        if (!checkd && !StartManager.bundleShow && BundleStoreHandler.BundlesAvailable > 0)
+        if (!seen && !StartManager.bundleShow && BundleStoreHandler.BundlesAvailable > 0)
         {
             StartCoroutine(checkOfferPopUpShow());
         }
@@ -553,8 +553,7 @@ public class PaddockHandler : MonoBehaviour
 
     private void VersionUpdatePopup()
     {
-        string version = string.Empty;
-        version = AppVersion.androidVersion;
+        string version = AppVersion.androidVersion;
         // The check runs only while justStarted is true. The flag is cleared only when the popup
         // is shown, so matching versions leave it set. Any string difference from
         // Application.version triggers the prompt.

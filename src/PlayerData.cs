@@ -240,9 +240,7 @@ public class PlayerData
     /// </summary>
     public static void updateMoney()
     {
-        GetUserInventoryRequest gui = new GetUserInventoryRequest();
-
-        PlayFabClientAPI.GetUserInventory(gui, OnGetUserInventoryRequest, OnPlayFabInventoryError);
+        PlayFabClientAPI.GetUserInventory(new GetUserInventoryRequest(), OnGetUserInventoryRequest, OnPlayFabInventoryError);
     }
 
     public static void updateInventory()
@@ -250,9 +248,7 @@ public class PlayerData
         // Cleared before the request, so code waiting on it holds off until the handler sets it
         // again. If the request fails, it stays false.
         InventoryReady = false;
-        GetUserInventoryRequest gui = new GetUserInventoryRequest();
-
-        PlayFabClientAPI.GetUserInventory(gui, OnGetUserInventoryRequest, OnPlayFabInventoryError);
+        PlayFabClientAPI.GetUserInventory(new GetUserInventoryRequest(), OnGetUserInventoryRequest, OnPlayFabInventoryError);
     }
 
     /// <summary>
@@ -307,17 +303,17 @@ public class PlayerData
     {
         BikeStatsUpdate = false;
 
-        List<string> lst = new List<string>();
-        lst.Add("playerBikeXp");
-        lst.Add("skin");
-        GetUserDataRequest gudr = new GetUserDataRequest()
+        List<string> keys = new List<string>();
+        keys.Add("playerBikeXp");
+        keys.Add("skin");
+        GetUserDataRequest request = new GetUserDataRequest()
         {
             PlayFabId = PlayfabManager.Instance.PlayFabId,
-            Keys = lst
+            Keys = keys
         };
 
         Debug.Log("[PLAYER DATA] Getting bike stats...");
-        PlayFabClientAPI.GetUserData(gudr, result =>
+        PlayFabClientAPI.GetUserData(request, result =>
         {
             if (result.Data.ContainsKey("playerBikeXp"))
             {
@@ -401,7 +397,7 @@ public class PlayerData
         onUpdateMoney?.Invoke();
     }
 
-    public static void OnPlayFabInventoryError(PlayFabError result)
+    public static void OnPlayFabInventoryError(PlayFabError error)
     {
         Debug.Log("ERROR");
     }
@@ -443,18 +439,18 @@ public class PlayerData
     /// </summary>
     public bool addXP(int ammount)
     {
-        bool found = false;
+        bool leveledUp = false;
         Instance.xpPoint += ammount;
 
         while (Instance.xpPoint >= XpForLEvelUp())
         {
             Instance.xpPoint = Instance.xpPoint - XpForLEvelUp();
             Instance.level = Instance.level + 1;
-            found = true;
+            leveledUp = true;
         }
 
         DataManager.Instance.updatePlayerStats();
-        return found;
+        return leveledUp;
     }
 
     /// <summary>
@@ -463,23 +459,17 @@ public class PlayerData
     /// </summary>
     public static int XpForLEvelUp()
     {
-        int ammount = PlayerLevelData.objectList[DataManager.Instance.playerData.level].XP_Required;
-
-        return ammount;
+        return PlayerLevelData.objectList[DataManager.Instance.playerData.level].XP_Required;
     }
 
     public static int XpForLEvelUp(int level)
     {
-        int ammount = PlayerLevelData.objectList[level].XP_Required;
-
-        return ammount;
+        return PlayerLevelData.objectList[level].XP_Required;
     }
 
     public static int XpGained(int stato)
     {
-        int ammount = 0;
-
-        return ammount;
+        return 0;
     }
 
     /// <summary>

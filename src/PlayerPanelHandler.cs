@@ -65,7 +65,7 @@ public class PlayerPanelHandler : MonoBehaviour
 
         //Se cambia el texto con el nombre que haya seleccionado el usuario.
         txt_playerName.text = PlayerData.Instance.name;
-        if (FacebookManager.IsAuntificated)
+        if (FacebookManager.IsAuthenticated)
         {
             BarraManager.SetProfileImg(PlayerData.Instance.profileImage);
             btn_Facebook_Login.SetActive(false);
@@ -109,7 +109,7 @@ public class PlayerPanelHandler : MonoBehaviour
     {
         // Check if player is logged in with facebook already
         // (can happen if they tapped notification)
-        if (FacebookManager.IsAuntificated)
+        if (FacebookManager.IsAuthenticated)
         {
             btn_Facebook_Login.SetActive(false);
         }
@@ -120,7 +120,7 @@ public class PlayerPanelHandler : MonoBehaviour
     {
 
         //comprobamos si tiene la session en el facebook si es caso lo mostramos si no lo ocultaos
-        if (FacebookManager.IsAuntificated)
+        if (FacebookManager.IsAuthenticated)
         {
             btn_Facebook_Login.SetActive(false);
             btn_Facebook_LogOut.SetActive(true);

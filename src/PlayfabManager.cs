@@ -121,7 +121,7 @@ public class PlayfabManager : MonoBehaviour {
             if (result.NewlyCreated)
             {
                 Debug.Log("[PLAYFAB MANAGER] Logged in a new account");
-                PlayerData.Instance.name = "Guest-" + PlayFabId.ToString();
+                PlayerData.Instance.name = "Guest-" + PlayFabId;
                 UpdatePlayerName(PlayerData.Instance.name);
                 PlayerPrefs.SetString("PlayFabId", PlayFabId);
                 savePlayerStats();
@@ -211,17 +211,14 @@ public class PlayfabManager : MonoBehaviour {
         });
     }
 
-    public void loadTitleDatas(List<string> key,string callbackMethod = "")
+    public void loadTitleDatas(List<string> keys,string callbackMethod = "")
     {
-        var request = new GetTitleDataRequest { Keys = key };
+        var request = new GetTitleDataRequest { Keys = keys };
         PlayFabClientAPI.GetTitleData(request, (result) =>
         {
-            var titleData = result.Data;
-            
-
             if (callbackMethod != string.Empty)
             {
-                DataManager.Instance.SendMessage(callbackMethod, titleData);
+                DataManager.Instance.SendMessage(callbackMethod, result.Data);
             }
         }, PlayFabErrorHandler );
     }
@@ -235,9 +232,9 @@ public class PlayfabManager : MonoBehaviour {
         LoadTitleDatas(keyList, callback);
     }
 
-    public void LoadTitleDatas(List<string> key, Action<Dictionary<string, string>> callback)
+    public void LoadTitleDatas(List<string> keys, Action<Dictionary<string, string>> callback)
     {
-        var request = new GetTitleDataRequest { Keys = key };
+        var request = new GetTitleDataRequest { Keys = keys };
         PlayFabClientAPI.GetTitleData(request, (result) =>
         {
             callback(result.Data);
@@ -373,9 +370,9 @@ public class PlayfabManager : MonoBehaviour {
         }, PlayFabErrorHandler);
     }
 
-    public void saveAchievemntData(string ACDataString)
+    public void saveAchievemntData(string achievementsJson)
     {
-        var request = new UpdateUserDataRequest { Data = new Dictionary<string, string> { { "achievement", ACDataString } } };
+        var request = new UpdateUserDataRequest { Data = new Dictionary<string, string> { { "achievement", achievementsJson } } };
         PlayFabClientAPI.UpdateUserData(request, (result) =>
         {
             Debug.Log("Successfully updated ACHIEVEMeNT");
@@ -387,10 +384,10 @@ public class PlayfabManager : MonoBehaviour {
         var stats = new List<StatisticUpdate>();
         foreach (var item in PlayerData.StatsPlayfab)
         {
-            var t = new StatisticUpdate();
-            t.StatisticName = item.Key;
-            t.Value = item.Value;
-            stats.Add(t);
+            var update = new StatisticUpdate();
+            update.StatisticName = item.Key;
+            update.Value = item.Value;
+            stats.Add(update);
         }
         var request =
             new UpdatePlayerStatisticsRequest
@@ -427,12 +424,12 @@ public class PlayfabManager : MonoBehaviour {
             {
                 if (result.Inventory[i].ItemClass == "bike" || result.Inventory[i].ItemClass == "bike19")
                 {
-                    POwnedBikes tempOwn = new POwnedBikes();
-                    tempOwn.id = result.Inventory[i].ItemId;
-                    tempOwn.instanceItemId = result.Inventory[i].ItemInstanceId;
-                    if (!PlayerData.Instance.PlayerBikes.ContainsKey(tempOwn.id))
+                    POwnedBikes ownedBike = new POwnedBikes();
+                    ownedBike.id = result.Inventory[i].ItemId;
+                    ownedBike.instanceItemId = result.Inventory[i].ItemInstanceId;
+                    if (!PlayerData.Instance.PlayerBikes.ContainsKey(ownedBike.id))
                     {
-                        PlayerData.Instance.PlayerBikes.Add(tempOwn.id, tempOwn);
+                        PlayerData.Instance.PlayerBikes.Add(ownedBike.id, ownedBike);
                     }
                 }
             }
@@ -637,12 +634,12 @@ public class PlayfabManager : MonoBehaviour {
                 {
                     Debug.Log("[PLAYFAB MANAGER] NO profile image.");
                     isLoggedIn = true;
-                    if (FacebookManager.IsAuntificated)
+                    if (FacebookManager.IsAuthenticated)
                     {
-                        SA_FB.GetLoggedInUserInfo((result2) =>
+                        SA_FB.GetLoggedInUserInfo((userResult) =>
                         {
-                            Debug.Log("[FACEBOOK MANAGER] " + result2.RawResult);
-                            Singleton<FacebookManager>.Instance.OnUserDataLoaded(result2);
+                            Debug.Log("[FACEBOOK MANAGER] " + userResult.RawResult);
+                            Singleton<FacebookManager>.Instance.OnUserDataLoaded(userResult);
                         });
                     }
                     FacebookManager.IsUserInfoLoaded = true;
@@ -953,14 +950,14 @@ public class PlayfabManager : MonoBehaviour {
 
     public static void AddRaceForReview()
     {
-        int racescounter = UtilityTimes.GetCounter("racesreview", 0);
+        int racescounter = UtilityTimes.GetCounter(UtilityTimes.KeyRacesReview, 0);
         racescounter++;
 
         if (!reviewed && racescounter >= ReviewAskFrequency)
         {
             ReviewRequest();
         }
-        UtilityTimes.SetCounter("racesreview", racescounter);
+        UtilityTimes.SetCounter(UtilityTimes.KeyRacesReview, racescounter);
     }
 
     private IEnumerator ReviewCoroutine()
@@ -988,7 +985,7 @@ public class PlayfabManager : MonoBehaviour {
 
     private static void ReviewRequest()
     {
-        if(UtilityTimes.GetCounter("racesreviewrefused", 0) >= ReviewAsks)
+        if(UtilityTimes.GetCounter(UtilityTimes.KeyRacesReviewRefused, 0) >= ReviewAsks)
         {
             return;
         }
@@ -997,14 +994,14 @@ public class PlayfabManager : MonoBehaviour {
                 "lbl_reviewrequest_title",
                 "lbl_reviewrequest_text",
                 Resources.Load<Sprite>("Img/Icone Giocatore/Stars"),
-                UtilityTimes.GetCounter("racesreviewrefused", 0) == ReviewAsks - 1? "lbl_reviewrequest_btn3" : "lbl_reviewrequest_btn1",
+                UtilityTimes.GetCounter(UtilityTimes.KeyRacesReviewRefused, 0) == ReviewAsks - 1? "lbl_reviewrequest_btn3" : "lbl_reviewrequest_btn1",
                 delegate {
-                    UtilityTimes.SetCounterIncrement("racesreviewrefused", 1);
-                    UtilityTimes.SetCounter("racesreview", -ReviewAskFrequency * UtilityTimes.GetCounter("racesreviewrefused", 0));
+                    UtilityTimes.SetCounterIncrement(UtilityTimes.KeyRacesReviewRefused, 1);
+                    UtilityTimes.SetCounter(UtilityTimes.KeyRacesReview, -ReviewAskFrequency * UtilityTimes.GetCounter(UtilityTimes.KeyRacesReviewRefused, 0));
 
-                    if (UtilityTimes.GetCounter("racesreviewrefused", 0) < ReviewAsks)
+                    if (UtilityTimes.GetCounter(UtilityTimes.KeyRacesReviewRefused, 0) < ReviewAsks)
                     {
-                        Debug.Log("[PLAYFAB MANAGER] Review refused, asking again in " + (ReviewAskFrequency - (-ReviewAskFrequency * UtilityTimes.GetCounter("racesreviewrefused", 0))) + " races.");
+                        Debug.Log("[PLAYFAB MANAGER] Review refused, asking again in " + (ReviewAskFrequency - (-ReviewAskFrequency * UtilityTimes.GetCounter(UtilityTimes.KeyRacesReviewRefused, 0))) + " races.");
                     }
                     else
                     {
@@ -1029,12 +1026,12 @@ public class PlayfabManager : MonoBehaviour {
         {
             return;
         }
-        UtilityTimes.SetCounter("fblinkraces", UtilityTimes.GetCounter("fblinkraces", 0) + 1);
+        UtilityTimes.SetCounter(UtilityTimes.KeyFbLinkRaces, UtilityTimes.GetCounter(UtilityTimes.KeyFbLinkRaces, 0) + 1);
     }
 
     public static void FacebookLinkPopupCheck()
     {
-        if (!SA_FB.IsLoggedIn && UtilityTimes.GetCounter("fblinktimes", 0) < FbLinkTimes && UtilityTimes.GetCounter("fblinkraces", 0) >= FbLinkFrequency)
+        if (!SA_FB.IsLoggedIn && UtilityTimes.GetCounter(UtilityTimes.KeyFbLinkTimes, 0) < FbLinkTimes && UtilityTimes.GetCounter(UtilityTimes.KeyFbLinkRaces, 0) >= FbLinkFrequency)
         {
             FacebookLinkPopup();
         }
@@ -1042,15 +1039,15 @@ public class PlayfabManager : MonoBehaviour {
 
     private static void FacebookLinkPopup()
     {
-        UtilityTimes.SetCounter("fblinktimes", UtilityTimes.GetCounter("fblinktimes", 0) + 1);
+        UtilityTimes.SetCounter(UtilityTimes.KeyFbLinkTimes, UtilityTimes.GetCounter(UtilityTimes.KeyFbLinkTimes, 0) + 1);
 
         PopUpHandler.ActivatePopup(
                 "lbl_fblinkrequest_title",
                 "lbl_fblinkrequest_text",
                 null,
-                UtilityTimes.GetCounter("fblinktimes", 0) == FbLinkTimes ? "lbl_fblinkrequest_never" : "lbl_fblinkrequest_btn1",
+                UtilityTimes.GetCounter(UtilityTimes.KeyFbLinkTimes, 0) == FbLinkTimes ? "lbl_fblinkrequest_never" : "lbl_fblinkrequest_btn1",
                 delegate {
-                    UtilityTimes.SetCounter("fblinkraces" , 0);
+                    UtilityTimes.SetCounter(UtilityTimes.KeyFbLinkRaces , 0);
                 },
                 "lbl_fblinkrequest_btn2",
                 delegate { FacebookLinkExecute(); }
@@ -1164,7 +1161,7 @@ public class PlayfabManager : MonoBehaviour {
 
         if (string.IsNullOrEmpty(PlayerData.Instance.name) || string.IsNullOrEmpty(PlayerData.Instance.name.Trim()))
         {
-            if (FacebookManager.IsAuntificated)
+            if (FacebookManager.IsAuthenticated)
             {
                 FacebookManager.LoadLinkedUserData(FixBlankNameFacebook);
             }

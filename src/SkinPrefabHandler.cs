@@ -19,13 +19,13 @@ public class SkinPrefabHandler : MonoBehaviour
     public BikeMenuHandler handler;
 
     private string skinId;
-    private int skinI;
+    private int skinIndex;
 
-    public void SetButton(BikeMenuHandler handler, string skinId, int skinI)
+    public void SetButton(BikeMenuHandler handler, string skinId, int skinIndex)
     {
         this.handler = handler;
         this.skinId = skinId;
-        this.skinI = skinI;
+        this.skinIndex = skinIndex;
 
         // Both overlays are reset first because the tile may be reused for a different skin, and a
         // stale lock or basic marker would otherwise stay visible.
@@ -48,9 +48,9 @@ public class SkinPrefabHandler : MonoBehaviour
             SetBasicSkinButton();
         }
 
-        // Selection compares by index skinI, not by skinId, so it must match the index the handler
-        // uses.
-        selection.SetActive(handler.selectedSkin == skinI);
+        // Selection compares by skinIndex, not by skinId, so it must match the index the
+        // handler uses.
+        selection.SetActive(handler.selectedSkin == skinIndex);
         newBadge.SetActive(false);
         effect.SetActive(false);
 
@@ -69,7 +69,7 @@ public class SkinPrefabHandler : MonoBehaviour
         }
         // The new flag is cleared before switching, so a rebuild triggered by SetSkin shows no
         // badge.
-        handler.SetSkin(skinI);
+        handler.SetSkin(skinIndex);
     }
 
     public void SetBasicSkinButton()

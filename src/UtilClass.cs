@@ -26,11 +26,11 @@ public static class UtilClass
     {
         var list = new List<string>();
 
-        var tmp = _data.Split(_splitBy);
-        for (int i = 0; i < tmp.Length; i++)
+        var parts = _data.Split(_splitBy);
+        for (int i = 0; i < parts.Length; i++)
         {
-            if (tmp[i] != _splitBy.ToString())
-                list.Add(tmp[i]);
+            if (parts[i] != _splitBy.ToString())
+                list.Add(parts[i]);
         }
 
         return list;
@@ -45,12 +45,12 @@ public static class UtilClass
     {
         var list = new List<int>();
 
-        var tmp = _data.Split(_splitBy);
+        var parts = _data.Split(_splitBy);
 
-        for (int i = 0; i < tmp.Length; i++)
+        for (int i = 0; i < parts.Length; i++)
         {
-            if (tmp[i] != _splitBy.ToString())
-                list.Add(int.Parse(tmp[i]));
+            if (parts[i] != _splitBy.ToString())
+                list.Add(int.Parse(parts[i]));
         }
         return list;
     }
@@ -87,28 +87,27 @@ public static class UtilClass
     /// </summary>
     public static Sprite GetCurrencySprite(CurrencyType _data)
     {
-        string url;
+        string path;
         switch (_data)
         {
             case CurrencyType.C1:
-                url = "Img/Icone Giocatore/SoftCcy";
+                path = "Img/Icone Giocatore/SoftCcy";
                 break;
             case CurrencyType.C2:
-                url = "Img/Icone Giocatore/HardCcy";
+                path = "Img/Icone Giocatore/HardCcy";
                 break;
             case CurrencyType.C3:
-                url = "Img/Icone Giocatore/SpacialCcy";
+                path = "Img/Icone Giocatore/SpacialCcy";
                 break;
             case CurrencyType.EN:
-                url = "Img/Icone Giocatore/EnergyCcy";
+                path = "Img/Icone Giocatore/EnergyCcy";
                 break;
             default:
-                url = "Img/Icone Giocatore/SoftCcy";
+                path = "Img/Icone Giocatore/SoftCcy";
                 break;
         }
 
-        var sprite =  Resources.Load<Sprite>(url);
-        return sprite;
+        return Resources.Load<Sprite>(path);
     }
     /// <summary>
     /// The icon suffix is the quantity bucket, clamped and padded to two digits. C1 buckets use a
@@ -160,50 +159,50 @@ public static class UtilClass
     /// </summary>
     public static bikeModel GetBikeModel(string _data)
     {
-        var bikeModel = global::bikeModel.CRF250;
+        var model = bikeModel.CRF250;
         switch (_data)
         {
             case "CFR 250":
-                bikeModel = global::bikeModel.CRF250;
+                model = bikeModel.CRF250;
                 break;
             case "CFR 450":
-                bikeModel = global::bikeModel.CRF450;
+                model = bikeModel.CRF450;
                 break;
             case "CRF 250":
-                bikeModel = global::bikeModel.CRF250;
+                model = bikeModel.CRF250;
                 break;
             case "CRF 450":
-                bikeModel = global::bikeModel.CRF450;
+                model = bikeModel.CRF450;
                 break;
             case "FC250":
-                bikeModel = global::bikeModel.FC250;
+                model = bikeModel.FC250;
                 break;
             case "FC450":
-                bikeModel = global::bikeModel.FC450;
+                model = bikeModel.FC450;
                 break;
             case "KX 250F":
-                bikeModel = global::bikeModel.KX250F;
+                model = bikeModel.KX250F;
                 break;
             case "KX 450":
-                bikeModel = global::bikeModel.KX450;
+                model = bikeModel.KX450;
                 break;
             case "450 SX-F Factory Edition":
-                bikeModel = global::bikeModel.SX450_FFactoryEdition;
+                model = bikeModel.SX450_FFactoryEdition;
                 break;
             case "KTM 250SX-F Factory Edition":
-                bikeModel = global::bikeModel.KTM250SX_FFactoryEdition;
+                model = bikeModel.KTM250SX_FFactoryEdition;
                 break;
             case "RM-Z450":
-                bikeModel = global::bikeModel.RM_Z450;
+                model = bikeModel.RM_Z450;
                 break;
             case "YZ250F":
-                bikeModel = global::bikeModel.YZ250F;
+                model = bikeModel.YZ250F;
                 break;
             case "YZ450F":
-                bikeModel = global::bikeModel.YZ450F;
+                model = bikeModel.YZ450F;
                 break;
         }
-        return bikeModel;
+        return model;
     }
 
     /// <summary>
@@ -211,29 +210,29 @@ public static class UtilClass
     /// </summary>
     public static bikeManufacturer GetBikeManufacturer(string _data)
     {
-        var bikeManufacturer = global::bikeManufacturer.Honda;
+        var manufacturer = bikeManufacturer.Honda;
         switch (_data)
         {
             case "Honda":
-                bikeManufacturer = global::bikeManufacturer.Honda;
+                manufacturer = bikeManufacturer.Honda;
                 break;
             case "Husqvarna":
-                bikeManufacturer = global::bikeManufacturer.Husqvarna;
+                manufacturer = bikeManufacturer.Husqvarna;
                 break;
             case "Kawasaki":
-                bikeManufacturer = global::bikeManufacturer.Kawasaki;
+                manufacturer = bikeManufacturer.Kawasaki;
                 break;
             case "KTM":
-                bikeManufacturer = global::bikeManufacturer.KTM;
+                manufacturer = bikeManufacturer.KTM;
                 break;
             case "Suzuki":
-                bikeManufacturer = global::bikeManufacturer.Suzuki;
+                manufacturer = bikeManufacturer.Suzuki;
                 break;
             case "Yamaha":
-                bikeManufacturer = global::bikeManufacturer.Yamaha;
+                manufacturer = bikeManufacturer.Yamaha;
                 break;
         }
-        return bikeManufacturer;
+        return manufacturer;
     }
 
     /// <summary>
@@ -310,9 +309,7 @@ public static class UtilClass
     /// </summary>
     public static int GetMaxBikeLevel()
     {
-        int maxLevel = BikeStatsLevel.objectList.Count;
-
-        return maxLevel;
+        return BikeStatsLevel.objectList.Count;
     }
 
     /// <summary>
@@ -591,16 +588,16 @@ public static class UtilClass
     /// </summary>
     public static GameObject InstantiateAsChild(GameObject prefab, Transform parent, Vector3 localPosition = default(Vector3), Quaternion localRotation = default(Quaternion),  bool oneScale = false)
     {
-        var obj = UnityEngine.Object.Instantiate(prefab);
+        var clone = UnityEngine.Object.Instantiate(prefab);
         // The object is reparented first, so the local position and rotation are set relative to
         // parent. Scale keeps whatever reparenting produced unless oneScale is set. A rotation left
         // at its default (all zero) is no rotation.
-        obj.transform.SetParent(parent);
-        obj.transform.localPosition = localPosition;
-        obj.transform.localRotation = localRotation.Equals(default(Quaternion)) ? Quaternion.identity : localRotation;
+        clone.transform.SetParent(parent);
+        clone.transform.localPosition = localPosition;
+        clone.transform.localRotation = localRotation.Equals(default(Quaternion)) ? Quaternion.identity : localRotation;
         if (oneScale)
-            obj.transform.localScale = Vector3.one;
-        return obj;
+            clone.transform.localScale = Vector3.one;
+        return clone;
     }
 
     /// <summary>
