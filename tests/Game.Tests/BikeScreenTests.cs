@@ -24,7 +24,6 @@ public class BikeScreenTests : GameTest
         return JArray.Parse(PlayFabServer.GetData(Me, "playerBikeXp")).OfType<JObject>().FirstOrDefault(b => (string)b["ID"] == bike);
     }
 
-    /// <summary>Taps the listed button whose text is that.</summary>
     /// <summary>A guest whose server state a test sets through the server stand-in's host hooks, then a second start.</summary>
     void Guest(Action<JObject> arrange)
     {
